@@ -111,4 +111,57 @@ namespace ValvoVan
     public const int ZERO_PACKET_ERROR_2 = 1131;
   }
 
+  /// <summary>
+  /// Names the command path uses for host codes that Host_Error_Codes already holds.
+  /// </summary>
+  public class SOFTWARE_ERROR
+  {
+    public const uint SUCCESS = Host_Error_Codes.NO_ERROR;
+    public const uint NO_OCT_DEVICE_CONNECTED = Host_Error_Codes.NO_DEVICE_PRESENT;
+    public const uint COMMAND_BLOCKED = Host_Error_Codes.BOARD_DOES_NOT_SUPPORT_THIS_COMMAND;
+    public const uint MUTEX_TIMEOUT_C = Host_Error_Codes.MUTEX_TIMEOUT;
+    public const uint MUTEX_TIMEOUT_U = Host_Error_Codes.USB_OPEN_MUTEX_TIMEOUT;
+    public const uint HOST_ZERO_CMD_PACKET_ERR = Host_Error_Codes.ZERO_PACKET_ERROR_1;
+    public const uint HOST_ZERO_DATA_PACKET_ERR = Host_Error_Codes.ZERO_PACKET_ERROR_2;
+  }
+
+  public class Err
+  {
+    public const uint AXOCT2_NO_ERROR = Host_Error_Codes.NO_ERROR;
+  }
+
+  /// <summary>
+  /// Results of the network link (DAQ device, heartbeat and event listener).
+  /// </summary>
+  public enum OCT_ERROR_CODE : uint
+  {
+    ERROR_NONE = Host_Error_Codes.NO_ERROR,
+    ERROR_DEVICE_NOT_CONNECTED = Host_Error_Codes.NO_DEVICE_PRESENT,
+    ERROR_DAQ_NOT_CONNECTED = Host_Error_Codes.TCP_READ_ERROR,
+    ERROR_NETWORK_NOT_CONNECTED = Host_Error_Codes.TCP_CONNECT_ERROR,
+    ERROR_DAQ_TIMEOUT = Host_Error_Codes.TCP_EVENT_SOCKET_ERROR,
+    ERROR_DAQ_BUSY = Host_Error_Codes.MUTEX_TIMEOUT,
+    ERROR_MUTEX_CANNOT_BE_OPENED = Host_Error_Codes.NETWORK_THREAD_ALREADY_RUNNING
+  }
+
+  /// <summary>
+  /// Results of BeldevioOCTUSBDevice.Read and Write.
+  /// </summary>
+  public enum UsbReturnEnums
+  {
+    NO_USB_ERROR = Host_Error_Codes.NO_ERROR,
+    USB_READ_CONTROL_TRANSFER_ERROR = Host_Error_Codes.GEN2_USB_READ_ERROR,
+    USB_WRITE_NO_ENDPOINT = Host_Error_Codes.GEN2_ERROR_WRITING_1,
+    USB_WRITE_INVALID_ENDPOINT = Host_Error_Codes.GEN2_ERROR_WRITING_2,
+    USB_WRITE_DEVICE_CONNECTING = Host_Error_Codes.GEN2_DEVICE_CONNECTING,
+    USB_WRITE_DEVICE_REBOOTING = Host_Error_Codes.GEN2_DEVICE_REBOOTING,
+    USB_READ_DEVICE_REBOOTING = Host_Error_Codes.GEN2_DEVICE_REBOOTING,
+    USB_READ_DEVICE_CONNECTING = Host_Error_Codes.GEN2_DEVICE_CONNECTING_2,
+    USB_READ_DEVICE_CONNECTING_AFTER_READ = Host_Error_Codes.GEN2_DEVICE_CONNECTING_2,
+    USB_WRITE_CONTROL_TRANSFER_ERROR = Host_Error_Codes.GEN2_ERROR_WRITING_3,
+    USB_READ_INVALID_ENDPOINT = Host_Error_Codes.GEN2_ERROR_READING,
+    USB_WRITE_UNKNOWN_ERROR = Host_Error_Codes.GEN2_ERROR_WRITING_4,
+    USB_READ_UNKNOWN_ERROR = Host_Error_Codes.GEN2_USB_READ_TIMEOUT
+  }
+
 }

@@ -9,7 +9,10 @@ namespace ValvoVan
     public class OCTDAQConstants
     {
         //Network constants
-        public const string OCT_DAQ_ADDRESS = "192.168.10.2";
+        /// <summary>
+        /// The environment variable OCT_DAQ_ADDRESS overrides the device's address.
+        /// </summary>
+        public static readonly string OCT_DAQ_ADDRESS = System.Environment.GetEnvironmentVariable("OCT_DAQ_ADDRESS") ?? "192.168.10.2";
         public const string OCT_HOST_ADDRESS = "192.168.10.1";
         /// <summary>
         /// The command socket connects to SERVER_PORT and the event socket to CLIENT_PORT. Both

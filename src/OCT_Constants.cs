@@ -611,4 +611,41 @@ namespace ValvoVan
         public const uint NAMED_DATA_KEY = 0xABCD;
     }
 
+    
+
+    /// <summary>
+    /// Sizes the Gen 2 and RS232 paths use, held under these names elsewhere.
+    /// </summary>
+    class OCTGen2DLLConsts
+    {
+        public const int XPORT_CMD_HDR_SIZE = CommandHeaderType.COMMAND_HEADER_SIZE_BYTES;
+        public const int BytesPerFPGASector = GEN2DEFINES.FLASH_SECTOR_SIZE;
     }
+
+    /// <summary>
+    /// The configuration table and Gen 2 DAC commands under the names ValvoVan_V2.cs uses.
+    /// </summary>
+    enum CommandCodes : uint
+    {
+        SetFPGARegisters = COMMAND_IDs.SET_FPGA_CONFIG_TABLE,
+        GetFPGARegisters = COMMAND_IDs.GET_FPGA_CONFIG_TABLE,
+        SwitchConfigurations = COMMAND_IDs.SWITCH_CONFIGURATION,
+        GetCurrentConfigurationNumber = COMMAND_IDs.GET_CONFIGURATION,
+        GetLoadedConfigurations = COMMAND_IDs.GET_LOADED_CONFIGURATIONS,
+        InitDACDownload = COMMAND_IDs.INITIALIZE_DAC_DOWNLOAD,
+        InitDACDownloadGetStatus = COMMAND_IDs.GET_INIT_DAC_DOWNLOAD_STATUS,
+        DownloadOneDACSector = COMMAND_IDs.DOWNLOAD_DAC_TABLE_SECTOR,
+        ReadDACSector = COMMAND_IDs.READ_DAC_PACKET_FROM_FLASH,
+        ReadDACTableOfContents = COMMAND_IDs.READ_DAC_HEADER_FROM_FLASH
+    }
+
+    /// <summary>
+    /// The range of device types a serial device may report: the engine (light source) up to the
+    /// handpiece.
+    /// </summary>
+    enum DEVICE_TYPE : uint
+    {
+        ENGINE = OCT_SYSTEM_TYPES.SYSTEM_TYPE_OCT_SOURCE,
+        HAND_VHR = OCT_SYSTEM_TYPES.SYSTEM_TYPE_OCT_CAMERALINK
+    }
+}

@@ -5,7 +5,6 @@
 using System;
 using System.IO;
 using System.Text;
-using LibUsbDotNet.LibUsb;
 using LibUsbDotNet;
 using System.Threading;
 using System.Collections.Generic;

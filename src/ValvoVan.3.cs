@@ -1,7 +1,5 @@
 using System;
 using System.Windows.Forms;
-using MISC_CONST;
-using CONFIG_CONST;
 
 // API command functions, higher-level OCT, laser, and data acquisition control functions
 

@@ -6,8 +6,6 @@ using System.Threading;
 using System.IO;
 using System.Resources;
 using USBClassLibrary;
-using OCTDllStrings;
-using DFU;
 
 namespace ValvoVan
 {

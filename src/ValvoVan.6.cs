@@ -479,7 +479,7 @@ namespace ValvoVan
 
      
 
-        private UInt32 OpenSerialPort(string port, SerialPort SP, ref string ErrorString)
+        internal UInt32 OpenSerialPort(string port, SerialPort SP, ref string ErrorString)
         {
             SP.Handshake = Handshake.None;
             SP.WriteTimeout = 500;

@@ -17,107 +17,6 @@ namespace ValvoVan
 {
     #region Definitions
 
-    public class ModuleSettingsClass
-    {
-        public List<FloatScanSetting> ModuleSettingsFloat;
-        public List<IntScanSetting> ModuleSettingsInt;
-    };
-
-    public class CommandHeaderType
-    {
-        public UInt32 u32_CommandChecksum;
-        public UInt32 u32_DataSize;
-        public UInt32 u32_Command;
-        public UInt32 u32_Destination;
-        public UInt32 u32_CommandNumber;
-        public UInt32 u32_Error;
-        public UInt32 u32_Data1;
-        public UInt32 u32_Data2;
-        public UInt32 u32_Data3;
-        public UInt32 u32_Data4;
-        public UInt32 u32_Data5;
-        public UInt32 u32_Data6;
-        public CommandHeaderType()
-        {
-            u32_CommandChecksum = 0;
-            u32_DataSize = 0;
-            u32_Command = 0;
-            u32_Destination = 0;
-            u32_CommandNumber = 0;
-        }
-    };
-    public class PacketHeaderType
-    {
-        public UInt32 u32_DataBytes;
-        public UInt32 u32_StartIndex;
-        public UInt32 u32_Checksum;
-    };
-    public class SyncHeaderType
-    {
-        public UInt32 u32_LastPacketNum;
-        public UInt32 u32_BytesRecieved;
-        public UInt32 u32_CommandSize;
-        public UInt32 u32_Error;
-    };
-    public class PacketsSentArgs : EventArgs
-    {
-        public int BytesSent;
-        public int BytesTotal;
-        public int Errors;
-        public bool Done;
-        public PacketsSentArgs(int TempBytesSent, int TempBytesTotal, int TempErrors, bool TempDone)
-        {
-            BytesSent = TempBytesSent;
-            BytesTotal = TempBytesTotal;
-            Errors = TempErrors;
-            Done = TempDone;
-        }
-    }
-    public class DAQEventArgs : EventArgs
-    {
-        public UInt32 BytesRemaining;
-        public UInt32 SamplesRemaining;
-        public DAQEventArgs(UInt32 TempBytesRemaining, UInt32 TempSamplesRemaining)
-        {
-            BytesRemaining = TempBytesRemaining;
-            SamplesRemaining = TempSamplesRemaining;
-        }
-    }
-    public class DAQHeartbeatArgs : EventArgs
-    {
-        public UInt32 BytesRemaining;
-        public UInt32 SamplesRemaining;
-        public DAQHeartbeatArgs(UInt32 TempBytesRemaining, UInt32 TempSamplesRemaining)
-        {
-            BytesRemaining = TempBytesRemaining;
-            SamplesRemaining = TempSamplesRemaining;
-        }
-    }
-    public class SocketConnectArgs : EventArgs
-    {
-        public bool Connected;
-        public SocketConnectArgs(bool ConnectedIn)
-        {
-            Connected = ConnectedIn;
-        }
-    }
-
-    public class FPGASectionsSentArgs : EventArgs
-    {
-        public int FPGASent;
-        public int FPGATotal;
-        public bool FPGADone;
-        public bool FPGAError;
-        public bool ChecksumError;
-        public FPGASectionsSentArgs(int TempFPGASent, int TempFPGATotal, bool TempFPGADone, bool TempFPGAError, bool TempChecksumError)
-        {
-            FPGASent = TempFPGASent;
-            FPGATotal = TempFPGATotal;
-            FPGADone = TempFPGADone;
-            FPGAError = TempFPGAError;
-            ChecksumError = TempChecksumError;
-        }
-    }
 
     public enum FLASH_ERASE_TYPE : uint 
     {
@@ -192,11 +91,6 @@ namespace ValvoVan
         FLASH_ERASE_ABORTED_BY_USER = 2603
     };
 
-    public enum COMMUNICATION_SCHEME_VERSION : UInt32
-    {
-        SCHEME_1 = 1,
-        SCHEME_2 = 2
-    };
 
     public enum READ_DEMO_SPECTRUM_ERROR_TYPE : UInt32
     {
@@ -316,19 +210,6 @@ namespace ValvoVan
     public partial class ValvoVan : System.Windows.Forms.UserControl, IValvoVan
     {
         #region UserControl Events
-        public delegate void OCTDeviceConnectOrDisconnectHandler();
-        public delegate void OCTDeviceConnectHandler();
-        public delegate void OCTDeviceDisconnectHandler();
-        public delegate void PacketSentHandler(object sender, PacketsSentArgs e);
-        public delegate void FPGASectionSentHandler(object sender, FPGASectionsSentArgs e);
-        public delegate void DAQEventHandler(object sender, DAQEventArgs e);
-        public delegate void DAQHeartbeatHandler(object sender, DAQHeartbeatArgs e);
-        public delegate void SocketConnectHandler(object sender, SocketConnectArgs e);
-        public delegate void USBInitCompleteHandler();
-        public delegate void RS232ScanCompleteHandler();
-        public delegate void RS232ScanProgressHandler(object sender, RS232ScanProgressArgs e);
-        public delegate void FirmwareDownloadMessageHandler(object sender, FirmwareDownloadMessageArgs e);
-        public delegate void Gen2FPGADownloadMessageHandler(object sender, FirmwareDownloadMessageArgs e);
 
         public event OCTDeviceConnectOrDisconnectHandler OCTDeviceConnectOrDisconnectEvent;
         public event OCTDeviceConnectHandler OCTDeviceConnectEvent;
@@ -560,7 +441,7 @@ namespace ValvoVan
                     break;
                 case CONNECTION_TYPE.RS232_PASSTHROUGH:
 
-                    UInt16 PassThrough_HostDeviceNum = ConnectedDevices[ConnectedDeviceIndex].PassThrough_HostDeviceNum;
+                    uint PassThrough_HostDeviceNum = ConnectedDevices[ConnectedDeviceIndex].PassThrough_HostDeviceNum;
                     CONNECTION_TYPE PassThrough_HostDeviceType = ConnectedDevices[ConnectedDeviceIndex].PassThrough_HostDeviceType;
                     // A passthrough device is reached through its host's USB or network link. Any
                     // other host type writes nothing and reports 0.
@@ -606,7 +487,7 @@ namespace ValvoVan
                     break;
 
                 case CONNECTION_TYPE.RS232_PASSTHROUGH:
-                    UInt16 PassThrough_HostDeviceNum = ConnectedDevices[ConnectedDeviceIndex].PassThrough_HostDeviceNum;
+                    uint PassThrough_HostDeviceNum = ConnectedDevices[ConnectedDeviceIndex].PassThrough_HostDeviceNum;
                     CONNECTION_TYPE PassThrough_HostDeviceType = ConnectedDevices[ConnectedDeviceIndex].PassThrough_HostDeviceType;
                     switch(PassThrough_HostDeviceType)
                     {

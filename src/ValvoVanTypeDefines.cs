@@ -127,4 +127,17 @@ namespace ValvoVan
         public bool EngineIOUpdated;
         public bool HandpieceIOUpdated;
     }
+
+    class SMnemonics
+    {
+        internal enum SM_MODE : uint
+        {
+            MOTOR_MODE_RDY = 0
+        }
+    }
+
+    enum RECORD_COMPLETE : uint
+    {
+        SUCCESS = 0
+    }
 }

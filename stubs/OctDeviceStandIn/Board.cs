@@ -1,0 +1,78 @@
+// Stand-in for the OCT device: the in-memory model of one board, shared by every link that
+// reaches it (network, passthrough, RS232, USB Gen 1 and Gen 2). It answers the commands of
+// PROTOCOL.md section 5 from its own state.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+
+namespace OctDeviceStandIn
+{
+    public class Reply
+    {
+        public uint Error;
+        /// <summary>Data1..6; a reply starts with those of the request.</summary>
+        public uint[] D;
+        public byte[] Data;
+    }
+
+    public partial class Board
+    {
+        public uint SystemType;
+        public uint BoardVersion;
+        public string FirmwareVersion = "1.12.0";
+        /// <summary>Boards reported behind this one by command 125 (Data1, Data2).</summary>
+        public uint PassthroughBoard1, PassthroughBoard2;
+        public bool Sweeping, LightSourceOn, PointingLaserOn;
+        public float VDLPosition;
+        public uint FrameCount;
+        /// <summary>Every command this board answered, in order.</summary>
+        public readonly List<uint> CommandsSeen = new List<uint>();
+
+        public Board(uint systemType, uint boardVersion)
+        {
+            SystemType = systemType;
+            BoardVersion = boardVersion;
+        }
+
+        public Reply Handle(uint command, uint[] d, byte[] data, int dataSize)
+        {
+            var r = new Reply { D = (uint[])d.Clone() };
+            lock (this)
+            {
+                CommandsSeen.Add(command);
+                Answer(command, r, d, data, dataSize);
+            }
+            return r;
+        }
+
+        private static byte[] Ascii(string text) => Encoding.ASCII.GetBytes(text + "\0");
+
+        private void Answer(uint command, Reply r, uint[] d, byte[] data, int dataSize)
+        {
+            switch (command)
+            {
+                case 300: // heartbeat, layout of heartbeat version 2
+                    r.D[1] = (LightSourceOn ? 1u << 18 : 0) | (Sweeping ? 1u << 19 : 0) | (PointingLaserOn ? 1u << 20 : 0);
+                    r.D[2] = 8 | (++FrameCount & 0xFFFF) << 16;
+                    r.D[4] = Wire.FloatBits(VDLPosition);
+                    r.D[5] = 0;
+                    break;
+                case 100: r.Data = Ascii(FirmwareVersion); break;
+                case 123: r.D[0] = SystemType; r.D[1] = BoardVersion; break;
+                case 126:
+                    string[] parts = FirmwareVersion.Split('.');
+                    for (int i = 0; i < 3; i++) r.D[i] = uint.Parse(parts[i]);
+                    break;
+                case 125: r.D[0] = PassthroughBoard1; r.D[1] = PassthroughBoard2; break;
+                case 103: Sweeping = true; break;
+                case 104: Sweeping = false; break;
+                default:
+                    AnswerMore(command, r, d, data, dataSize);
+                    break;
+            }
+        }
+
+        partial void AnswerMore(uint command, Reply r, uint[] d, byte[] data, int dataSize);
+    }
+}
