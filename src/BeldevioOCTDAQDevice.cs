@@ -51,6 +51,8 @@ namespace ValvoVan
         public void Shutdown()
         {
             StopHeartbeat();
+            // The finalizer's work is done; at process exit it would run it again.
+            GC.SuppressFinalize(this);
         }
 
         /// <summary>
@@ -266,6 +268,8 @@ namespace ValvoVan
             {
                 if (HBThread.IsAlive)
                 {
+                    // The running interface's thread may take the mutex again; give that back.
+                    ParentControl.ReleaseNetworkThreadMutex();
                     return ((uint)OCT_ERROR_CODE.ERROR_MUTEX_CANNOT_BE_OPENED);
                 }
             }

@@ -26,6 +26,9 @@ namespace OctDeviceStandIn
         public bool Sweeping, LightSourceOn, PointingLaserOn;
         public float VDLPosition;
         public uint FrameCount;
+        public string SerialNumber = "SN-0001";
+        /// <summary>FPGA, FPGA board, engine, handpiece, in hundredths of a degree.</summary>
+        public uint[] Temperatures = { 4125, 3650, 2980, 3310 };
         /// <summary>Every command this board answered, in order.</summary>
         public readonly List<uint> CommandsSeen = new List<uint>();
 
@@ -65,6 +68,9 @@ namespace OctDeviceStandIn
                     for (int i = 0; i < 3; i++) r.D[i] = uint.Parse(parts[i]);
                     break;
                 case 125: r.D[0] = PassthroughBoard1; r.D[1] = PassthroughBoard2; break;
+                case 117: SerialNumber = Encoding.UTF8.GetString(data, 0, dataSize); break;
+                case 118: r.Data = Ascii(SerialNumber); break;
+                case 154: for (int i = 0; i < 4; i++) r.D[i] = Temperatures[i]; break;
                 case 103: Sweeping = true; break;
                 case 104: Sweeping = false; break;
                 default:

@@ -1,0 +1,59 @@
+using System.Collections.Generic;
+using OctDeviceStandIn;
+using ValvoVan;
+using Xunit;
+
+namespace ValvoVanTests
+{
+    public class NetworkTests
+    {
+        [Fact]
+        public void NetworkLinkConnectsHeartbeatsCarriesEventsAndStops()
+        {
+            using (var device = new StandIn().StartNetwork())
+            {
+                var control = Rig.NewControl();
+                var events = new List<DAQEventArgs>();
+                DAQStateClass heartbeat = null;
+                control.DAQEvent += (s, e) => { lock (events) events.Add(e); };
+                control.DAQHeartbeatEvent += (s, e) => heartbeat = e.DAQState;
+                bool Has(uint type, uint code) { lock (events) return events.Exists(e => e.EventType == type && e.EventCode == code); }
+
+                Assert.Equal(0u, control.StartNetworkControlInterface());
+                Assert.True(Rig.WaitFor(() => control.CheckIfDAQPresent() && Has(10, 20)));
+                OCTDevice entry = control.ConnectedDevices.Find(d => d.ConnectionType == CONNECTION_TYPE.NETWORK);
+                Assert.StartsWith("1.12.0", entry.DeviceFirmwareVersion);
+                Assert.True(Rig.WaitFor(() => heartbeat != null && heartbeat.FrameCount > 2 && heartbeat.EngineConnected));
+                Assert.Equal(1047u, control.StartNetworkControlInterface());
+
+                Assert.True(device.PushEvent(13, 7, 0, new uint[] { 1, 2, 3, 4, 5, 6 }, "board says hello"));
+                Assert.True(Rig.WaitFor(() => Has(13, 7)));
+                lock (events) Assert.Equal("board says hello", events.Find(e => e.EventType == 13).MessageString);
+
+                Assert.Equal(0u, control.StopNetworkControlInterface());
+                Assert.True(Has(10, 21));
+                Assert.False(control.CheckIfDAQPresent());
+                Assert.DoesNotContain(control.ConnectedDevices, d => d.ConnectionType == CONNECTION_TYPE.NETWORK);
+                control.ShutdownOCTControl();
+            }
+        }
+
+        [Fact]
+        public void LostLinkIsReportedAndReconnected()
+        {
+            using (var device = new StandIn().StartNetwork())
+            {
+                var control = Rig.NewControl();
+                int connects = 0, disconnects = 0;
+                control.DAQEvent += (s, e) => { if (e.EventType == 10 && e.EventCode == 20) connects++; if (e.EventType == 10 && e.EventCode == 21) disconnects++; };
+                Assert.Equal(0u, control.StartNetworkControlInterface());
+                Assert.True(Rig.WaitFor(() => connects == 1));
+                device.DropNetworkLink();
+                Assert.True(Rig.WaitFor(() => disconnects >= 1 && connects == 2));
+                Assert.True(control.CheckIfDAQPresent());
+                control.StopNetworkControlInterface();
+                control.ShutdownOCTControl();
+            }
+        }
+    }
+}
