@@ -359,7 +359,7 @@ namespace ValvoVan
 
             SystemErrorStates.B2P5VInError = GetBoolFromBitmap(Data0, 12);                 //Power Monitor 2.5V input in error
             SystemErrorStates.B1P8VInError = GetBoolFromBitmap(Data0, 13);                 //Power Monitor 1.8V input in error
-            SystemErrorStates.B15VInError = GetBoolFromBitmap(Data0, 5);
+            SystemErrorStates.BM15VInError = GetBoolFromBitmap(Data0, 14);                //Power Monitor -15V in error
             SystemErrorStates.CPUTemperatureInError = GetBoolFromBitmap(Data0, 15);        //CPU die temperature exceeded
             SystemErrorStates.ClockBoardInError = GetBoolFromBitmap(Data0, 16);            //Clock board in error
 
@@ -459,12 +459,11 @@ namespace ValvoVan
 
             UInt32 USBError = 0;
             UInt32 Data0 = 0;
-            // The entry count comes back in the second parameter and is also used as the number of
-            // values converted into DebugData. DebugData must already be large enough for that
-            // count.
+            // The entry count comes back in the second parameter; that many values (four bytes
+            // each) are converted into DebugData, which must already be large enough for them.
             USBError = SendCommand(460, 0, 0, ref Data0, ref NumOfEntries, ref Data1, ref Data2, ref Data3, ref Data4,
             ref SendBuffer, ref ReceiveBuffer, ref Bytes, ref SubsystemError, false);
-            ByteArrayToInt32(ref ReceiveBuffer, ref DebugData, NumOfEntries, 0);
+            ByteArrayToInt32(ref ReceiveBuffer, ref DebugData, NumOfEntries * 4, 0);
             return 0;
         }
 

@@ -29,3 +29,33 @@ namespace ValvoVanTests
         }
     }
 }
+
+namespace ValvoVanTests
+{
+    /// <summary>The device stand-in on the network link, and a control connected to it.</summary>
+    public sealed class NetworkRig : System.IDisposable
+    {
+        public readonly OctDeviceStandIn.StandIn Device;
+        public readonly ValvoVan.ValvoVan Control;
+
+        public NetworkRig(System.Action<OctDeviceStandIn.StandIn> prepare = null)
+        {
+            Device = new OctDeviceStandIn.StandIn();
+            prepare?.Invoke(Device);
+            Device.StartNetwork();
+            Control = Rig.NewControl();
+            Control.StartNetworkControlInterface();
+            Xunit.Assert.True(Rig.WaitFor(() => Control.CheckIfDAQPresent()), "the control did not reach the stand-in");
+            Control.ConnectToOCTDevice(Control.ConnectedDevices.FindIndex(d => d.ConnectionType == ValvoVan.CONNECTION_TYPE.NETWORK));
+        }
+
+        public OctDeviceStandIn.Board Board => Device.Network;
+
+        public void Dispose()
+        {
+            Control.StopNetworkControlInterface();
+            Control.ShutdownOCTControl();
+            Device.Dispose();
+        }
+    }
+}
