@@ -71,6 +71,10 @@ namespace ValvoVan
                         // While true, Read, Write, OpenUSBDevice and GetNumUSBDevicesPresent all
                         // return early.
                         DeviceIsConnecting = true;
+                        if (USBDeviceStartConnectDisconnectEvent != null)
+                        {
+                            USBDeviceStartConnectDisconnectEvent();
+                        }
                         break;
 
                     case EventType.DeviceRemoveComplete:

@@ -233,15 +233,14 @@ namespace ValvoVan
             }
         }
         /// <summary>
-        /// The combined connect-or-disconnect event is raised only when someone subscribes to the
-        /// connect event. The same holds for disconnect.
+        /// Raised after a plugged-in USB device has been processed; the list change itself is
+        /// reported once, by the connect-or-disconnect event. The same holds for disconnect.
         /// </summary>
         internal virtual void OnOCTDeviceConnect()
         {
             if (OCTDeviceConnectEvent != null)
             {
                 OCTDeviceConnectEvent();
-                OnOCTDeviceConnectOrDisconnect();
             }
         }
         internal virtual void OnOCTDeviceDisconnect()
@@ -249,7 +248,6 @@ namespace ValvoVan
             if (OCTDeviceDisconnectEvent != null)
             {
                 OCTDeviceDisconnectEvent();
-                OnOCTDeviceConnectOrDisconnect();
             }
         }
         internal virtual void OnOCTDeviceConnectOrDisconnect()
@@ -1194,11 +1192,13 @@ namespace ValvoVan
         private void CurrentlyConnectedOCTUSBDevice_USBDeviceConnectEvent()
         {
             ProcessConnect();
+            OnOCTDeviceConnect();
         }
 
         private void CurrentlyConnectedOCTUSBDevice_USBDeviceDisconnectEvent()
         {
             ProcessDisconnect();
+            OnOCTDeviceDisconnect();
         }
 
         private void CurrentlyConnectedOCTUSBDevice_USBDeviceStartConnectDisconnectEvent()

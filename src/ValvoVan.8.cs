@@ -1090,7 +1090,7 @@ namespace ValvoVan
                     try
                     {
                         // ...for any device that is our OCT device... 
-                        if (UsbDevice.AllLibUsbDevices[UsbIndex].Vid == 0x1363 && UsbDevice.AllLibUsbDevices[UsbIndex].Pid == 0x10 )
+                        if (UsbDevice.AllLibUsbDevices[UsbIndex].Vid == BELDEVIO_USB_ID.BELDEVIO_OCT_VID && UsbDevice.AllLibUsbDevices[UsbIndex].Pid == 0x10 )
                         {
                             NewDevice = new OCTDevice();
                             if (UsbDevice.AllLibUsbDevices[UsbIndex].Rev == 0x12C)

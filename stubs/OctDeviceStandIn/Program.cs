@@ -1,5 +1,8 @@
-// Stand-in for the OCT device: starts the network board on 127.0.0.1 and runs until it is stopped.
+// Stand-in for the OCT device: starts the network board on 127.0.0.1 (2376 commands, 2375
+// events) and the USB bus for the LibUsbDotNet stand-in (2377); `--usb gen1,gen2` plugs in USB
+// devices. It runs until it is stopped.
 using System;
+using System.Linq;
 using System.Threading;
 
 namespace OctDeviceStandIn
@@ -8,11 +11,15 @@ namespace OctDeviceStandIn
     {
         public static int Main(string[] args)
         {
-            using (var standIn = new StandIn().StartNetwork())
+            var standIn = new StandIn().StartNetwork().StartUsb();
+            int usb = Array.IndexOf(args, "--usb");
+            foreach (string kind in usb >= 0 && usb + 1 < args.Length ? args[usb + 1].Split(',') : new string[0])
             {
-                Console.WriteLine("OCT device stand-in listening on 127.0.0.1:2376 (commands) and 2375 (events)");
-                Thread.Sleep(Timeout.Infinite);
+                standIn.AttachUsb(kind == "gen1" ? UsbKind.Gen1 : UsbKind.Gen2);
             }
+            Console.WriteLine("OCT device stand-in listening on 127.0.0.1: 2376 (commands), 2375 (events), 2377 (USB: "
+                + string.Join(", ", standIn.UsbDevices.Select(d => d.GetType().Name)) + ")");
+            Thread.Sleep(Timeout.Infinite);
             return 0;
         }
     }
