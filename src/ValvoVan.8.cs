@@ -32,9 +32,7 @@ namespace ValvoVan
         // **************** Returns the build date of the control
         public string GetControlBuildDate()
         {
-            // GetCallingAssembly gives the caller's file, not this control's file, when the two
-            // differ.
-            string strFilePath = System.Reflection.Assembly.GetCallingAssembly().Location;
+            string strFilePath = System.Reflection.Assembly.GetExecutingAssembly().Location;
             const int c_PeHeaderOffset = 60;
             const int c_LinkerTimestampOffset = 8;
             byte[] b = new byte[2048];

@@ -43,7 +43,7 @@ namespace System
             // When disabled, FileName stays empty and every write returns at once.
             if (DebugLogEnable == false) return;  // Nothing else to do.
 
-            p_drive_folder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\BeldevioOCT\";
+            p_drive_folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "BeldevioOCT") + Path.DirectorySeparatorChar;
  
             switch (Location)
             {

@@ -92,6 +92,7 @@ namespace OctDeviceStandIn
         public ushort Vid, Pid, Rev;
         public Board Board;
         internal readonly List<TcpClient> Handles = new List<TcpClient>();
+        public int OpenHandles { get { lock (Handles) return Handles.Count; } }
         public virtual byte InEndpoint => 0x81;
 
         public abstract void Serve(UsbSession session);
