@@ -44,8 +44,10 @@ namespace ValvoVanTests
             prepare?.Invoke(Device);
             Device.StartNetwork();
             Control = Rig.NewControl();
+            bool listed = false;
+            Control.DAQEvent += (s, e) => listed |= e.EventType == 10 && e.EventCode == 20;
             Control.StartNetworkControlInterface();
-            Xunit.Assert.True(Rig.WaitFor(() => Control.CheckIfDAQPresent()), "the control did not reach the stand-in");
+            Xunit.Assert.True(Rig.WaitFor(() => listed), "the control did not reach the stand-in");
             Control.ConnectToOCTDevice(Control.ConnectedDevices.FindIndex(d => d.ConnectionType == ValvoVan.CONNECTION_TYPE.NETWORK));
         }
 

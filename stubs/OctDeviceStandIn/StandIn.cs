@@ -1,5 +1,6 @@
 // Stand-in for the OCT device: the network DAQ board on 127.0.0.1 (command port 2376, event
-// port 2375), with the boards that can sit behind it as RS232 passthrough entries.
+// port 2375), with the boards that can sit behind it as RS232 passthrough entries, and a board on
+// a serial line, carried over TCP (port 2378) to a pseudo-terminal that socat links.
 using System;
 using System.IO;
 using System.Net;
@@ -15,7 +16,10 @@ namespace OctDeviceStandIn
         /// <summary>The boards answering Destination 1 and 2.</summary>
         public readonly Board[] Passthrough = { null, new Board(40, 5), new Board(40, 5) };
 
-        private TcpListener commandListener, eventListener;
+        /// <summary>The board at the far end of the serial line.</summary>
+        public readonly Board Serial = new Board(40, 5);
+
+        private TcpListener commandListener, eventListener, serialListener;
         private TcpClient commandClient, eventClient;
         private volatile bool stopped;
 
@@ -34,6 +38,15 @@ namespace OctDeviceStandIn
             eventListener = Listen(eventPort, client => Replace(ref eventClient, client));
             return this;
         }
+
+        /// <summary>Serves the serial board to each connection (a socat-linked pseudo-terminal); port 0 takes a free port.</summary>
+        public StandIn StartSerial(int port = 2378)
+        {
+            serialListener = Listen(port, client => new Exchange(new StreamLink(client.GetStream()), d => Serial).Run());
+            return this;
+        }
+
+        public int SerialPort => ((IPEndPoint)serialListener.LocalEndpoint).Port;
 
         private Board BoardAt(uint destination) => destination == 1 || destination == 2 ? Passthrough[destination] : Network;
 
@@ -91,6 +104,7 @@ namespace OctDeviceStandIn
             stopped = true;
             commandListener?.Stop();
             eventListener?.Stop();
+            serialListener?.Stop();
             DropNetworkLink();
             StopMore();
         }
