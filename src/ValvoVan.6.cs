@@ -802,6 +802,7 @@ namespace ValvoVan
             {
                 myFile.Close();
                 System.IO.File.Delete(TempFile);
+                return 0x3F2;
             }
 
             s_split = s.Split(',');

@@ -36,7 +36,6 @@ namespace OctDeviceStandIn
         public const int NamedDataSlots = 8;
 
         private static byte[] Cat(params byte[][] parts) => parts.SelectMany(p => p).ToArray();
-        private static byte[] Fixed(string text, int width) { byte[] b = new byte[width]; Encoding.ASCII.GetBytes(text).Take(width).ToArray().CopyTo(b, 0); return b; }
         private static byte[] U16s(IEnumerable<uint> v) => v.SelectMany(x => BitConverter.GetBytes((ushort)x)).ToArray();
         private static byte[] U32s(IEnumerable<uint> v) => v.SelectMany(BitConverter.GetBytes).ToArray();
         private static byte[] F32s(IEnumerable<float> v) => v.SelectMany(BitConverter.GetBytes).ToArray();
@@ -137,6 +136,7 @@ namespace OctDeviceStandIn
                 case 196: r.D[0] = Get(DAQRegisterBits, d[0] << 16 | d[1]); break;
                 case 197: PHYRegisters[d[0] << 16 | d[1]] = d[2]; break;
                 case 198: r.D[0] = Get(PHYRegisters, d[0] << 16 | d[1]); break;
+                default: AnswerTables(command, r, d, data, dataSize); break;
             }
         }
     }
