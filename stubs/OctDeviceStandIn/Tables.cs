@@ -122,6 +122,7 @@ namespace OctDeviceStandIn
                     FPGASectionsReceived.Add(d[5]);
                     break;
                 case 205: r.Data = FPGAImage.Skip((int)d[1]).Take((int)d[0]).ToArray(); break;
+                default: AnswerGen2(command, r, d, data, dataSize); break;
             }
         }
     }
