@@ -446,11 +446,11 @@ namespace ValvoVan
                     if (ConnectedDevices[ConnectedDeviceIndex].ConnectionType == CONNECTION_TYPE.USB ||
                                  ConnectedDevices[ConnectedDeviceIndex].ConnectionType == CONNECTION_TYPE.USB_GEN_2)
                     {
-                        // If the open fails, only the command mutex is released here; the USB open
-                        // mutex is left as it is on this path.
+                        // If the open fails, both mutexes are released before returning.
                         if (CurrentlyConnectedOCTUSBDevice.OpenUSBDevice(ConnectedDevices[ConnectedDeviceIndex].DeviceNum, false, ref PortOpenedLocally) == false)
                         {
                             ReleaseCommandMutex();
+                            ReleaseUSBOpenMutex();
                             return SOFTWARE_ERROR.NO_OCT_DEVICE_CONNECTED;
                         }
                     }

@@ -15,6 +15,8 @@ namespace ValvoVanTests
                 var control = Rig.NewControl();
                 var events = new List<DAQEventArgs>();
                 DAQStateClass heartbeat = null;
+                SocketConnectArgs sockets = null;
+                control.SocketConnectEvent += (s, e) => sockets = e;
                 control.DAQEvent += (s, e) => { lock (events) events.Add(e); };
                 control.DAQHeartbeatEvent += (s, e) => heartbeat = e.DAQState;
                 bool Has(uint type, uint code) { lock (events) return events.Exists(e => e.EventType == type && e.EventCode == code); }
@@ -24,14 +26,21 @@ namespace ValvoVanTests
                 OCTDevice entry = control.ConnectedDevices.Find(d => d.ConnectionType == CONNECTION_TYPE.NETWORK);
                 Assert.StartsWith("1.12.0", entry.DeviceFirmwareVersion);
                 Assert.True(Rig.WaitFor(() => heartbeat != null && heartbeat.FrameCount > 2 && heartbeat.EngineConnected));
+                var state = new DAQStateClass();
+                device.Network.LightSourceOn = true;
+                Assert.Equal(0u, control.SendHeartbeat(ref state));
+                Assert.True(state.Connected && state.LightSourceOn);
+                Assert.Equal(HEARTBEAT_VERSION.HEARTBEAT_VERSION_2, control.GetCurrentDeviceHeartbeatVersion());
                 Assert.Equal(1047u, control.StartNetworkControlInterface());
 
                 Assert.True(device.PushEvent(13, 7, 0, new uint[] { 1, 2, 3, 4, 5, 6 }, "board says hello"));
                 Assert.True(Rig.WaitFor(() => Has(13, 7)));
                 lock (events) Assert.Equal("board says hello", events.Find(e => e.EventType == 13).MessageString);
 
+                Assert.True(sockets.CommandSocketConnected && sockets.EventSocketConnected);
                 Assert.Equal(0u, control.StopNetworkControlInterface());
                 Assert.True(Has(10, 21));
+                Assert.False(sockets.CommandSocketConnected);
                 Assert.False(control.CheckIfDAQPresent());
                 Assert.DoesNotContain(control.ConnectedDevices, d => d.ConnectionType == CONNECTION_TYPE.NETWORK);
                 control.ShutdownOCTControl();
@@ -51,6 +60,10 @@ namespace ValvoVanTests
                 device.DropNetworkLink();
                 Assert.True(Rig.WaitFor(() => disconnects >= 1 && connects == 2));
                 Assert.True(control.CheckIfDAQPresent());
+                control.CloseConnections();
+                Assert.False(control.CheckIfDAQPresent());
+                control.StartDAQInterface();
+                Assert.True(Rig.WaitFor(() => connects == 3));
                 control.StopNetworkControlInterface();
                 control.ShutdownOCTControl();
             }

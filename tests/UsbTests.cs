@@ -30,8 +30,11 @@ namespace ValvoVanTests
                     Assert.Equal(2, control.GetNumberOfOCTDevicesPresent());
                     Assert.Equal(43u, control.ConnectedDevices[IndexOf(control, CONNECTION_TYPE.USB_GEN_2)].DeviceType);
                     Assert.Equal(40u, control.ConnectedDevices[IndexOf(control, CONNECTION_TYPE.USB)].DeviceType);
+                    control.ConnectToOCTDevice(IndexOf(control, CONNECTION_TYPE.USB_GEN_2));
+                    Assert.Equal(HEARTBEAT_VERSION.HEARTBEAT_VERSION_2, control.GetCurrentDeviceHeartbeatVersion());
                     Assert.Equal(2, control.GetNumberOfUSBOCTDevicesPresent());
                     Assert.True(control.CheckIfOCTDevicePresent());
+                    Assert.True(control.IsOCTDeviceConnected());
                     foreach (CONNECTION_TYPE type in new[] { CONNECTION_TYPE.USB, CONNECTION_TYPE.USB_GEN_2 })
                     {
                         string firmware = "", port = "x";

@@ -166,7 +166,10 @@ namespace OctDeviceStandIn
         /// <summary>Plugs in a device with a board of its own: Gen 1 answers as type 40 board 5, Gen 2 as 43 board 10.</summary>
         public UsbDeviceStandIn AttachUsb(UsbKind kind)
         {
-            return Attach(kind == UsbKind.Gen1 ? (UsbDeviceStandIn)new Gen1UsbDevice(new Board(40, 5)) : new Gen2UsbDevice(new Board(43, 10)));
+            if (kind == UsbKind.Gen1) return Attach(new Gen1UsbDevice(new Board(40, 5)));
+            var gen2 = new Gen2UsbDevice(new Board(43, 10));
+            gen2.EnterDFU += () => Replace(gen2, new DfuUsbDevice(this, gen2));
+            return Attach(gen2);
         }
 
         public UsbDeviceStandIn Attach(UsbDeviceStandIn device)
