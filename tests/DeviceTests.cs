@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using ValvoVan;
 using Xunit;
 
@@ -237,6 +238,8 @@ namespace ValvoVanTests
                 Assert.Equal(1.5f, stdDev[1]);
                 Assert.Equal(0u, c.SetLowSpeedADPolling(true));
                 Assert.Equal(1u, rig.Board.ADPolling);
+                rig.Board.LowSpeedAD = System.Linq.Enumerable.Range(0, 41).Select(i => ("Channel " + i, (ushort)i)).ToArray();
+                Assert.Equal(1005u, c.ReadLowSpeedAD(ref channels));
             }
         }
 
@@ -257,6 +260,8 @@ namespace ValvoVanTests
                 c.GetOneFPGARegister(1, ref value);
                 c.GetOneFPGARegisterName(1, ref name);
                 Assert.Equal(("Status", 0x22u), (name, value));
+                c.GetOneFPGARegister(3, ref value);
+                Assert.Equal(0x22u, value);
                 Assert.Equal(0u, c.SetFPGARegister(5, 0xBEEF));
                 Assert.Equal(0u, c.SetFPGARegister(6, 0x1234));
                 Assert.Equal(0u, c.GetFPGARegister(5, ref value));
