@@ -44,62 +44,48 @@ namespace ValvoVanTests
         [Fact]
         public void FirmwareUpdateWritesTheHexImageAndTheEngineComesBack()
         {
-            using (StandIn device = UsbTests.StartUsbBus())
+            using (var rig = new UsbRig(UsbKind.Gen2))
             {
-                UsbDeviceStandIn gen2 = device.AttachUsb(UsbKind.Gen2);
-                var c = Rig.NewControl();
-                try
+                var c = rig.Control;
+                UsbDeviceStandIn gen2 = rig.Engine;
+                var (hex, expected) = HexFile();
+                Assert.True(c.CheckIfGen2FirmwareIsValid(hex));
+                var messages = new List<string>();
+                c.FirmwareDownloadMessageEvent += (s, e) => { lock (messages) messages.Add(e.Message); };
+                gen2.Board.Flash[0x08001000] = 0x55;
+                Assert.Equal(0u, c.LoadGen2FirmwareFromFile(hex));
+                Assert.Equal(expected.OrderBy(x => x.Key), gen2.Board.Flash);
+                lock (messages)
                 {
-                    var (hex, expected) = HexFile();
-                    Assert.True(c.CheckIfGen2FirmwareIsValid(hex));
-                    var messages = new List<string>();
-                    c.FirmwareDownloadMessageEvent += (s, e) => { lock (messages) messages.Add(e.Message); };
-                    gen2.Board.Flash[0x08001000] = 0x55;
-                    Assert.Equal(0u, c.LoadGen2FirmwareFromFile(hex));
-                    Assert.Equal(expected.OrderBy(x => x.Key), gen2.Board.Flash);
-                    lock (messages)
-                    {
-                        Assert.Contains("Entering DFU Mode", messages);
-                        Assert.Contains("Downloading 100 %", messages);
-                        Assert.Contains("Firmware update complete", messages);
-                    }
-                    Assert.True(Rig.WaitFor(() => c.ConnectedDevices.Exists(d => d.ConnectionType == CONNECTION_TYPE.USB_GEN_2)));
-                    Assert.False(c.CheckForGen2USBDFU());
-                    File.Delete(hex);
+                    Assert.Contains("Entering DFU Mode", messages);
+                    Assert.Contains("Downloading 100 %", messages);
+                    Assert.Contains("Firmware update complete", messages);
                 }
-                finally
-                {
-                    c.ShutdownOCTControl();
-                }
+                Assert.True(Rig.WaitFor(() => c.ConnectedDevices.Exists(d => d.ConnectionType == CONNECTION_TYPE.USB_GEN_2)));
+                Assert.False(c.CheckForGen2USBDFU());
+                File.Delete(hex);
             }
         }
 
         [Fact]
         public void EnterLeaveAndRebootThroughDFUMode()
         {
-            using (StandIn device = UsbTests.StartUsbBus())
+            using (var rig = new UsbRig(UsbKind.Gen2))
             {
-                device.AttachUsb(UsbKind.Gen2);
-                var c = Rig.NewControl();
-                try
-                {
-                    Assert.False(c.CheckForGen2USBDFU());
-                    Assert.Equal(0u, c.EnterDFU());
-                    Assert.True(Rig.WaitFor(() => c.CheckForGen2USBDFU()));
-                    Assert.IsType<DfuUsbDevice>(device.UsbDevices.Single());
-                    Assert.Equal(0u, c.LeaveDFU());
-                    Assert.True(Rig.WaitFor(() => device.UsbDevices.SingleOrDefault() is Gen2UsbDevice && !c.CheckForGen2USBDFU()));
-                    Assert.Equal(1u, new FirmwareUpdate().LeaveDFU());
+                var c = rig.Control;
+                StandIn device = rig.Device;
+                Assert.False(c.CheckForGen2USBDFU());
+                Assert.Equal(0u, c.EnterDFU());
+                Assert.True(Rig.WaitFor(() => c.CheckForGen2USBDFU()));
+                Assert.IsType<DfuUsbDevice>(device.UsbDevices.Single());
+                Assert.Equal(0u, c.LeaveDFU());
+                Assert.True(Rig.WaitFor(() => device.UsbDevices.SingleOrDefault() is Gen2UsbDevice && !c.CheckForGen2USBDFU()));
+                Assert.Equal(1u, new FirmwareUpdate().LeaveDFU());
 
-                    Assert.True(Rig.WaitFor(() => c.ConnectedDevices.Exists(d => d.ConnectionType == CONNECTION_TYPE.USB_GEN_2)));
-                    c.ConnectToOCTDevice(c.ConnectedDevices.FindIndex(d => d.ConnectionType == CONNECTION_TYPE.USB_GEN_2));
-                    Assert.Equal(0u, c.RebootGen2());
-                    Assert.True(Rig.WaitFor(() => device.UsbDevices.SingleOrDefault() is Gen2UsbDevice));
-                }
-                finally
-                {
-                    c.ShutdownOCTControl();
-                }
+                Assert.True(Rig.WaitFor(() => c.ConnectedDevices.Exists(d => d.ConnectionType == CONNECTION_TYPE.USB_GEN_2)));
+                c.ConnectToOCTDevice(c.ConnectedDevices.FindIndex(d => d.ConnectionType == CONNECTION_TYPE.USB_GEN_2));
+                Assert.Equal(0u, c.RebootGen2());
+                Assert.True(Rig.WaitFor(() => device.UsbDevices.SingleOrDefault() is Gen2UsbDevice));
             }
         }
 

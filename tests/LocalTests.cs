@@ -101,10 +101,10 @@ namespace ValvoVanTests
         [Fact]
         public void OnlyOneInstanceKeepsTheUSBDeviceOpen()
         {
-            using (StandIn device = UsbTests.StartUsbBus())
+            using (var rig = new UsbRig(UsbKind.Gen2))
             {
-                UsbDeviceStandIn gen2 = device.AttachUsb(UsbKind.Gen2);
-                var control = Rig.NewControl();
+                UsbDeviceStandIn gen2 = rig.Engine;
+                var control = rig.Control;
                 string firmware = "";
                 Assert.False(control.GetOnlyOneInstanceRunning());
                 control.ConnectToOCTDevice(0);
@@ -120,7 +120,6 @@ namespace ValvoVanTests
                 Assert.True(control.SetAsOnlyOneInstanceRunning(false));
                 Assert.False(control.GetOnlyOneInstanceRunning());
                 Assert.True(Rig.WaitFor(() => gen2.OpenHandles == 0));
-                control.ShutdownOCTControl();
             }
         }
 

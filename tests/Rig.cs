@@ -61,3 +61,27 @@ namespace ValvoVanTests
         }
     }
 }
+
+namespace ValvoVanTests
+{
+    /// <summary>A USB bus on the device stand-in with one engine plugged in, and a control that found it.</summary>
+    public sealed class UsbRig : System.IDisposable
+    {
+        public readonly OctDeviceStandIn.StandIn Device;
+        public readonly OctDeviceStandIn.UsbDeviceStandIn Engine;
+        public readonly ValvoVan.ValvoVan Control;
+
+        public UsbRig(OctDeviceStandIn.UsbKind kind)
+        {
+            Device = UsbTests.StartUsbBus();
+            Engine = Device.AttachUsb(kind);
+            Control = Rig.NewControl();
+        }
+
+        public void Dispose()
+        {
+            Control.ShutdownOCTControl();
+            Device.Dispose();
+        }
+    }
+}
