@@ -68,5 +68,30 @@ namespace ValvoVanTests
                 control.ShutdownOCTControl();
             }
         }
-    }
+    
+        [Fact]
+        public void BusyCommandMutexSkipsHeartbeatsWithoutDroppingTheLink()
+        {
+            using (var rig = new NetworkRig())
+            {
+                int disconnects = 0, heartbeats = 0;
+                rig.Control.DAQEvent += (s, e) => { if (e.EventType == 10 && e.EventCode == 21) disconnects++; };
+                rig.Control.DAQHeartbeatEvent += (s, e) => heartbeats++;
+                var holder = new System.Threading.Thread(() =>
+                {
+                    rig.Control.WaitForCommandMutex();
+                    System.Threading.Thread.Sleep(2600);
+                    rig.Control.ReleaseCommandMutex();
+                });
+                holder.Start();
+                System.Threading.Thread.Sleep(300);
+                int before = heartbeats;
+                holder.Join();
+                Assert.Equal(before, heartbeats);
+                Assert.True(Rig.WaitFor(() => heartbeats > before + 2));
+                Assert.Equal(0, disconnects);
+                Assert.True(rig.Control.CheckIfDAQPresent());
+            }
+        }
+}
 }

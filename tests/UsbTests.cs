@@ -70,11 +70,12 @@ namespace ValvoVanTests
                     Assert.True(Rig.WaitFor(() => disconnects == 1));
                     Assert.Equal(-1, IndexOf(control, CONNECTION_TYPE.USB));
                     Assert.Equal(1, control.GetNumberOfOCTDevicesPresent());
-                    Assert.True(changes >= 1);
+                    Assert.Equal(1, changes);
                     device.Attach(gen1);
                     Assert.True(Rig.WaitFor(() => connects == 1 && IndexOf(control, CONNECTION_TYPE.USB) >= 0));
                     Assert.Equal(2, control.GetNumberOfOCTDevicesPresent());
-                    Assert.Equal(0, disconnects - 1);
+                    // An arrival changes the list twice: its USB entries are dropped when it starts, then rebuilt.
+                    Assert.Equal((1, 3), (disconnects, changes));
                     control.ManualScanForUSBDevices();
                     Assert.Equal(2, control.GetNumberOfOCTDevicesPresent());
                 }
