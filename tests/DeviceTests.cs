@@ -397,5 +397,38 @@ namespace ValvoVanTests
                 Assert.NotNull(c.GetLastDebugString());
             }
         }
-    }
+    
+        [Fact]
+        public void RefusedChunksAreResentAndZeroPacketsRetried()
+        {
+            using (var rig = new NetworkRig())
+            {
+                var c = rig.Control;
+                int sent = 0, packets = 0, retried = 0, timeouts = 0, checksums = 0, time = 0, dataBytes = 0;
+                string serial = "";
+                rig.Board.RejectChunks = 3;
+                Assert.Equal(0u, c.SetSerialNum("RETRIED-1"));
+                c.GetLastCommandInfo(ref sent, ref packets, ref retried, ref timeouts, ref checksums, ref time, ref dataBytes);
+                Assert.Equal((4, 3, 3), (packets, retried, checksums));
+                Assert.Equal("RETRIED-1", rig.Board.SerialNumber);
+
+                rig.Board.RejectChunks = 11;
+                Assert.Equal(1004u, c.SetSerialNum("NEVER"));
+                Assert.Equal("RETRIED-1", rig.Board.SerialNumber);
+                rig.Board.RejectChunks = 0;
+
+                var before = new ValvoVan.ValvoVan.ZeroPacketErrorDataClass();
+                c.GetZeroPacketErrors(ref before);
+                rig.Board.ZeroPacketSyncs = 2;
+                Assert.Equal(0u, c.SetSerialNum("AFTER-ZERO"));
+                Assert.Equal(0u, c.GetSerialNum(ref serial));
+                Assert.Equal("AFTER-ZERO", serial);
+                var after = new ValvoVan.ValvoVan.ZeroPacketErrorDataClass();
+                c.GetZeroPacketErrors(ref after);
+                Assert.Equal(2u, after.ZeroPacketError1Count - before.ZeroPacketError1Count);
+                rig.Board.ZeroPacketSyncs = 5;
+                Assert.Equal(1130u, c.SetSerialNum("GIVES-UP"));
+            }
+        }
+}
 }

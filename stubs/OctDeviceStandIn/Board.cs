@@ -29,6 +29,8 @@ namespace OctDeviceStandIn
         public string SerialNumber = "SN-0001";
         /// <summary>FPGA, FPGA board, engine, handpiece, in hundredths of a degree.</summary>
         public uint[] Temperatures = { 4125, 3650, 2980, 3310 };
+        /// <summary>Faults to play: data chunks to refuse (ack 1, resend) and commands to end with a zero-packet sync.</summary>
+        public int RejectChunks, ZeroPacketSyncs;
         /// <summary>Every command this board answered, in order.</summary>
         public readonly List<uint> CommandsSeen = new List<uint>();
 

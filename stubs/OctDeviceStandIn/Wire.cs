@@ -97,22 +97,37 @@ namespace OctDeviceStandIn
             if (h == null) return false;
             uint dataSize = Wire.U32(h, 4), command = Wire.U32(h, 8), destination = Wire.U32(h, 12);
             uint[] d = Wire.HeaderData(h, 24);
+            Board board = boardFor(destination);
             byte[] data = new byte[dataSize + (dataSize & 1)];
-            for (uint off = 0; off < data.Length;)
+            for (uint off = 0, refused = 0; off < data.Length;)
             {
+                if (board.ZeroPacketSyncs > 0)
+                {
+                    // A zero-packet sync ends this command; the host sends it again from the header.
+                    board.ZeroPacketSyncs--;
+                    link.WriteUnit(Wire.Words(0, 0, 0, 0x99999999));
+                    return true;
+                }
                 link.WriteUnit(new byte[16]);
                 byte[] ph = link.ReadExact(12);
                 if (ph == null) return false;
-                link.WriteUnit(new byte[16]);
+                bool reject = board.RejectChunks > 0 && board.RejectChunks-- > 0;
+                link.WriteUnit(Wire.Words(0, 0, 0, reject ? 1u : 0));
                 uint bytes = Wire.U32(ph, 0), start = Wire.U32(ph, 4);
                 byte[] chunk = link.ReadExact((int)bytes);
                 if (chunk == null) return false;
+                if (reject)
+                {
+                    // The host gives up on a chunk after its eleventh failure; so does the device.
+                    if (++refused > 10) return true;
+                    continue;
+                }
+                refused = 0;
                 Array.Copy(chunk, 0, data, start, Math.Min(bytes, data.Length - start));
                 off = start + bytes;
             }
             if (command == 122) return true;
 
-            Board board = boardFor(destination);
             Reply r = board.Handle(command, d, data, (int)dataSize);
             byte[] reply = r.Data ?? new byte[0];
             link.WriteUnit(Wire.Header((uint)reply.Length, command, destination, 10, r.Error, r.D));
