@@ -61,8 +61,10 @@ namespace ValvoVanTests
                     Assert.Contains("Downloading 100 %", messages);
                     Assert.Contains("Firmware update complete", messages);
                 }
-                Assert.True(Rig.WaitFor(() => c.ConnectedDevices.Exists(d => d.ConnectionType == CONNECTION_TYPE.USB_GEN_2)));
-                Assert.False(c.CheckForGen2USBDFU());
+                Assert.True(Rig.WaitFor(() => !c.CheckForGen2USBDFU() && rig.Device.UsbDevices.SingleOrDefault() is Gen2UsbDevice));
+                string firmware = "";
+                Assert.True(Rig.WaitFor(() => c.ConnectToOCTDevice(c.ConnectedDevices.FindIndex(d => d.ConnectionType == CONNECTION_TYPE.USB_GEN_2))
+                    && c.GetFirmwareVersion(ref firmware) == 0));
                 File.Delete(hex);
             }
         }
@@ -78,11 +80,13 @@ namespace ValvoVanTests
                 Assert.Equal(0u, c.EnterDFU());
                 Assert.True(Rig.WaitFor(() => c.CheckForGen2USBDFU()));
                 Assert.IsType<DfuUsbDevice>(device.UsbDevices.Single());
+                int arrivals = 0;
+                c.OCTDeviceConnectEvent += () => arrivals++;
                 Assert.Equal(0u, c.LeaveDFU());
                 Assert.True(Rig.WaitFor(() => device.UsbDevices.SingleOrDefault() is Gen2UsbDevice && !c.CheckForGen2USBDFU()));
                 Assert.Equal(1u, new FirmwareUpdate().LeaveDFU());
 
-                Assert.True(Rig.WaitFor(() => c.ConnectedDevices.Exists(d => d.ConnectionType == CONNECTION_TYPE.USB_GEN_2)));
+                Assert.True(Rig.WaitFor(() => arrivals == 1));
                 c.ConnectToOCTDevice(c.ConnectedDevices.FindIndex(d => d.ConnectionType == CONNECTION_TYPE.USB_GEN_2));
                 Assert.Equal(0u, c.RebootGen2());
                 Assert.True(Rig.WaitFor(() => device.UsbDevices.SingleOrDefault() is Gen2UsbDevice));
