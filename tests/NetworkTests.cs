@@ -77,17 +77,19 @@ namespace ValvoVanTests
                 int disconnects = 0, heartbeats = 0;
                 rig.Control.DAQEvent += (s, e) => { if (e.EventType == 10 && e.EventCode == 21) disconnects++; };
                 rig.Control.DAQHeartbeatEvent += (s, e) => heartbeats++;
+                int before = -1, during = -1;
                 var holder = new System.Threading.Thread(() =>
                 {
                     rig.Control.WaitForCommandMutex();
-                    System.Threading.Thread.Sleep(2600);
+                    System.Threading.Thread.Sleep(300);
+                    before = heartbeats;
+                    System.Threading.Thread.Sleep(2300);
+                    during = heartbeats;
                     rig.Control.ReleaseCommandMutex();
                 });
                 holder.Start();
-                System.Threading.Thread.Sleep(300);
-                int before = heartbeats;
                 holder.Join();
-                Assert.Equal(before, heartbeats);
+                Assert.Equal(before, during);
                 Assert.True(Rig.WaitFor(() => heartbeats > before + 2));
                 Assert.Equal(0, disconnects);
                 Assert.True(rig.Control.CheckIfDAQPresent());
