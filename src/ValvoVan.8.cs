@@ -822,9 +822,8 @@ namespace ValvoVan
             Device.ConnectionType = CONNECTION_TYPE.NETWORK;
             ConnectedDevices.Add(Device);
 
-            // The index is set to 0 before the DAQ is queried, so these commands go to the first
-            // entry in the list, not to the newly added network device.
-            ConnectedDeviceIndex = 0;
+            // The DAQ is queried through the entry just added.
+            ConnectedDeviceIndex = ConnectedDevices.Count - 1;
             FillInDAQDeviceInfo(ref Device);
             // The DAQ's ID is its position in ConnectedDevices, so removing any earlier entry
             // would make this ID stale.

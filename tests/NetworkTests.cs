@@ -68,7 +68,26 @@ namespace ValvoVanTests
                 control.ShutdownOCTControl();
             }
         }
-    
+
+        [Fact]
+        public void NetworkEntryIsFilledInFromTheDAQWhenAnotherDeviceIsListedFirst()
+        {
+            using (var rig = new NetworkRig(d =>
+            {
+                UsbTests.StartUsbBus(d).AttachUsb(UsbKind.Gen2);
+                d.Network.FirmwareVersion = "1.13.4";
+                d.Network.PassthroughBoard1 = d.Network.PassthroughBoard2 = 1;
+            }))
+            {
+                var devices = rig.Control.ConnectedDevices;
+                Assert.Equal(CONNECTION_TYPE.USB_GEN_2, devices[0].ConnectionType);
+                OCTDevice entry = devices.Find(d => d.ConnectionType == CONNECTION_TYPE.NETWORK);
+                Assert.Equal(42u, entry.DeviceType);
+                Assert.StartsWith("1.13.4", entry.DeviceFirmwareVersion);
+                Assert.Equal(new uint[] { 1, 2 }, devices.FindAll(d => d.ConnectionType == CONNECTION_TYPE.RS232_PASSTHROUGH).ConvertAll(d => d.Destination));
+            }
+        }
+
         [Fact]
         public void BusyCommandMutexSkipsHeartbeatsWithoutDroppingTheLink()
         {

@@ -8,9 +8,9 @@ namespace ValvoVanTests
     /// <summary>Job 1 and the Gen 1 / Gen 2 command path over the LibUsbDotNet stand-in.</summary>
     public class UsbTests
     {
-        public static StandIn StartUsbBus()
+        public static StandIn StartUsbBus(StandIn device = null)
         {
-            var device = new StandIn().StartUsb(0);
+            device = (device ?? new StandIn()).StartUsb(0);
             Environment.SetEnvironmentVariable("OCT_USB_ADDRESS", "127.0.0.1:" + device.UsbPort);
             return device;
         }
