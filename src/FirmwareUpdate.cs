@@ -273,18 +273,10 @@ namespace ValvoVan
             try
             {
                 MakeIdle(Device);
-                if (DoMassErase)
+                foreach (HEX2DFUClass.ImageElement Element in Elements)
                 {
-                    Progress(0, "Erasing flash", false);
-                    Download(Device, 0, new byte[] { 0x41 });
-                }
-                else
-                {
-                    foreach (HEX2DFUClass.ImageElement Element in Elements)
-                    {
-                        for (uint Page = Element.Address - Element.Address % PageSize; Page < Element.Address + Element.Data.Count; Page += PageSize)
-                            Download(Device, 0, Command(0x41, Page));
-                    }
+                    for (uint Page = Element.Address - Element.Address % PageSize; Page < Element.Address + Element.Data.Count; Page += PageSize)
+                        Download(Device, 0, Command(0x41, Page));
                 }
                 int Total = 0, Done = 0;
                 Elements.ForEach(e => Total += e.Data.Count);

@@ -233,14 +233,15 @@ namespace ValvoVan
             }
         }
         /// <summary>
-        /// Raised after a plugged-in USB device has been processed; the list change itself is
-        /// reported once, by the connect-or-disconnect event. The same holds for disconnect.
+        /// The combined connect-or-disconnect event is raised only when someone subscribes to the
+        /// connect event. The same holds for disconnect.
         /// </summary>
         internal virtual void OnOCTDeviceConnect()
         {
             if (OCTDeviceConnectEvent != null)
             {
                 OCTDeviceConnectEvent();
+                OnOCTDeviceConnectOrDisconnect();
             }
         }
         internal virtual void OnOCTDeviceDisconnect()
@@ -248,6 +249,7 @@ namespace ValvoVan
             if (OCTDeviceDisconnectEvent != null)
             {
                 OCTDeviceDisconnectEvent();
+                OnOCTDeviceConnectOrDisconnect();
             }
         }
         internal virtual void OnOCTDeviceConnectOrDisconnect()

@@ -53,7 +53,9 @@ namespace ValvoVanTests
                 var messages = new List<string>();
                 c.FirmwareDownloadMessageEvent += (s, e) => { lock (messages) messages.Add(e.Message); };
                 gen2.Board.Flash[0x08001000] = 0x55;
+                gen2.Board.Flash[0x08000100] = 0x66;
                 Assert.Equal(0u, c.LoadGen2FirmwareFromFile(hex));
+                expected[0x08001000] = 0x55;
                 Assert.Equal(expected.OrderBy(x => x.Key), gen2.Board.Flash);
                 lock (messages)
                 {

@@ -66,16 +66,17 @@ namespace ValvoVanTests
                     control.OCTDeviceConnectEvent += () => connects++;
                     control.OCTDeviceDisconnectEvent += () => disconnects++;
                     control.OCTDeviceConnectOrDisconnectEvent += () => changes++;
+                    // The list change and the disconnect event each raise the combined event.
                     device.RemoveUsb(gen1);
-                    Assert.True(Rig.WaitFor(() => disconnects == 1));
+                    Assert.True(Rig.WaitFor(() => disconnects == 1 && changes == 2));
                     Assert.Equal(-1, IndexOf(control, CONNECTION_TYPE.USB));
                     Assert.Equal(1, control.GetNumberOfOCTDevicesPresent());
-                    Assert.Equal(1, changes);
+                    // An arrival changes the list twice (its USB entries are dropped when it starts, then
+                    // rebuilt), and the connect event raises the combined event once more.
                     device.Attach(gen1);
-                    Assert.True(Rig.WaitFor(() => connects == 1 && IndexOf(control, CONNECTION_TYPE.USB) >= 0));
+                    Assert.True(Rig.WaitFor(() => connects == 1 && changes == 5 && IndexOf(control, CONNECTION_TYPE.USB) >= 0));
                     Assert.Equal(2, control.GetNumberOfOCTDevicesPresent());
-                    // An arrival changes the list twice: its USB entries are dropped when it starts, then rebuilt.
-                    Assert.Equal((1, 3), (disconnects, changes));
+                    Assert.Equal((1, 5), (disconnects, changes));
                     control.ManualScanForUSBDevices();
                     Assert.Equal(2, control.GetNumberOfOCTDevicesPresent());
                 }

@@ -1,6 +1,6 @@
 // Stand-in for the OCT device: the in-memory model of one board, shared by every link that
-// reaches it (network, passthrough, RS232, USB Gen 1 and Gen 2). It answers the commands of
-// PROTOCOL.md section 5 from its own state.
+// reaches it (network, passthrough, RS232, USB Gen 1 and Gen 2). It answers the library's
+// commands, by command number, from its own state.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,6 +1,6 @@
 // Stand-in for the OCT device: the board's answers to the identity, control, status, register,
-// motion, named data and debug commands (PROTOCOL.md section 5). Sets store what was sent; gets
-// and status reads come from that state.
+// motion, named data and debug commands. Sets store what was sent; gets and status reads come
+// from that state.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,5 +1,5 @@
-// Stand-in for the OCT device: the Gen 2 engine's FPGA slots and DAC table sectors (PROTOCOL.md
-// section 5, commands 401-406, 454 and 442-444).
+// Stand-in for the OCT device: the Gen 2 engine's FPGA slots and DAC table sectors (commands
+// 401-406, 454 and 442-444).
 using System;
 using System.Collections.Generic;
 using System.Linq;

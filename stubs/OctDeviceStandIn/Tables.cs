@@ -1,5 +1,5 @@
-// Stand-in for the OCT device: the board's settings sets, tables and images (PROTOCOL.md
-// section 5). What a set or load command sends is stored; the matching read returns it.
+// Stand-in for the OCT device: the board's settings sets, tables and images. What a set or load
+// command sends is stored; the matching read returns it.
 using System;
 using System.Collections.Generic;
 using System.Linq;

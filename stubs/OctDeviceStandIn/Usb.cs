@@ -109,7 +109,7 @@ namespace OctDeviceStandIn
         public override void Serve(UsbSession session) => new Exchange(session, d => Board).Run();
     }
 
-    /// <summary>Gen 2 engine: endpoints 0x01 / 0x81, 136-byte packets (PROTOCOL.md section 3).</summary>
+    /// <summary>Gen 2 engine: endpoints 0x01 / 0x81, 136-byte packets that carry 96 data bytes each.</summary>
     public class Gen2UsbDevice : UsbDeviceStandIn
     {
         /// <summary>Raised after the reply to EnterDFU (400).</summary>

@@ -1,4 +1,5 @@
-// Stand-in for the OCT device: the byte layouts both sides share (see ../../../shared/PROTOCOL.md).
+// Stand-in for the OCT device: the byte layouts both sides share: the 48-byte
+// command header with its checksum, the packet headers and the sync units of the data exchange.
 using System;
 using System.IO;
 
@@ -73,7 +74,7 @@ namespace OctDeviceStandIn
         public static float BitsFloat(uint u) => BitConverter.ToSingle(BitConverter.GetBytes(u), 0);
     }
 
-    /// <summary>The device side of the generic exchange (PROTOCOL.md section 2), for network, RS232 and USB Gen 1.</summary>
+    /// <summary>The device side of the generic exchange (header, synced data chunks, reply), for network, RS232 and USB Gen 1.</summary>
     public class Exchange
     {
         private readonly IUnitLink link;
