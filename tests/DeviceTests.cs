@@ -66,8 +66,8 @@ namespace ValvoVanTests
                 Assert.Equal(0u, c.SetTimerEnable(true));
                 Assert.Equal(0u, c.BypassInterlock(true));
                 Assert.Equal((1u, 1u), (rig.Board.TimerEnable, rig.Board.InterlockBypass));
-                Assert.Equal(0u, c.ParkFilterAndLaser(100, 200));
-                Assert.Equal(0u, c.ParkFilterAndLaser2Channels(1, 2, 3, 4));
+                Assert.Equal(new uint[] { 100, 200, 0, 0, 0, 0 }, rig.Sent(119, () => c.ParkFilterAndLaser(100, 200)));
+                Assert.Equal(new uint[] { 1, 2, 3, 4, 0, 0 }, rig.Sent(119, () => c.ParkFilterAndLaser2Channels(1, 2, 3, 4)));
             }
         }
 
@@ -186,9 +186,9 @@ namespace ValvoVanTests
                 Assert.Equal("Device error 42", rig.Control.GetErrorString(42));
                 rig.Control.GetCErrorString(7, ref text);
                 Assert.Equal("Device error 7", text);
-                int asked = rig.Board.CommandsSeen.FindAll(x => x == 109).Count;
+                int asked = rig.Board.CommandsSeen.FindAll(x => x.Command == 109).Count;
                 Assert.Equal("OCT Control: Checksum Error", rig.Control.GetErrorString(1003));
-                Assert.Equal(asked, rig.Board.CommandsSeen.FindAll(x => x == 109).Count);
+                Assert.Equal(asked, rig.Board.CommandsSeen.FindAll(x => x.Command == 109).Count);
             }
         }
 
@@ -208,9 +208,8 @@ namespace ValvoVanTests
                 Assert.Equal((2u, 3u), (times[1], states[1]));
                 Assert.Equal(0u, rig.Control.GetTEC2Status(ref state, ref inRange, ref warming, ref outOfRange, ref tecError, ref temp, ref points, ref temps, ref times, ref states));
                 Assert.Equal(2600, temp);
-                Assert.Equal(0u, rig.Control.ResetTEC());
-                Assert.Equal(0u, rig.Control.ResetTEC2());
-                Assert.Equal(new uint[] { 116, 116 }, rig.Board.CommandsSeen.FindAll(x => x == 116).ToArray());
+                Assert.Equal(new uint[] { 0, 0, 0, 0, 0, 0 }, rig.Sent(116, rig.Control.ResetTEC));
+                Assert.Equal(new uint[] { 1, 0, 0, 0, 0, 0 }, rig.Sent(116, rig.Control.ResetTEC2));
             }
         }
 
@@ -271,7 +270,7 @@ namespace ValvoVanTests
                 Assert.Equal(new uint[] { 0, 0xBEEF, 0x1234 }, new[] { range[0], range[1], range[2] });
                 Assert.Equal(0u, c.FPGAADCEnable(true));
                 Assert.Equal(1u, rig.Board.ADCEnable);
-                Assert.Equal(0u, c.ResetPHY());
+                Assert.Equal(new uint[6], rig.Sent(145, c.ResetPHY));
             }
         }
 
@@ -284,7 +283,7 @@ namespace ValvoVanTests
                 Assert.Equal(0u, c.MoveAbsVDL(12.5f, 1));
                 Assert.Equal(0u, c.MoveRelVDL(2.5f, 1));
                 Assert.Equal(15f, rig.Board.VDLPosition);
-                Assert.Equal(0u, c.StopVDL());
+                Assert.Equal(new uint[6], rig.Sent(376, c.StopVDL));
                 DAQStateClass state = null;
                 c.DAQHeartbeatEvent += (s, e) => state = e.DAQState;
                 Assert.True(Rig.WaitFor(() => state != null && state.VDLPosition == 15f));

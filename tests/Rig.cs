@@ -53,6 +53,21 @@ namespace ValvoVanTests
 
         public OctDeviceStandIn.Board Board => Device.Network;
 
+        /// <summary>Runs the call, which must succeed, and gives Data1..6 of the first command other than a
+        /// heartbeat that the board received then; that command must be the given one.</summary>
+        public uint[] Sent(uint command, System.Func<uint> call)
+        {
+            int from;
+            lock (Board) from = Board.CommandsSeen.Count;
+            Xunit.Assert.Equal(0u, call());
+            lock (Board)
+            {
+                var next = System.Linq.Enumerable.First(System.Linq.Enumerable.Skip(Board.CommandsSeen, from), x => x.Command != 300);
+                Xunit.Assert.Equal(command, next.Command);
+                return next.Data;
+            }
+        }
+
         public void Dispose()
         {
             Control.StopNetworkControlInterface();

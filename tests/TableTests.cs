@@ -281,13 +281,11 @@ namespace ValvoVanTests
                 Assert.Equal(small, rig.Board.FPGAImage);
                 Assert.Equal(0u, c.LoadFPGA(ref loaded, false));
                 Assert.Equal(small, rig.Board.FPGAImage);
-                Assert.Equal(0u, c.ResetFPGA());
-                Assert.Equal(0u, c.JustProgramFPGA());
-                Assert.Equal(0u, c.EraseFlash());
-                Assert.Equal(0u, c.EraseNVRAM());
-                int seen = rig.Board.CommandsSeen.Count;
-                Assert.Equal(0u, c.RebootSystem());
-                Assert.True(Rig.WaitFor(() => rig.Board.CommandsSeen.Count > seen + 1));
+                Assert.Equal(new uint[6], rig.Sent(202, c.ResetFPGA));
+                Assert.Equal(new uint[6], rig.Sent(206, c.JustProgramFPGA));
+                Assert.Equal(new uint[6], rig.Sent(156, c.EraseFlash));
+                Assert.Equal(new uint[6], rig.Sent(153, c.EraseNVRAM));
+                Assert.Equal(new uint[6], rig.Sent(122, c.RebootSystem));
                 File.Delete(file);
             }
         }

@@ -31,8 +31,11 @@ namespace OctDeviceStandIn
         public uint[] Temperatures = { 4125, 3650, 2980, 3310 };
         /// <summary>Faults to play: data chunks to refuse (ack 1, resend) and commands to end with a zero-packet sync.</summary>
         public int RejectChunks, ZeroPacketSyncs;
-        /// <summary>Every command this board answered, in order.</summary>
-        public readonly List<uint> CommandsSeen = new List<uint>();
+        /// <summary>Commands the board only acknowledges; it refuses any other command that it does not model.</summary>
+        public static readonly HashSet<uint> Acknowledged = new HashSet<uint> { 116, 119, 122, 145, 153, 156, 202, 206, 376, 400 };
+        private const uint UnknownCommand = 0x46;
+        /// <summary>Every command this board received, in order, with its Data1..6.</summary>
+        public readonly List<(uint Command, uint[] Data)> CommandsSeen = new List<(uint, uint[])>();
 
         public Board(uint systemType, uint boardVersion)
         {
@@ -45,7 +48,7 @@ namespace OctDeviceStandIn
             var r = new Reply { D = (uint[])d.Clone() };
             lock (this)
             {
-                CommandsSeen.Add(command);
+                CommandsSeen.Add((command, (uint[])d.Clone()));
                 Answer(command, r, d, data, dataSize);
             }
             return r;

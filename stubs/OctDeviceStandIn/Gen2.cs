@@ -72,6 +72,9 @@ namespace OctDeviceStandIn
                 case 444:
                     r.Data = Wire.Words(0xDAC, (uint)DACSectors.Values.Sum(s => s.Length), (uint)DACSectors.Count, DACTotalPoints, DACSpeed, DACFastOrSlow);
                     break;
+                default:
+                    if (!Acknowledged.Contains(command)) r.Error = UnknownCommand;
+                    break;
             }
         }
     }

@@ -127,9 +127,9 @@ namespace OctDeviceStandIn
                 Array.Copy(chunk, 0, data, start, Math.Min(bytes, data.Length - start));
                 off = start + bytes;
             }
-            if (command == 122) return true;
-
             Reply r = board.Handle(command, d, data, (int)dataSize);
+            // RebootSystem (122) gets no reply: the board restarts.
+            if (command == 122) return true;
             byte[] reply = r.Data ?? new byte[0];
             link.WriteUnit(Wire.Header((uint)reply.Length, command, destination, 10, r.Error, r.D));
             for (int off = 0; off < reply.Length;)
