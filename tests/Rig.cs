@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading;
 using Xunit;
 
@@ -62,7 +63,7 @@ namespace ValvoVanTests
             Xunit.Assert.Equal(0u, call());
             lock (Board)
             {
-                var next = System.Linq.Enumerable.First(System.Linq.Enumerable.Skip(Board.CommandsSeen, from), x => x.Command != 300);
+                var next = Board.CommandsSeen.Skip(from).First(x => x.Command != 300);
                 Xunit.Assert.Equal(command, next.Command);
                 return next.Data;
             }
