@@ -57,8 +57,8 @@ namespace ValvoVan
 
         /// <summary>
         /// Returns at once if the event client is already connected. DAQ_TCP_Event_Client is
-        /// assigned later, in OnEventConnect, so it may still be the old client or null when this
-        /// returns.
+        /// assigned later, in OnEventConnect, so it may still be the old, now closed, client or null
+        /// when this returns.
         /// </summary>
         public uint OpenTCPEventConnectionWithDAQ()
         {
@@ -76,6 +76,10 @@ namespace ValvoVan
 
             try
             {
+                // The old client and socket are closed first, as for the command socket.
+                if (DAQ_TCP_Event_Client != null) { DAQ_TCP_Event_Client.Close(); }
+                if (DAQ_Event_Socket != null) { DAQ_Event_Socket.Close(); }
+
                 IPAddress TempIP = IPAddress.Parse(OCTDAQConstants.OCT_DAQ_ADDRESS);
                 DAQEventEndPoint = new IPEndPoint(TempIP, OCTDAQConstants.OCT_DAQ_CLIENT_PORT);
                 DAQ_Event_Socket = new Socket(DAQEventEndPoint.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
@@ -85,8 +89,9 @@ namespace ValvoVan
                 async_E.UserToken = DAQ_Event_Socket;
                 async_E.RemoteEndPoint = DAQEventEndPoint;
                 async_E.Completed += new EventHandler<SocketAsyncEventArgs>(OnEventConnect);
-                // Start asynchronous socket connect
-                DAQ_Event_Socket.ConnectAsync(async_E);
+                // Start asynchronous socket connect; one that completes at once raises no Completed
+                // event, so its callback is run here.
+                if (!DAQ_Event_Socket.ConnectAsync(async_E)) { OnEventConnect(DAQ_Event_Socket, async_E); }
 
                 // Errors from a connect that is still pending show up only in OnEventConnect, not
                 // here.
@@ -115,7 +120,8 @@ namespace ValvoVan
 
         /// <summary>
         /// Returns at once when already connected. Otherwise it closes the old command socket,
-        /// connects anew and waits up to 1000 ms for OnConnect before checking async_E.SocketError.
+        /// connects anew and waits up to 1000 ms for OnConnect before checking async_E.SocketError;
+        /// a connect still pending then is closed and reported as a failure.
         /// </summary>
         public uint OpenTCPConnectionWithDAQ()
         {
@@ -149,9 +155,18 @@ namespace ValvoVan
                 async_E.RemoteEndPoint = DAQCommandEndPoint;
                 async_E.Completed += new EventHandler<SocketAsyncEventArgs>(OnConnect);
 
-                // Start asynchronous socket connect
-                DAQ_Command_Socket.ConnectAsync(async_E);
+                // Start asynchronous socket connect; one that completes at once raises no Completed
+                // event, so its callback is run here.
+                if (!DAQ_Command_Socket.ConnectAsync(async_E)) { OnConnect(DAQ_Command_Socket, async_E); }
                 bool success = CommandSocketConnectedSemaphore.WaitOne(1000);
+                if (!success)
+                {
+                    // Closing the socket ends the pending connect; the release its callback then
+                    // makes is taken here, so the next attempt does not find it.
+                    DAQ_Command_Socket.Close();
+                    CommandSocketConnectedSemaphore.WaitOne(1000);
+                    throw new SocketException((Int32)SocketError.TimedOut);
+                }
 
                 SocketError ConnectSocketError = async_E.SocketError;
                 if (ConnectSocketError != SocketError.Success)
@@ -459,6 +474,7 @@ namespace ValvoVan
             int retlength = 0;
 			try
 			{
+				if (DAQ_TCP_Client == null || DAQ_TCP_Client.Client == null) { return ((uint)OCT_ERROR_CODE.ERROR_DEVICE_NOT_CONNECTED); }
 				if (DAQ_TCP_Client.Connected == false) { return ((uint)OCT_ERROR_CODE.ERROR_DEVICE_NOT_CONNECTED); }
 				else
 				{

@@ -161,7 +161,7 @@ namespace ValvoVan
             sb.Append("  D: ");
 
             for (int i = 0; i < GEN2DEFINES.PACKET_DATA_SIZE; i++)
-                sb.Append(Data[i].ToString("x "));
+                sb.Append(Data[i].ToString("x") + " ");
 
             sb.AppendLine("");
             

@@ -88,9 +88,9 @@ namespace ValvoVan
                 }
 
 
-                // Cleared unconditionally after the first switch, so the connecting flag is only
-                // set for the duration of this handler.
-                DeviceIsConnecting = false;
+                // An arrival is over once the start event has run, so the flag is cleared before the
+                // connect event; a removal that has started keeps it set until it completes.
+                if (e.EventType == EventType.DeviceArrival) { DeviceIsConnecting = false; }
                 switch (e.EventType)
                 {
                     case EventType.DeviceArrival: OnUSBDeviceConnect(); break;

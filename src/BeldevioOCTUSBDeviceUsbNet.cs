@@ -140,8 +140,9 @@ namespace ValvoVan
 
 
         /// <summary>
-        /// Opens each matching device, resets its write endpoint and closes it again; returns false
-        /// on the first device whose configuration or reset fails.
+        /// Opens each matching device, resets its write endpoint and closes it again; closes the
+        /// device and returns false on the first one whose configuration or reset fails, or that
+        /// throws.
         /// </summary>
         private bool TestOpenDevices()
         {
@@ -173,6 +174,7 @@ namespace ValvoVan
                                 // Select config #1
                                 if (!wholeUsbDevice.SetConfiguration(1))
                                 {
+                                    closeUSBDevice();
                                     return false;
                                 }
                                 // Claim interface #0.
@@ -184,6 +186,7 @@ namespace ValvoVan
                             //if we have unsent data the send it here.abort and reset the endpoint
                             if (!mEpWriter.Reset())
                             {
+                                closeUSBDevice();
                                 return false;
 
                             }
@@ -197,6 +200,8 @@ namespace ValvoVan
             }
             catch (Exception)
             {
+                closeUSBDevice();
+                return false;
             }
             return true;
         }
@@ -212,8 +217,8 @@ namespace ValvoVan
 
 
         /// <summary>
-        /// Returns true even after a caught exception or when no device opened; callers should
-        /// check IsUSBDeviceOpen for the real state.
+        /// Returns false when the device cannot be opened or set up; a caught exception also
+        /// closes it.
         /// </summary>
         internal bool OpenUSBDevice(int DeviceIndex, bool ResetPipe, ref bool IsGen2)
         {
@@ -240,7 +245,8 @@ namespace ValvoVan
                     {
                         return true;
                     }
-
+                    // Another device is open: it is closed before its handle is replaced.
+                    mUsbDevice.Close();
                 }
                 else
                 {
@@ -251,6 +257,8 @@ namespace ValvoVan
                 }
             }
 
+            // Until this open succeeds, no index takes the already-open shortcut above.
+            LastDeviceOpened = -1;
             DebugLog.WriteToDebugLog("Open Device " + DeviceIndex.ToString());
             DebugLog.WriteToDebugLog("AllLibUsbDevices:  " + UsbDevice.AllLibUsbDevices.Count.ToString());
 
@@ -331,12 +339,12 @@ namespace ValvoVan
 
                     }
 
-                    // Failed flush recovery: reopen list entry 0, drain both pipes with one
+                    // Failed flush recovery: reopen the same list entry, drain both pipes with one
                     // 48-byte write and a read, then reopen again to start from a fresh handle.
                     if (Success == false)
                     {
                         mUsbDevice.Close();
-                        if (!mRegDevices[0].Open(out mUsbDevice))
+                        if (!mRegDevices[DeviceIndex].Open(out mUsbDevice))
                         {
                             return false;
                         }
@@ -368,7 +376,7 @@ namespace ValvoVan
                         mEpWriter.Write(WriteBuffer, 0, 48, 400, out int WriteTransferlength);
 
                         mUsbDevice.Close();
-                        if (!mRegDevices[0].Open(out mUsbDevice))
+                        if (!mRegDevices[DeviceIndex].Open(out mUsbDevice))
                         {
                             return false;
                         }
@@ -418,11 +426,17 @@ namespace ValvoVan
                     mEpReader.DataReceived += mEp_DataReceived;
                     mEpReader.DataReceivedEnabled = true;
                 }
+                else
+                {
+                    return false;
+                }
             }
             catch (Exception E)
             {
                 DebugLog.WriteToDebugLog("OpenUSBDevice " + DeviceIndex.ToString() + "   " + ResetPipe.ToString());
                 DebugLog.WriteToDebugLog(E.Message);
+                closeUSBDevice();
+                return false;
             }
             DebugLog.WriteToDebugLog("Open Device Complete");
             // Records the index actually opened, which may be one past the requested index because
@@ -557,9 +571,6 @@ namespace ValvoVan
                         // Dequeue waits up to Timeout; on failure BytesToRead is zeroed and any
                         // bytes already copied are abandoned.
                         Gen2USBReceiveDataObject = (Gen2USBReceiveDataClass)Gen2USBDataInQueue.Dequeue(Timeout);
-                        // Returned to the pool at once, before its contents are copied below;
-                        // mEp_DataReceived can take it again in the meantime.
-                        Gen2USBReceiveDataObjects.Add(Gen2USBReceiveDataObject);
                     }
                     catch (Exception E)
                     {
@@ -570,6 +581,9 @@ namespace ValvoVan
 
                     Array.Copy(Gen2USBReceiveDataObject.ReadBuffer, 0, ByteBuffer, StartIndex + TotalBytesRead, Gen2USBReceiveDataObject.DataCount);
                     TotalBytesRead = TotalBytesRead + Gen2USBReceiveDataObject.DataCount;
+                    // Returned to the pool only once its contents are copied, so mEp_DataReceived
+                    // cannot refill it first.
+                    Gen2USBReceiveDataObjects.Add(Gen2USBReceiveDataObject);
                 }
 
                 if(Test)

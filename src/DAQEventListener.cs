@@ -78,10 +78,14 @@ namespace ValvoVan
                 // the socket closes or an error occurs.
                 NetStream.ReadTimeout = (int)(-1);
 
+                // A record can arrive in pieces, so reading goes on until all 244 bytes are in.
                 // Zero bytes means the peer closed the connection.
-                if (NetStream.Read(TheBytes, 0, 244) == 0)
+                for (int Received = 0, Count; Received < 244; Received += Count)
                 {
-                    return (uint)OCT_ERROR_CODE.ERROR_DAQ_TIMEOUT;
+                    if ((Count = NetStream.Read(TheBytes, Received, 244 - Received)) == 0)
+                    {
+                        return (uint)OCT_ERROR_CODE.ERROR_DAQ_TIMEOUT;
+                    }
                 }
                 MS.Write(TheBytes, 0, 244); 
                 br.BaseStream.Seek(0, SeekOrigin.Begin);

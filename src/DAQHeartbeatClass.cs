@@ -89,11 +89,11 @@ namespace ValvoVan
 							Thread.Sleep(400);
 							DAQDevice.OpenTCPEventConnectionWithDAQ();
 							if (Shutdown) { return; }
-							if (DAQDevice.DAQ_TCP_Client != null)
+							if (DAQDevice.DAQ_TCP_Event_Client != null)
 							{
-								if (DAQDevice.DAQ_TCP_Client.Client != null)
+								if (DAQDevice.DAQ_TCP_Event_Client.Client != null)
 								{
-									if (DAQDevice.DAQ_TCP_Client.Connected)
+									if (DAQDevice.DAQ_TCP_Event_Client.Connected)
 									{
 										Thread.Sleep(200);
 										// The command mutex serialises this heartbeat with other

@@ -52,22 +52,23 @@ namespace ValvoVan
 				Command.Arguments = "-a " + ipAddress;
 				Command.UseShellExecute = false;
 
-				process = Process.Start(Command);
-
-				// Read the output until the "MAC Address" line appears.
-				int index = -1;
-				// ReadLine returns null at end of output. Trim then throws, and the catch below
-				// ends the lookup.
-				while (index <= -1)
+				using (process = Process.Start(Command))
 				{
-					index = results.Trim().ToLower().IndexOf("mac address", 0);
-					if (index > -1)
+					// Read the output until the "MAC Address" line appears.
+					int index = -1;
+					// ReadLine returns null at end of output. Trim then throws, and the catch below
+					// ends the lookup.
+					while (index <= -1)
 					{
-						break;
+						index = results.Trim().ToLower().IndexOf("mac address", 0);
+						if (index > -1)
+						{
+							break;
+						}
+						results = process.StandardOutput.ReadLine();
 					}
-					results = process.StandardOutput.ReadLine();
+					process.WaitForExit();
 				}
-				process.WaitForExit();
 
 				results = results.Trim();
 				// Example: "MAC Address = 00-1A-2B-3C-4D-5E" gives 0x00, 0x1A, 0x2B, 0x3C, 0x4D,
@@ -115,9 +116,11 @@ namespace ValvoVan
         /// </summary>
         private static bool IsHostAccessible(string hostNameOrAddress)
         {
-            Ping ping = new Ping();
-            PingReply reply = ping.Send(hostNameOrAddress, PING_TIMEOUT);
-            return reply.Status == IPStatus.Success;
+            using (Ping ping = new Ping())
+            {
+                PingReply reply = ping.Send(hostNameOrAddress, PING_TIMEOUT);
+                return reply.Status == IPStatus.Success;
+            }
         }
     }
 }

@@ -116,10 +116,19 @@ namespace ValvoVanTests
                 Assert.Equal(0u, control.GetFirmwareVersion(ref firmware));
                 Thread.Sleep(300);
                 Assert.Equal(1, gen2.OpenHandles);
+                // Another engine's command closes the one open before.
+                UsbDeviceStandIn gen1 = rig.Device.AttachUsb(UsbKind.Gen1);
+                control.ManualScanForUSBDevices();
+                control.ConnectToOCTDevice(control.ConnectedDevices.FindIndex(d => d.ConnectionType == CONNECTION_TYPE.USB_GEN_2));
+                Assert.Equal(0u, control.GetFirmwareVersion(ref firmware));
+                control.ConnectToOCTDevice(control.ConnectedDevices.FindIndex(d => d.ConnectionType == CONNECTION_TYPE.USB));
+                Assert.Equal(0u, control.GetFirmwareVersion(ref firmware));
+                Assert.True(Rig.WaitFor(() => gen2.OpenHandles == 0));
+                Assert.Equal(1, gen1.OpenHandles);
 
                 Assert.True(control.SetAsOnlyOneInstanceRunning(false));
                 Assert.False(control.GetOnlyOneInstanceRunning());
-                Assert.True(Rig.WaitFor(() => gen2.OpenHandles == 0));
+                Assert.True(Rig.WaitFor(() => gen1.OpenHandles == 0));
             }
         }
 

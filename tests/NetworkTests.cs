@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
 using OctDeviceStandIn;
 using ValvoVan;
 using Xunit;
@@ -36,6 +38,16 @@ namespace ValvoVanTests
                 Assert.True(device.PushEvent(13, 7, 0, new uint[] { 1, 2, 3, 4, 5, 6 }, "board says hello"));
                 Assert.True(Rig.WaitFor(() => Has(13, 7)));
                 lock (events) Assert.Equal("board says hello", events.Find(e => e.EventType == 13).MessageString);
+                // A record that arrives in two pieces is still one event, and the next one follows it.
+                Assert.True(device.PushEvent(14, 8, 0, new uint[] { 7, 8, 9, 10, 11, 12 }, "in two pieces", 30));
+                Assert.True(device.PushEvent(15, 9, 0, new uint[6], "whole"));
+                Assert.True(Rig.WaitFor(() => Has(15, 9)));
+                lock (events)
+                {
+                    Assert.Equal(new uint[] { 13, 14, 15 }, events.FindAll(e => e.EventType > 12).ConvertAll(e => e.EventType));
+                    DAQEventArgs split = events.Find(e => e.EventType == 14);
+                    Assert.Equal((8u, 12u, "in two pieces"), (split.EventCode, split.Data6, split.MessageString));
+                }
 
                 Assert.True(sockets.CommandSocketConnected && sockets.EventSocketConnected);
                 Assert.Equal(0u, control.StopNetworkControlInterface());
@@ -66,6 +78,51 @@ namespace ValvoVanTests
                 Assert.True(Rig.WaitFor(() => connects == 3));
                 control.StopNetworkControlInterface();
                 control.ShutdownOCTControl();
+            }
+        }
+
+        [Fact]
+        public void ConnectsThatDoNotCompleteAreFailuresAndTheEventSocketMustConnectToo()
+        {
+            // A listener whose queue is full never completes a connect: the attempt is reported after
+            // its second, and again on each retry.
+            var jammed = new TcpListener(IPAddress.Loopback, 2376);
+            jammed.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+            jammed.Start(0);
+            var queued = new List<TcpClient>();
+            for (int i = 0; i < 4; i++) { queued.Add(new TcpClient()); queued[i].ConnectAsync(IPAddress.Loopback, 2376); }
+            System.Threading.Thread.Sleep(300);
+            var control = Rig.NewControl();
+            try
+            {
+                int failures = 0;
+                control.DAQEvent += (s, e) => { if (e.EventType == 12 && e.EventCode == 0) failures++; };
+                control.StartNetworkControlInterface();
+                Assert.True(Rig.WaitFor(() => failures >= 2, 8000));
+                control.StopNetworkControlInterface();
+                queued.ForEach(c => c.Close());
+                jammed.Stop();
+
+                // The command socket connects but nothing listens for the event socket: the board is
+                // not taken as connected, and no command is sent to it.
+                using (var device = new StandIn().StartNetwork(2376, 0))
+                {
+                    bool connected = false, commandSocket = false;
+                    control.DAQEvent += (s, e) => connected |= e.EventType == 10 && e.EventCode == 20;
+                    control.SocketConnectEvent += (s, e) => commandSocket |= e.CommandSocketConnected;
+                    control.StartNetworkControlInterface();
+                    Assert.True(Rig.WaitFor(() => commandSocket));
+                    Assert.False(Rig.WaitFor(() => connected, 3000));
+                    Assert.False(control.CheckIfDAQPresent());
+                    lock (device.Network) Assert.Empty(device.Network.CommandsSeen);
+                }
+            }
+            finally
+            {
+                control.StopNetworkControlInterface();
+                control.ShutdownOCTControl();
+                queued.ForEach(c => c.Close());
+                jammed.Stop();
             }
         }
 

@@ -75,15 +75,19 @@ namespace OctDeviceStandIn
             return listener;
         }
 
-        /// <summary>Sends one 244-byte event record on the event socket; false when nobody is connected.</summary>
-        public bool PushEvent(uint type, uint code, uint error, uint[] data, string text)
+        /// <summary>Sends one 244-byte event record on the event socket, the first splitAt bytes and then,
+        /// a moment later, the rest; false when nobody is connected.</summary>
+        public bool PushEvent(uint type, uint code, uint error, uint[] data, string text, int splitAt = 244)
         {
             byte[] record = new byte[244];
             Wire.Words(0, type, code, error, data[0], data[1], data[2], data[3], data[4], data[5], (uint)text.Length).CopyTo(record, 0);
             Encoding.ASCII.GetBytes(text).CopyTo(record, 44);
             try
             {
-                eventClient.GetStream().Write(record, 0, record.Length);
+                NetworkStream stream = eventClient.GetStream();
+                stream.Write(record, 0, splitAt);
+                if (splitAt < record.Length) Thread.Sleep(200);
+                stream.Write(record, splitAt, record.Length - splitAt);
                 return true;
             }
             catch (Exception)
