@@ -167,6 +167,14 @@ namespace ValvoVanTests
             Assert.True(Utilities.IsHex("1aF"));
             Assert.False(Utilities.IsHex("xyz"));
             Assert.Equal("abc", Utilities.Truncate("abcdef", 3));
+            int count = 0;
+            Utilities.SetIntFromText(ref count, "1,000");
+            Assert.Equal(1000, count);
+            ushort word = 7;
+            Utilities.SetHexFromText(ref word, "12345");
+            Assert.Equal(7, word);
+            Utilities.SetHexFromText(ref word, "ffff");
+            Assert.Equal(0xFFFF, word);
             Assert.Equal(new byte[] { 1, 0, 0, 0 }, Utilities.ReadFully(new MemoryStream(new byte[] { 1, 0, 0, 0 }), 2));
 
             Utilities.WriteRegistryKeyInt("TestValue", 42);
@@ -183,6 +191,10 @@ namespace ValvoVanTests
             Assert.True(Utilities.ReadObjectFromFile(file, ref read, ref version));
             Assert.Equal((3, 100.0), (version, read.TotalEndRange));
             Assert.False(Utilities.ReadObjectFromFile(file + ".missing", ref read, ref version));
+            string text = "";
+            Assert.True(Utilities.WriteObjectToFile(file, "Grüße, 5 µm", 4));
+            Assert.True(Utilities.ReadObjectFromFile(file, ref text, ref version));
+            Assert.Equal((4, "Grüße, 5 µm"), (version, text));
             File.Delete(file);
 
             var label = new Label();
@@ -211,6 +223,18 @@ namespace ValvoVanTests
             zoom.ZoomXOut();
             zoom.ZoomXOut();
             Assert.Equal((0.0, 100.0), (zoom.XZoom.StartRange, zoom.XZoom.EndRange));
+
+            // Back from the first zoom in is the full view; scrolling stays inside the data.
+            zoom = new Zoom2DControl();
+            zoom.XZoom = new ZoomControl(0, 100, false);
+            zoom.ZoomXIn();
+            zoom.ZoomBack();
+            Assert.True(zoom.AreWeZoomedAllTheWayOut());
+            zoom.ZoomXIn();
+            for (int i = 0; i < 20; i++) zoom.XZoom.ScrollRight();
+            Assert.Equal((50.0, 100.0), (zoom.XZoom.StartRange, zoom.XZoom.EndRange));
+            for (int i = 0; i < 40; i++) zoom.XZoom.ScrollLeft();
+            Assert.Equal((0.0, 50.0), (zoom.XZoom.StartRange, zoom.XZoom.EndRange));
         }
 
         [Fact]

@@ -106,10 +106,12 @@ namespace System
                 // A disabled log has no file name, so this return comes before any attempt to open
                 // a file.
                 if (DebugLogEnable == false) return;
+            // Resume takes the semaphore like any writer, so no line is added or written while the
+            // paused lines go out.
+            ClearToWriteSemaphore.WaitOne();
+            try
             {
                 LogIsPaused = false;
-                // Resume writes out without taking the semaphore, so it does not wait for a writer
-                // that is active at the same moment.
                 StreamWriter file1 = new System.IO.StreamWriter(FileName, true);
                 foreach(string str2 in PausedStrings)
                     {
@@ -118,6 +120,10 @@ namespace System
                     PausedStrings.Clear();
                 file1.Close();
             }
+            catch (Exception)
+            {
+            }
+            ClearToWriteSemaphore.Release();
         }
         public void WriteToDebugLog(string str, int padding)
         {

@@ -33,15 +33,15 @@ namespace System
 
         void PushZoomOntoStack()
         {
-            XZoomStack.Push(XZoom.GetCopy());
-            YZoomStack.Push(YZoom.GetCopy());
-
-            // Limit the number of zooms we save
+            // Limit the number of zooms we save: the full view starts the stack afresh
             if (AreWeZoomedAllTheWayOut())
             {
                 XZoomStack.Clear();
                 YZoomStack.Clear();
             }
+
+            XZoomStack.Push(XZoom.GetCopy());
+            YZoomStack.Push(YZoom.GetCopy());
         }
 
         public bool AreWeZoomedAllTheWayOut()
@@ -217,7 +217,7 @@ namespace System
 
         public void ScrollRight()
         {
-            if ((StartRange + ScrollAmount) > TotalEndRange)
+            if ((EndRange + ScrollAmount) > TotalEndRange)
             {
                 EndRange = TotalEndRange;
                 StartRange = EndRange - DisplayedRange;
@@ -231,6 +231,7 @@ namespace System
         public void ScrollLeft()
         {
             StartRange -= ScrollAmount;
+            if (StartRange < TotalStartRange) StartRange = TotalStartRange;
             EndRange = StartRange + DisplayedRange;
         }
     }

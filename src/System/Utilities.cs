@@ -780,12 +780,16 @@ namespace System
 
         public static void DrawStringProgressBar(ProgressBar PB, string buf)
         {
-            StringFormat drawformat = new StringFormat();
-            drawformat.Alignment = StringAlignment.Center;
-            drawformat.LineAlignment = StringAlignment.Center;
-            // Drawn with CreateGraphics, so the text is erased on the control's next repaint. It
-            // is centred and shifted 7 pixels up from the middle.
-            PB.CreateGraphics().DrawString(buf, new Font("Arial", (float)8.25, FontStyle.Regular), Brushes.Black, new PointF(PB.Width / 2, (PB.Height / 2) - 7), drawformat);
+            using (StringFormat drawformat = new StringFormat())
+            using (Graphics PBGraphics = PB.CreateGraphics())
+            using (Font PBFont = new Font("Arial", (float)8.25, FontStyle.Regular))
+            {
+                drawformat.Alignment = StringAlignment.Center;
+                drawformat.LineAlignment = StringAlignment.Center;
+                // Drawn with CreateGraphics, so the text is erased on the control's next repaint. It
+                // is centred and shifted 7 pixels up from the middle.
+                PBGraphics.DrawString(buf, PBFont, Brushes.Black, new PointF(PB.Width / 2, (PB.Height / 2) - 7), drawformat);
+            }
         }
 
 
@@ -1139,7 +1143,8 @@ namespace System
             // val keeps its previous value when the text is not a whole number.
             if (IsInteger(str))
             {
-                val = Convert.ToInt32(str);
+                // Parsed as IsInteger reads it, so a thousands separator is accepted here too.
+                val = int.Parse(str, NumberStyles.AllowThousands, CultureInfo.InvariantCulture);
             }
 
         }
@@ -1148,8 +1153,8 @@ namespace System
 
         public static void SetHexFromText(ref ushort val, string str)
         {
-            // val keeps its previous value when the text is not hex.
-            if ((IsHex(str)))
+            // val keeps its previous value when the text is not hex or does not fit 16 bits.
+            if ((IsHex(str)) && (Convert.ToUInt32(str, 16) <= ushort.MaxValue))
             {
                 val = Convert.ToUInt16(str, 16);
             }
@@ -1161,7 +1166,7 @@ namespace System
         {
             if (IsInteger(str))
             {
-                val = Convert.ToUInt32(str);
+                val = UInt32.Parse(str, NumberStyles.AllowThousands, CultureInfo.InvariantCulture);
             }
         }
 
@@ -1209,7 +1214,7 @@ namespace System
         //This function takes a UInt32 and returns a boolean
         public static bool U32ToBool(UInt32 Val)
         {
-            return BitConverter.ToBoolean(BitConverter.GetBytes(Val), 0);
+            return Val != 0;
         }
 
         //This function takes a boolean and returns a UInt32
@@ -1492,6 +1497,7 @@ namespace System
             }
             catch (Exception)
             {
+                fs.Close();
                 return false;
             }
 
@@ -1542,10 +1548,10 @@ namespace System
                 S = sr.ReadLine();
                 S = S + sr.ReadLine();
 
-                // write the version data to the memory stream
-                ASCIIEncoding encoding = new ASCIIEncoding();
-                // S.Length matches the byte count only because ASCII gives one byte per char.
-                mStream.Write(encoding.GetBytes(S), 0, S.Length);
+                // write the version data to the memory stream. The file is UTF-8, as
+                // XmlSerializer writes it, so the text goes back to bytes the same way.
+                UTF8Encoding encoding = new UTF8Encoding();
+                mStream.Write(encoding.GetBytes(S), 0, encoding.GetByteCount(S));
 
                 //seek back to the beginning of the memory stream
                 mStream.Seek(0, SeekOrigin.Begin);
@@ -1556,7 +1562,7 @@ namespace System
                 mStream = new MemoryStream();
                 // Everything after the version lines is the object's XML document.
                 S = sr.ReadToEnd();
-                mStream.Write(encoding.GetBytes(S), 0, S.Length);
+                mStream.Write(encoding.GetBytes(S), 0, encoding.GetByteCount(S));
 
                 //seek back to the beginning of the memory stream
                 mStream.Seek(0, SeekOrigin.Begin);
