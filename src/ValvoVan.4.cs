@@ -1666,23 +1666,23 @@ namespace ValvoVan
             // Open the file to load
             try
             {
-                // Any failure to open or read is reported as the file being open, and the method
-                // returns with FirmwareBIN and BytesLoaded left unchanged.
+                // Any failure to open or read is shown with its cause, and the method returns
+                // with BytesLoaded set to 0.
                 FileStream fs = File.OpenRead(FileName);
                 FirmwareBIN = ReadFully(fs, 0);
                 fs.Close();
             }
-            catch
+            catch (Exception e)
             {
-                System.Windows.Forms.MessageBox.Show("File " + FileName + " is open.",
+                BytesLoaded = 0;
+                System.Windows.Forms.MessageBox.Show("File " + FileName + "\r\n" + e.Message,
                     System.Windows.Forms.Application.ProductName);
                 return;
             }
 
 
-            // GetUpperBound returns the last index, which is one less than the length. Example: a
-            // 4096-byte file gives 4095, and an empty file gives -1.
-            BytesLoaded = FirmwareBIN.GetUpperBound(0);
+            // The number of bytes read. Example: a 4096-byte file gives 4096.
+            BytesLoaded = FirmwareBIN.Length;
 
         }
 
@@ -1704,17 +1704,18 @@ namespace ValvoVan
                 FPGABIT = ReadFully(fs, 0);
                 fs.Close();
             }
-            catch
+            catch (Exception e)
             {
-                System.Windows.Forms.MessageBox.Show("File " + FileName + " is open.",
+                BytesLoaded = 0;
+                System.Windows.Forms.MessageBox.Show("File " + FileName + "\r\n" + e.Message,
                     System.Windows.Forms.Application.ProductName);
                 return;
             }
 
 
-            // Same result as the firmware loader: last index, not length. Example: 2048 bytes give
-            // 2047.
-            BytesLoaded = FPGABIT.GetUpperBound(0);
+            // Same result as the firmware loader: the number of bytes read. Example: 2048 bytes
+            // give 2048.
+            BytesLoaded = FPGABIT.Length;
 
         }
 
@@ -2018,10 +2019,9 @@ namespace ValvoVan
 
             Array.Copy(ReturnedDataArray, 0, FPGASector, 0, (int)DataOutCount);
 
-            // SectorSize and Bytes both come from Reg1, so the caller should use DataOutCount for
-            // the number of bytes actually copied.
+            // SectorSize comes from Reg1, and Bytes is the number of bytes actually copied.
             SectorSize = (int)Reg1;
-            Bytes = ReturnedSectorSize;
+            Bytes = (int)DataOutCount;
 
             return 0;
         }

@@ -220,7 +220,7 @@ namespace ValvoVan
                         }
                     }
 
-                    Thread.Sleep(1000);
+                    Thread.Sleep(100);
 
                 }
             }
@@ -844,12 +844,15 @@ namespace ValvoVan
                 // trigger and blanking trigger.
                 if (s_split.Length != 6)
                 {
+                    myFile.Close();
+                    System.IO.File.Delete(TempFile);
                     return 1122;    //File format error
                 }
 
                 if (CurrIndex >= MAX_DAC_TABLE_SIZE)
                 {
                     myFile.Close();
+                    System.IO.File.Delete(TempFile);
                     return 1122;    //File format error
                 }
 
@@ -870,6 +873,7 @@ namespace ValvoVan
             DACTable.Resize(CurrIndex);
 
             myFile.Close();
+            System.IO.File.Delete(TempFile);
 
             return 0;
 
@@ -898,16 +902,26 @@ namespace ValvoVan
             }
 
             // Only the first three lines are searched for the marker, in any letter case, with or
-            // without a space.
-            for (i = 0; i < 3; i++)
+            // without a space. The copy is closed and deleted on every return.
+            try
             {
-                s = myFile.ReadLine();
+                for (i = 0; i < 3; i++)
+                {
+                    s = myFile.ReadLine();
+                    if (s == null)
+                        return false;
 
-                //Check for "Gen2" in first line
-                if (s.ToUpper().Contains("GEN2"))
-                    return true;
-                if (s.ToUpper().Contains("GEN 2"))
-                    return true;
+                    //Check for "Gen2" in first line
+                    if (s.ToUpper().Contains("GEN2"))
+                        return true;
+                    if (s.ToUpper().Contains("GEN 2"))
+                        return true;
+                }
+            }
+            finally
+            {
+                myFile.Close();
+                System.IO.File.Delete(TempFile);
             }
 
             return false;
@@ -954,20 +968,36 @@ namespace ValvoVan
             // A file that ends after any timer line returns success with the rest of the table
             // unchanged.
             if (s == null)
+            {
+                myFile.Close();
+                System.IO.File.Delete(TempFile);
                 return 0;
+            }
 
             GetU32(s.Split(',')[0], ref DACTable.Timer1Time);
             s = myFile.ReadLine();
             if (s == null)
+            {
+                myFile.Close();
+                System.IO.File.Delete(TempFile);
                 return 0;
+            }
             GetU32(s.Split(',')[0], ref DACTable.Timer1Duration);
             s = myFile.ReadLine();
             if (s == null)
+            {
+                myFile.Close();
+                System.IO.File.Delete(TempFile);
                 return 0;
+            }
             GetU32(s.Split(',')[0], ref DACTable.Timer2Time);
             s = myFile.ReadLine();
             if (s == null)
+            {
+                myFile.Close();
+                System.IO.File.Delete(TempFile);
                 return 0;
+            }
             GetU32(s.Split(',')[0], ref DACTable.Timer2Duration);
 
             /* read file name */
@@ -992,6 +1022,7 @@ namespace ValvoVan
                 if (DACTable.Points >= DACTable.FilterDAC.Length || DACTable.Points >= DACTable.LaserDAC.Length)
                 {
                     myFile.Close();
+                    System.IO.File.Delete(TempFile);
                     return 1122;    //File format error
                 }
 
@@ -1006,6 +1037,7 @@ namespace ValvoVan
             }
 
             myFile.Close();
+            System.IO.File.Delete(TempFile);
 
             return 0;
 

@@ -61,7 +61,7 @@ namespace ValvoVan
 
       /// <summary>
       /// Reads register/data pairs from a CSV file into FPGAConfigTable. Returns 1010 if the file
-      /// cannot be opened, and 0 otherwise, even when parsing stops early.
+      /// cannot be opened or read to its end, for example when it holds more rows than the table.
       /// </summary>
       public uint ReadFPGAConfigFile(string FileName, ref FPGAConfigTableClass FPGAConfigTable)
       {
@@ -107,6 +107,8 @@ namespace ValvoVan
          }
          catch
          {
+            sr.Close();
+            return 1010;
          }
          sr.Close();
          return 0;
@@ -671,8 +673,9 @@ namespace ValvoVan
       }
 
       /// <summary>
-      /// Reads register setup rows from a copy of the file. Returns 1010 if the copy cannot be
-      /// opened or the first data row does not have exactly three fields.
+      /// Reads register setup rows from a copy of the file, which it deletes again. Returns 1010 if
+      /// the file cannot be copied or opened, or the first data row is missing or does not have
+      /// exactly three fields.
       /// </summary>
       public UInt32 ReadGen2DACSetupFile(string FileName, ref DACRegisterSetupTableClass DACRegisterSetupTable)
       {
@@ -685,11 +688,11 @@ namespace ValvoVan
          // GetTempFileName creates an empty file. It is deleted so that File.Copy, which does not
          // overwrite here, can create the copy at that path.
          File.Delete(TempFile);
-         File.Copy(FileName, TempFile);
 
          StreamReader sr;
          try
          {
+            File.Copy(FileName, TempFile);
             sr = new StreamReader(TempFile);
          }
          catch
@@ -698,13 +701,13 @@ namespace ValvoVan
          }
 
          //first line is text line, ignore
-         str = sr.ReadLine();
+         str = sr.ReadLine() ?? "";
          // The first line is skipped only if it contains "Value". Otherwise it is kept and treated
-         // as the first data row.
-         if (str.Contains("Value")) str = sr.ReadLine();
+         // as the first data row. A missing line reads as an empty one.
+         if (str.Contains("Value")) str = sr.ReadLine() ?? "";
          //next line real data
          StringElements = str.Split(',');
-         if (StringElements.Length != 3) return (1010);
+         if (StringElements.Length != 3) { sr.Close(); File.Delete(TempFile); return (1010); }
          FileLines.Add(str);
 
          while (!sr.EndOfStream)
@@ -717,6 +720,7 @@ namespace ValvoVan
             FileLines.Add(str);
          }
          sr.Close();
+         File.Delete(TempFile);
 
          // A new table is created, so the caller's previous contents are replaced. Row i goes to
          // index i, which means the class's array capacity bounds the row count.
@@ -774,6 +778,7 @@ namespace ValvoVan
          catch
          {
             FPGASettings = CreateInitialFPGASettings();
+            writer.Close();
             return 1012;
          }
          writer.Close();
@@ -862,6 +867,7 @@ namespace ValvoVan
          catch
          {
             DAQSettings = CreateInitialDAQSettings();
+            writer.Close();
             return 1014;
          }
          writer.Close();
@@ -974,6 +980,7 @@ namespace ValvoVan
          {
             // A file that does not deserialize yields the default settings plus code 1007.
             ScanSettings = CreateInitialScanSettings();
+            writer.Close();
             return 1007;
          }
          writer.Close();
@@ -1086,6 +1093,7 @@ namespace ValvoVan
          catch
          {
             ModuleSettings = CreateInitialModuleSettings();
+            writer.Close();
             return 1007;
          }
          writer.Close();

@@ -127,6 +127,8 @@ namespace ValvoVanTests
                 var back = new Control.FPGAConfigTableClass();
                 Assert.Equal(0u, c.RequestFPGAConfig(ref back));
                 Assert.Equal((3u, 2, 200), (back.Points, (int)back.Register[1], (int)back.Data[1]));
+                File.WriteAllLines(file, new[] { "Register,Data", "1,2", "3" });
+                Assert.Equal(1010u, c.ReadFPGAConfigFile(file, ref fromFile));
 
                 File.WriteAllLines(file, new[] { "10", "0x20", "30" });
                 ushort[] words = new ushort[10];
@@ -201,6 +203,9 @@ namespace ValvoVanTests
 
             c.SaveDACFile(gen1, new Control.DACTableClass { Points = 2 });
             Assert.False(c.IsThisAGen2DACFile(gen1));
+            File.WriteAllText(gen1, "DAC table\r\n1,2\r\n");
+            Assert.False(c.IsThisAGen2DACFile(gen1));
+            c.SaveDACFile(gen1, new Control.DACTableClass { Points = 2 });
             Assert.Equal(0x3F2u, c.ReadGen2DACFile(gen1, ref read));
             File.AppendAllText(file, "1,2,3\r\n");
             Assert.Equal(1122u, c.ReadGen2DACFile(file, ref read));
@@ -228,6 +233,9 @@ namespace ValvoVanTests
                 Assert.Equal((3, 9, 42), (back.TableSize, back.Register[2], back.Value[2]));
                 File.WriteAllText(file, "Which DAC (0/1),Register,Value\n1,2\n");
                 Assert.Equal(1010u, c.ReadGen2DACSetupFile(file, ref fromFile));
+                File.WriteAllText(file, "");
+                Assert.Equal(1010u, c.ReadGen2DACSetupFile(file, ref fromFile));
+                Assert.Equal(1010u, c.ReadGen2DACSetupFile(file + ".missing", ref fromFile));
 
                 Assert.Equal(0u, c.WriteEngineDACRegister(3, 0xAB, 0));
                 Assert.Equal(0u, c.WriteEngineDACRegister(3, 0xCD, 1));
@@ -255,7 +263,7 @@ namespace ValvoVanTests
                 int last = 0;
                 c.LoadFirmwareFromFile(file, ref loaded, ref last);
                 Assert.Equal(firmware, loaded);
-                Assert.Equal(1000, last);
+                Assert.Equal(1001, last);
                 using (var stream = File.OpenRead(file)) Assert.Equal(firmware, Control.ReadFully(stream, 10));
                 Assert.Equal(0u, c.LoadFirmware(ref loaded));
                 Assert.Equal(firmware, rig.Board.Firmware);
@@ -265,7 +273,7 @@ namespace ValvoVanTests
                 byte[] image = Enumerable.Range(0, 140000).Select(i => (byte)(i % 251)).ToArray();
                 File.WriteAllBytes(file, image);
                 c.LoadFPGAFromFile(file, ref loaded, ref last);
-                Assert.Equal(image.Length - 1, last);
+                Assert.Equal(image.Length, last);
                 var sections = new List<int>();
                 c.FPGASectionSentEvent += (s, e) => sections.Add(e.FPGASectionsSent);
                 Assert.Equal(0u, c.LoadFPGAMultisection(ref loaded, true));
