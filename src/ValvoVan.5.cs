@@ -976,17 +976,17 @@ namespace ValvoVan
 		{
 			try
 			{
-				FileStream fs = File.OpenRead(FileName);
-				FPGAFromDisk.DataArray = Utilities.ReadFully((System.IO.Stream)fs, 0);
-				fs.Close();
+				using (FileStream fs = File.OpenRead(FileName))
+				{
+					FPGAFromDisk.DataArray = Utilities.ReadFully((System.IO.Stream)fs, 0);
+				}
 			}
 			catch (Exception e)
 			{
 				string MessageString = "File " + FileName + "\r\n" + e.Message;
 				MessageBox.Show(MessageString, Application.ProductName);
-				// A failed open returns 0, the same as success. The caller can only tell by
-				// DataArray staying unchanged.
-				return 0;
+				// A file that cannot be opened or read gives the FPGA file read error.
+				return 0x403;
 			}
 			FPGAFromDisk.Bytes = FPGAFromDisk.DataArray.Length;
 			// Ceiling division: 10000 bytes with 4096-byte sectors gives 3 sectors.

@@ -1152,8 +1152,8 @@ namespace ValvoVan
         }
 
         /// <summary>
-        /// Returns another process with the same name, but only when this assembly's path equals
-        /// the current process's main module. The path of the other process is never compared.
+        /// Returns another process with the same name that runs the same program file as the
+        /// current process.
         /// </summary>
         public static Process RunningInstance()
         {
@@ -1163,7 +1163,7 @@ namespace ValvoVan
             {
                 if (ThisProcess.Id != CurrentProcess.Id)
                 {
-                    if (System.Reflection.Assembly.GetExecutingAssembly().Location.Replace("/", "\\") == CurrentProcess.MainModule.FileName)
+                    if (ThisProcess.MainModule.FileName == CurrentProcess.MainModule.FileName)
                     {
                         return ThisProcess;
                     }
@@ -1259,10 +1259,11 @@ namespace ValvoVan
         {
             DebugLog.WriteToDebugLog("Process Connect");
 
-            WaitForDeviceConnectMutex();
+            // Only a mutex that was taken is released.
+            bool HaveDeviceConnectMutex = WaitForDeviceConnectMutex();
             FillInUSBDevicesInfo();
             OnOCTDeviceConnectOrDisconnect();
-            ReleaseDeviceConnectMutex();
+            if (HaveDeviceConnectMutex) ReleaseDeviceConnectMutex();
         }
 
         /// <summary>
@@ -1273,13 +1274,13 @@ namespace ValvoVan
         {
             DebugLog.WriteToDebugLog("Process Disconnect");
 
-            WaitForDeviceConnectMutex();
+            bool HaveDeviceConnectMutex = WaitForDeviceConnectMutex();
             WaitForCommandMutex();
             ReleaseCommandMutex();
 
             FillInUSBDevicesInfo();
             OnOCTDeviceConnectOrDisconnect();
-            ReleaseDeviceConnectMutex();
+            if (HaveDeviceConnectMutex) ReleaseDeviceConnectMutex();
         }
 
         public String GetControlName()

@@ -58,9 +58,9 @@ namespace ValvoVan
             int SecondsSince1970 = System.BitConverter.ToInt32(b, i + c_LinkerTimestampOffset);
             DateTime dt = new DateTime(1970, 1, 1, 0, 0, 0);
             dt = dt.AddSeconds(SecondsSince1970);
-            // Only the whole-hour part of the local UTC offset is added, so an offset such as
-            // +5:30 adds 5 hours.
-            dt = dt.AddHours(TimeZone.CurrentTimeZone.GetUtcOffset(dt).Hours);
+            // The whole local UTC offset is added, so an offset such as +5:30 adds 5 hours 30
+            // minutes.
+            dt = dt.Add(TimeZone.CurrentTimeZone.GetUtcOffset(dt));
 
             return dt.ToString();
         }
@@ -425,6 +425,8 @@ namespace ValvoVan
             sw.Start();
             if (WaitForCommandMutex() == false)
             {
+                // The USB open mutex taken above is given back.
+                ReleaseUSBOpenMutex();
                 return SOFTWARE_ERROR.MUTEX_TIMEOUT_C;
             }
 
@@ -602,19 +604,21 @@ namespace ValvoVan
             }
             catch (Exception e)
             {
-                // The USB open mutex is not released on this path. The returned value is whatever
-                // error was last set, which is 0 if the exception came before any send.
+                // Both mutexes are released and logging resumes. The returned value is the error
+                // last set, or INTERNAL_DATA_ERROR if the exception came before any send failed.
+                DebugLog.Resume();
                 ReleaseCommandMutex();
+                ReleaseUSBOpenMutex();
                 String Str = "Error in SendCommand() " + e.Message;
                 Console.WriteLine(Str);
                 DebugLog.WriteToDebugLog(Str);
-                // A 0 result here does not mean the command succeeded.
-                return error;
+                return error != SOFTWARE_ERROR.SUCCESS ? error : (uint)Host_Error_Codes.INTERNAL_DATA_ERROR;
             }
 
             // This point is reached only when the device index became invalid after the mutexes
             // were taken.
             ReleaseCommandMutex();
+            ReleaseUSBOpenMutex();
 
             DebugLog.WriteToDebugLog("No Device ");
             return SOFTWARE_ERROR.NO_OCT_DEVICE_CONNECTED;
@@ -665,8 +669,8 @@ namespace ValvoVan
 
             if (CurrentlyConnectedOCTUSBDevice.GetNumUSBDevicesPresent() > 0)
             {
-                // A handler is added on every call that finds a device, so repeated calls add more
-                // than one subscription.
+                // The handler is removed before it is added, so repeated calls keep one subscription.
+                CurrentlyConnectedOCTUSBDevice.OnDeviceRemoved -= new EventHandler(OCTDevice_OnDeviceRemoved);
                 CurrentlyConnectedOCTUSBDevice.OnDeviceRemoved += new EventHandler(OCTDevice_OnDeviceRemoved);
                 CurrentlyConnectedOCTUSBDevice.SetParent(this);
                 return true;
@@ -743,16 +747,16 @@ namespace ValvoVan
 
         internal bool ScanForOCTDevices()
         {
-            // The result of the wait is ignored, so the scan goes ahead even after a 2 s timeout.
-            // The DAQ device is added after the mutex is released.
-            WaitForDeviceConnectMutex();
+            // The scan goes ahead even after a 2 s timeout, but only a mutex that was taken is
+            // released. The DAQ device is added after the mutex is released.
+            bool HaveDeviceConnectMutex = WaitForDeviceConnectMutex();
 
             // The list is cleared first, so the network device and passthrough entries are rebuilt
             // after the USB devices.
             EraseAllConnectedDevices();
             bool Success = FillInUSBDevicesInfo();
 
-            ReleaseDeviceConnectMutex();
+            if (HaveDeviceConnectMutex) ReleaseDeviceConnectMutex();
 
             if (CheckIfDAQPresent())
             {
@@ -768,8 +772,8 @@ namespace ValvoVan
             int i;
             int Trys = 4;
 
-            // Every path inside the loop returns on its first pass, so Trys only affects the
-            // logged value.
+            // A pass that stops early, because a device cannot be connected or answers with no
+            // device, is tried again, up to five passes; only a complete pass returns true.
             while (Trys-- >= 0)
             { 
                 DebugLog.WriteToDebugLog("FillInUSBDevicesInfo Try " + Trys);
@@ -783,8 +787,7 @@ namespace ValvoVan
                     {
                         if (ConnectToOCTDevice(i) == false)
                         {
-                            // Each break stops the scan of the rest of the list but still returns
-                            // true.
+                            // Each break stops this pass over the list.
                             break;
                         }
 
@@ -805,9 +808,9 @@ namespace ValvoVan
 
                     }
                 }
-                return true;
+                if (i == ConnectedDevices.Count) return true;
             }
-            return true;
+            return false;
         }
 
         internal void AddDAQToDeviceList()

@@ -521,13 +521,14 @@ namespace ValvoVan
                 if (DeviceNum >= ConnectedDevices.Count)
                     return false;
 
-                if (this.ConnectedDeviceIndex != DeviceNum)
+                // The port closed is that of the device chosen before, while it is still listed.
+                if (this.ConnectedDeviceIndex != DeviceNum && this.ConnectedDeviceIndex < ConnectedDevices.Count)
                 {
-                    switch (ConnectedDevices[DeviceNum].ConnectionType)
+                    switch (ConnectedDevices[this.ConnectedDeviceIndex].ConnectionType)
                     {
                         case CONNECTION_TYPE.RS232:
-                            if (ConnectedDevices[DeviceNum].SP != null)
-                                ConnectedDevices[DeviceNum].SP.Close();
+                            if (ConnectedDevices[this.ConnectedDeviceIndex].SP != null)
+                                ConnectedDevices[this.ConnectedDeviceIndex].SP.Close();
                             break;
                         default:
                             break;
@@ -542,7 +543,7 @@ namespace ValvoVan
                 switch (ConnectedDevices[DeviceNum].ConnectionType)
                 {
                     // USB devices succeed only when a USB device object already exists. That
-                    // object gets this control as parent and is hooked to the removal handler.
+                    // object gets this control as parent and is hooked, once, to the removal handler.
                     case CONNECTION_TYPE.USB:
                     case CONNECTION_TYPE.USB_GEN_2:
 
@@ -551,6 +552,7 @@ namespace ValvoVan
                         if (CurrentlyConnectedOCTUSBDevice != null)
                         {
                             CurrentlyConnectedOCTUSBDevice.SetParent(this);
+                            CurrentlyConnectedOCTUSBDevice.OnDeviceRemoved -= this.OCTDevice_OnDeviceRemoved;
                             CurrentlyConnectedOCTUSBDevice.OnDeviceRemoved += this.OCTDevice_OnDeviceRemoved;
                             return true;
                         }
@@ -583,7 +585,12 @@ namespace ValvoVan
                             ConnectedDevices[DeviceNum].SP.ReadTimeout = 500;
 
                             ConnectedDevices[DeviceNum].SP.PortName = ConnectedDevices[DeviceNum].SP.PortName;
-                            OpenSerialPort(ConnectedDevices[DeviceNum].SP.PortName, ConnectedDevices[DeviceNum].SP, ref ErrorMessage);
+                            // A port that does not open cannot be connected; its message goes to the log.
+                            if (OpenSerialPort(ConnectedDevices[DeviceNum].SP.PortName, ConnectedDevices[DeviceNum].SP, ref ErrorMessage) != 0)
+                            {
+                                DebugLog.WriteToDebugLog(ErrorMessage);
+                                return false;
+                            }
                         }
                         return true;
                     case CONNECTION_TYPE.RS232_PASSTHROUGH:

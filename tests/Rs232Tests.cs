@@ -70,6 +70,17 @@ namespace ValvoVanTests
                     Assert.Equal(-1, other);
                     Assert.Single(control.ConnectedDevices);
 
+                    // Choosing another device closes the port of the one chosen before, and a port
+                    // that no longer opens cannot be chosen.
+                    using (var second = SerialLink.To(device, "/dev/ttyUSB44"))
+                    {
+                        Assert.Equal(0u, control.ManualRS232Connect(second.Port, ref error, ref other));
+                        Assert.False(entry.SP.IsOpen);
+                    }
+                    Assert.True(control.ConnectToOCTDevice(index));
+                    Assert.True(entry.SP.IsOpen);
+                    Assert.False(control.ConnectToOCTDevice(other));
+
                     control.CloseAllRS232Ports();
                     Assert.Empty(control.ConnectedDevices);
                     Assert.False(entry.SP.IsOpen);

@@ -18,6 +18,36 @@ namespace ValvoVanTests
         private static int IndexOf(ValvoVan.ValvoVan control, CONNECTION_TYPE type) => control.ConnectedDevices.FindIndex(d => d.ConnectionType == type);
 
         [Fact]
+        public void ACommandThatFindsTheCommandMutexBusyGivesBackTheUSBOpenMutex()
+        {
+            using (var rig = new UsbRig(UsbKind.Gen2))
+            {
+                string firmware = "";
+                rig.Control.ConnectToOCTDevice(0);
+                var holder = new System.Threading.Thread(() =>
+                {
+                    rig.Control.WaitForCommandMutex();
+                    System.Threading.Thread.Sleep(2600);
+                    rig.Control.ReleaseCommandMutex();
+                });
+                holder.Start();
+                System.Threading.Thread.Sleep(200);
+                Assert.Equal(1039u, rig.Control.GetFirmwareVersion(ref firmware));
+                holder.Join();
+                bool free = false;
+                var probe = new System.Threading.Thread(() =>
+                {
+                    var open = new System.Threading.Mutex(false, "BeldevioOCTUSBOpenMutex");
+                    if (free = open.WaitOne(0)) open.ReleaseMutex();
+                });
+                probe.Start();
+                probe.Join();
+                Assert.True(free);
+                Assert.Equal(0u, rig.Control.GetFirmwareVersion(ref firmware));
+            }
+        }
+
+        [Fact]
         public void DevicesAreListedConnectedAndFollowPlugEvents()
         {
             using (StandIn device = StartUsbBus())
