@@ -82,9 +82,9 @@ namespace ValvoVan
             UInt32 USBError = 0;
 
             USBError = GetNamedData(Index, ref DataType, ref IntValue, ref Name);
-            // The typed overloads check the type before the USB result. If the call fails,
-            // DataType keeps its initial TypeBool. The int and float forms then return 1049, while
-            // the bool form returns the USB error and sets Value from 0.
+            // A failed call returns its own error before the type is checked, since DataType then
+            // keeps its initial TypeBool. The bool form returns the USB error and sets Value from 0.
+            if (USBError != 0) return USBError;
             if (DataType != NamedDataTypeEnum.TypeInt)
             {
                 return 1049;       //Error out of range, so is read data type mismatch error
@@ -99,6 +99,7 @@ namespace ValvoVan
             UInt32 USBError = 0;
 
             USBError = GetNamedData(Index, ref DataType, ref SingleValue, ref Name);
+            if (USBError != 0) return USBError;
             if (DataType != NamedDataTypeEnum.TypeSingle)
             {
                 return 1049;       //Error out of range, so is read data type mismatch error
@@ -185,15 +186,14 @@ namespace ValvoVan
                 NamedDataList = new List<OneNamedDataClass>();
                 return 0;
             }
-            // A reply longer than the 10000-byte buffer returns success without touching the
-            // caller's list. This check comes before the error checks, so it also hides any error
-            // code.
-            if (BytesReturned > 10000)
-            {
-                return 0;
-            }
             if (USBError != 0) return USBError;
             if (SubsystemError != 0) return SubsystemError;
+            // A reply longer than the 10000-byte buffer is refused with 1005 without touching the
+            // caller's list.
+            if (BytesReturned > 10000)
+            {
+                return 1005;
+            }
 
             //Convert the raw read into an array of classes
             UInt32 MemberNameLength = EntryLength;
@@ -299,8 +299,7 @@ namespace ValvoVan
 
             UInt32 USBError = 0;
 
-            // Names are cut to 60 characters. NameLength counts characters, and for ASCII names
-            // that equals the UTF-8 byte count sent.
+            // Names are cut to 60 characters. NameLength is the UTF-8 byte count sent.
             if (Name.Length > 60)
             {
                 Name = Name.Substring(0, 60);
@@ -308,7 +307,7 @@ namespace ValvoVan
             DataParameter = (UInt32)Index;
             Data1 = Value;
             DataType32 = (UInt32)DataType;
-            NameLength = (UInt32)Name.Length;
+            NameLength = (UInt32)Encoding.UTF8.GetByteCount(Name);
             // The encoded name replaces the 1000-byte buffer, so the buffer is exactly as long as
             // the encoded text.
             SendBuffer = Encoding.UTF8.GetBytes(Name);
@@ -463,6 +462,8 @@ namespace ValvoVan
             // each) are converted into DebugData, which must already be large enough for them.
             USBError = SendCommand(460, 0, 0, ref Data0, ref NumOfEntries, ref Data1, ref Data2, ref Data3, ref Data4,
             ref SendBuffer, ref ReceiveBuffer, ref Bytes, ref SubsystemError, false);
+            if (USBError != 0) return USBError;
+            if (SubsystemError != 0) return SubsystemError;
             ByteArrayToInt32(ref ReceiveBuffer, ref DebugData, NumOfEntries * 4, 0);
             return 0;
         }
@@ -1034,8 +1035,10 @@ namespace ValvoVan
             // The payload length is the serialized byte count.
             UInt32 WordsPerTable = (UInt32)(DACRegisterSetupTable.WhichDAC.Length);
             SendBuffer = DACRegisterSetupTable.ToByteArray();
-            SendCommand(422 /*SEND_DAC_REGISTERS*/, 0, (UInt32)SendBuffer.Length, ref WordsPerTable, ref Data1, ref Data2, ref Data3, ref Data4, ref Data4,
+            UInt32 USBError = SendCommand(422 /*SEND_DAC_REGISTERS*/, 0, (UInt32)SendBuffer.Length, ref WordsPerTable, ref Data1, ref Data2, ref Data3, ref Data4, ref Data4,
             ref SendBuffer, ref ReceiveBuffer, ref BytesReturned, ref SubsystemError, false);
+            if (USBError != 0) return USBError;
+            if (SubsystemError != 0) return SubsystemError;
 
             return 0;
         }

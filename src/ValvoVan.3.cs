@@ -676,7 +676,7 @@ namespace ValvoVan
 
             catch (Exception)
             {
-                return Err.AXOCT2_NO_ERROR;
+                return 1005; // return generic error for a reply that does not parse
             }
 
 
@@ -788,7 +788,7 @@ namespace ValvoVan
 
             catch (Exception)
             {
-                return Err.AXOCT2_NO_ERROR;
+                return 1005; // return generic error for a reply that does not parse
             }
 
 
@@ -1001,7 +1001,7 @@ namespace ValvoVan
 
             catch (Exception)
             {
-                return Err.AXOCT2_NO_ERROR;
+                return 1005; // return generic error for a reply that does not parse
             }
 
 

@@ -918,10 +918,10 @@ namespace ValvoVan
 
 
             Byte[] SectionBuf;
-            // 200 entries cap the image at about 200 * 65500 = 13,100,000 bytes. Past that the
-            // loop stops without the remainder being split off or sent.
-            UInt32[] BytesInSections = new UInt32[200];
-            UInt32[] StartOffsetInSections = new UInt32[200];
+            // One entry per 65500-byte section, one for the last part and one spare that the last
+            // send reads as the next section's length.
+            UInt32[] BytesInSections = new UInt32[ImageSizeTotal / 65500 + 2];
+            UInt32[] StartOffsetInSections = new UInt32[ImageSizeTotal / 65500 + 2];
             UInt32 Remaining;
             UInt32 NumSectionsTotal;
 
@@ -934,7 +934,7 @@ namespace ValvoVan
             // Splits the image into sections of at most 65500 bytes, recording where each starts
             // and how long it is. For example a 150000-byte image gives three sections: 65500 at
             // offset 0, 65500 at offset 65500 and 19000 at offset 131000.
-            for (UInt32 i = 0; i < 200; i++)
+            for (UInt32 i = 0; i < BytesInSections.Length; i++)
             {
                 NumSectionsTotal += 1;
 
@@ -1062,7 +1062,7 @@ namespace ValvoVan
 
             DataIn = new Byte[100];
             // Room for four bytes per requested unit. The response is copied into ImageBuf only
-            // when that buffer holds more than BytesToRead elements; otherwise the data is dropped
+            // when that buffer holds at least BytesToRead elements; otherwise the data is dropped
             // and only the status is returned.
             DataOut = new Byte[BytesToRead * 4];
 
@@ -1079,7 +1079,7 @@ namespace ValvoVan
                 return err;
             }
 
-            if (ImageBuf.Length > BytesToRead)
+            if (ImageBuf.Length >= BytesToRead)
             {
                 // BlockCopy counts bytes, so DataOutLen is used as a byte count into ImageBuf.
                 System.Buffer.BlockCopy(DataOut, 0, ImageBuf, 0, (int)DataOutLen);

@@ -247,6 +247,10 @@ namespace ValvoVanTests
                 Assert.Equal(0u, c.ReadEngineDACRegisters(ref filters, ref lasers));
                 Assert.Equal((8, 0xABu, 0xEFu), (filters.Length, filters[3], lasers[5]));
                 File.Delete(file);
+
+                // A table that no device received is not reported as sent.
+                c.StopNetworkControlInterface();
+                Assert.Equal(1002u, c.SendDACRegisterSetupTable(ref fromFile));
             }
         }
 
@@ -280,7 +284,7 @@ namespace ValvoVanTests
                 Assert.Equal(new uint[] { 0, 1, 2 }, rig.Board.FPGASectionsReceived);
                 Assert.Equal(image, rig.Board.FPGAImage);
                 Assert.True(sections.Count >= 3);
-                ushort[] words = new ushort[100];
+                ushort[] words = new ushort[64];
                 Assert.Equal(0u, c.GetFPGAImage(64, 65500, ref words));
                 Assert.Equal(BitConverter.ToUInt16(image, 65502), words[1]);
 
