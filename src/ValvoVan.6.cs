@@ -550,8 +550,8 @@ namespace ValvoVan
         }
 
         /// <summary>
-        /// Write exceptions are logged and 0 is still returned, so callers see success even when
-        /// nothing was sent.
+        /// Write exceptions are logged and returned as ERROR_WRITING_1, so callers do not go on as
+        /// if the data had been sent.
         /// </summary>
         internal uint RS232Write(SerialPort SP, ref byte[] ByteBuffer, long BytesToWrite, long StartIndex)
         {
@@ -563,6 +563,7 @@ namespace ValvoVan
             catch (Exception ex)
             {
                 DebugLog.WriteToDebugLog(ex.Message);
+                return Host_Error_Codes.ERROR_WRITING_1;
             }
             return 0;
         }
