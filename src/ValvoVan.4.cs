@@ -2004,8 +2004,6 @@ namespace ValvoVan
                 return RespErr;
             }
 
-            int ReturnedSectorSize = (int)Reg1;
-
             // Replies larger than 10000 bytes are refused with error 1, and FPGASector is left
             // unchanged.
             if (DataOutCount > 10000) return 1;
