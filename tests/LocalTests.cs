@@ -117,14 +117,15 @@ namespace ValvoVanTests
                 Thread.Sleep(300);
                 Assert.Equal(1, gen2.OpenHandles);
                 // Another engine's command closes the one open before.
+                bool arrived = false;
+                control.OCTDeviceConnectEvent += () => arrived = true;
                 UsbDeviceStandIn gen1 = rig.Device.AttachUsb(UsbKind.Gen1);
-                control.ManualScanForUSBDevices();
+                Assert.True(Rig.WaitFor(() => arrived));
                 control.ConnectToOCTDevice(control.ConnectedDevices.FindIndex(d => d.ConnectionType == CONNECTION_TYPE.USB_GEN_2));
                 Assert.Equal(0u, control.GetFirmwareVersion(ref firmware));
                 control.ConnectToOCTDevice(control.ConnectedDevices.FindIndex(d => d.ConnectionType == CONNECTION_TYPE.USB));
                 Assert.Equal(0u, control.GetFirmwareVersion(ref firmware));
-                Assert.True(Rig.WaitFor(() => gen2.OpenHandles == 0));
-                Assert.Equal(1, gen1.OpenHandles);
+                Assert.True(Rig.WaitFor(() => gen2.OpenHandles == 0 && gen1.OpenHandles == 1));
 
                 Assert.True(control.SetAsOnlyOneInstanceRunning(false));
                 Assert.False(control.GetOnlyOneInstanceRunning());
