@@ -1969,7 +1969,7 @@ namespace ValvoVan
                                        ref int SectorSize, ref int Bytes, ref byte[] FPGASector)
         {
 
-            byte[] ReturnedDataArray = new byte[100];
+            byte[] ReturnedDataArray = new byte[10000];
             byte[] DataToSend = new byte[100];
             uint DataOutCount = 0;
             uint function_code = 0;

@@ -216,7 +216,7 @@ namespace ValvoVan
 
 		public UInt32 TestCommand()
 		{
-			byte[] Rb = new byte[100];
+			byte[] Rb = new byte[120];
 			byte[] Ob = new byte[100];
 			UInt32 BytesRead = 0;
 			UInt32 Dummy = 0;
@@ -884,7 +884,7 @@ namespace ValvoVan
 				return false;
 			}
 			// The hex file is converted to a temporary DFU file, and validity is decided by
-			// parsing that file. The temp file is left on disk.
+			// parsing that file. The temp file is deleted afterwards.
 			string TmpDfuFileName = System.IO.Path.GetTempFileName();
 			HEX2DFUClass HEX2DFUConverter = new HEX2DFUClass();
 			if (HEX2DFUConverter.ConvertHexToDFU(FileName, TmpDfuFileName, USB_VID_Check, USB_PID_Check, 0) != true)
@@ -892,10 +892,13 @@ namespace ValvoVan
 				MessageString = "Error converting hex file " + FileName;
 				OnFirmwareDownloadMessage(new FirmwareDownloadMessageArgs(MessageString, false, true));
 				MessageBox.Show(MessageString, Application.ProductName);
+				File.Delete(TmpDfuFileName);
 				return false;
 			}
 
-			return (firmwareUpdate.ParseDFU_File(TmpDfuFileName, out USB_VID_Check, out USB_PID_Check, out MicroType));
+			bool Valid = firmwareUpdate.ParseDFU_File(TmpDfuFileName, out USB_VID_Check, out USB_PID_Check, out MicroType);
+			File.Delete(TmpDfuFileName);
+			return Valid;
 		}
 
 		public void ReadFPGAFromOCTGen2(int FPGAIndex, ref OCTGen2FPGAImageClass FPGAFromSystem)

@@ -35,6 +35,7 @@ namespace ValvoVan
                 ErrorString = "Error converting hex file " + FileName;
                 OnFirmwareDownloadMessage(new FirmwareDownloadMessageArgs(ErrorString, false, true));
                 MessageBox.Show(ErrorString, Application.ProductName);
+                File.Delete(DFUFile);
                 return 0x464;
             }
 
@@ -45,6 +46,7 @@ namespace ValvoVan
                     "   PID: " + PID.ToString() +   "   Version: " + VersionNum.ToString();
                 OnFirmwareDownloadMessage(new FirmwareDownloadMessageArgs(ErrorString, false, true));
                 MessageBox.Show(ErrorString, Application.ProductName);
+                File.Delete(DFUFile);
                 return 0x464;
             }
             
@@ -57,6 +59,7 @@ namespace ValvoVan
                     ErrorString = "Could not connect to Gen2 OCT Device";
                     OnFirmwareDownloadMessage(new FirmwareDownloadMessageArgs(ErrorString, false,true));
                     MessageBox.Show(ErrorString, Application.ProductName);
+                    File.Delete(DFUFile);
                     return 0x465;
                 }
 
@@ -67,6 +70,7 @@ namespace ValvoVan
                     ErrorString = "Could not connect to Gen2 OCT Device";
                     OnFirmwareDownloadMessage(new FirmwareDownloadMessageArgs(ErrorString, false, true));
                     MessageBox.Show(ErrorString, Application.ProductName);
+                    File.Delete(DFUFile);
                     return 0x465;
                 }
 
@@ -88,6 +92,7 @@ namespace ValvoVan
                         ErrorString = "Could not detect system in DFU mode";
                         OnFirmwareDownloadMessage(new FirmwareDownloadMessageArgs(ErrorString, false, true));
                         MessageBox.Show(ErrorString, Application.ProductName);
+                        File.Delete(DFUFile);
                         return 0x465;
                     }
                     if (miliseconds > 4)
@@ -126,8 +131,10 @@ namespace ValvoVan
                 ErrorString = "Error Starting Firmware Update:\r\n" + ex.Message;
                 OnFirmwareDownloadMessage(new FirmwareDownloadMessageArgs(ErrorString, false, true));
                 MessageBox.Show(ErrorString, Application.ProductName);
+                File.Delete(DFUFile);
                 return 0x466;
             }
+            File.Delete(DFUFile);
             return 0;
         }
 

@@ -49,12 +49,14 @@ namespace ValvoVanTests
                 var c = rig.Control;
                 UsbDeviceStandIn gen2 = rig.Engine;
                 var (hex, expected) = HexFile();
+                string[] tempFiles = Directory.GetFiles(Path.GetTempPath(), "tmp*.tmp");
                 Assert.True(c.CheckIfGen2FirmwareIsValid(hex));
                 var messages = new List<string>();
                 c.FirmwareDownloadMessageEvent += (s, e) => { lock (messages) messages.Add(e.Message); };
                 gen2.Board.Flash[0x08001000] = 0x55;
                 gen2.Board.Flash[0x08000100] = 0x66;
                 Assert.Equal(0u, c.LoadGen2FirmwareFromFile(hex));
+                Assert.Empty(Directory.GetFiles(Path.GetTempPath(), "tmp*.tmp").Except(tempFiles));
                 expected[0x08001000] = 0x55;
                 Assert.Equal(expected.OrderBy(x => x.Key), gen2.Board.Flash);
                 lock (messages)
