@@ -623,23 +623,6 @@ namespace ValvoVan
     }
 
     /// <summary>
-    /// The configuration table and Gen 2 DAC commands under the names ValvoVan_V2.cs uses.
-    /// </summary>
-    enum CommandCodes : uint
-    {
-        SetFPGARegisters = COMMAND_IDs.SET_FPGA_CONFIG_TABLE,
-        GetFPGARegisters = COMMAND_IDs.GET_FPGA_CONFIG_TABLE,
-        SwitchConfigurations = COMMAND_IDs.SWITCH_CONFIGURATION,
-        GetCurrentConfigurationNumber = COMMAND_IDs.GET_CONFIGURATION,
-        GetLoadedConfigurations = COMMAND_IDs.GET_LOADED_CONFIGURATIONS,
-        InitDACDownload = COMMAND_IDs.INITIALIZE_DAC_DOWNLOAD,
-        InitDACDownloadGetStatus = COMMAND_IDs.GET_INIT_DAC_DOWNLOAD_STATUS,
-        DownloadOneDACSector = COMMAND_IDs.DOWNLOAD_DAC_TABLE_SECTOR,
-        ReadDACSector = COMMAND_IDs.READ_DAC_PACKET_FROM_FLASH,
-        ReadDACTableOfContents = COMMAND_IDs.READ_DAC_HEADER_FROM_FLASH
-    }
-
-    /// <summary>
     /// The range of device types a serial device may report: the engine (light source) up to the
     /// handpiece.
     /// </summary>

@@ -48,7 +48,7 @@ namespace ValvoVan
 
             }
 
-            Error = SendCommand(115, 0, 0, ref xChannel, ref CountsInRange, ref CountsWarmingUp, ref CountsOutOfRange, ref TECError,
+            Error = SendCommand(COMMAND_IDs.GET_TEC_STATE, 0, 0, ref xChannel, ref CountsInRange, ref CountsWarmingUp, ref CountsOutOfRange, ref TECError,
                                                             ref RawTECTemp, ref OutBuffer, ref InBuffer, ref RawPointsReturned, ref RawBytes, false);
             if (Error != Err.AXOCT2_NO_ERROR)
                 return Error;
@@ -103,7 +103,7 @@ namespace ValvoVan
 
             NotUsedInt1 = Channel;
             // send command to FPGA, contents of tInBuffer are ignored
-            Error = SendCommand(116, 0, 0, ref NotUsedInt1, ref NotUsedInt2, ref NotUsedInt3, ref NotUsedInt4, ref NotUsed, ref NotUsed,  ref tInBuffer,  ref tOutBuffer, ref NotUsed, ref Result, false);
+            Error = SendCommand(COMMAND_IDs.RESET_TEC, 0, 0, ref NotUsedInt1, ref NotUsedInt2, ref NotUsedInt3, ref NotUsedInt4, ref NotUsed, ref NotUsed,  ref tInBuffer,  ref tOutBuffer, ref NotUsed, ref Result, false);
             if (Error != Err.AXOCT2_NO_ERROR)
                 return Error;
                                                
@@ -122,7 +122,7 @@ namespace ValvoVan
             uint Error;
 
             // send command to FPGA, contents of tInBuffer are ignored
-            Error = SendCommand(111, 0, 0, ref type, ref channel, ref data, ref NotUsedInt1, ref NotUsedInt2, ref NotUsedInt3,
+            Error = SendCommand(COMMAND_IDs.WRITE_TO_DIAGNOSTIC, 0, 0, ref type, ref channel, ref data, ref NotUsedInt1, ref NotUsedInt2, ref NotUsedInt3,
                  ref tOutBuffer, ref tInBuffer, ref NotUsed, ref Result, false);
             if (Error != Err.AXOCT2_NO_ERROR)
                 return Error;
@@ -153,7 +153,7 @@ namespace ValvoVan
             NotUsedInt1 = (uint)(SingleData * 1000d);
 
             // send command to FPGA, contents of tInBuffer are ignored
-            Error = SendCommand(111, 0, 0, ref type, ref channel, ref data, ref NotUsedInt1, ref NotUsedInt2,ref NotUsedInt3,  
+            Error = SendCommand(COMMAND_IDs.WRITE_TO_DIAGNOSTIC, 0, 0, ref type, ref channel, ref data, ref NotUsedInt1, ref NotUsedInt2,ref NotUsedInt3,  
                 ref tOutBuffer, ref tInBuffer, ref NotUsedInt4, ref Result, false);
             if (Error != Err.AXOCT2_NO_ERROR)
                 return Error;
@@ -185,7 +185,7 @@ namespace ValvoVan
                 return 1008;
 
             // send command to FPGA, contents of tInBuffer are ignored
-            Error = SendCommand(111, 0, 0, ref type, ref channel, ref data, ref NotUsedInt3, ref NotUsedInt4, ref NotUsed,  ref tOutBuffer, ref tInBuffer, ref NotUsed, ref Result, false);
+            Error = SendCommand(COMMAND_IDs.WRITE_TO_DIAGNOSTIC, 0, 0, ref type, ref channel, ref data, ref NotUsedInt3, ref NotUsedInt4, ref NotUsed,  ref tOutBuffer, ref tInBuffer, ref NotUsed, ref Result, false);
             if (Error != Err.AXOCT2_NO_ERROR)
                 return Error;
 
@@ -211,7 +211,7 @@ namespace ValvoVan
             type = 12;      // ACQ_CLOCK_DELAY_VCC
             channel = 0;
             data = 0;
-            Error = SendCommand(112, 0, 0, ref type, ref channel, ref data, ref NotUsedInt1, ref NotUsedInt2, ref NotUsedInt3, ref tOutBuffer, ref tInBuffer, ref NotUsed, ref Result, false);
+            Error = SendCommand(COMMAND_IDs.GET_DIAGNOSTIC, 0, 0, ref type, ref channel, ref data, ref NotUsedInt1, ref NotUsedInt2, ref NotUsedInt3, ref tOutBuffer, ref tInBuffer, ref NotUsed, ref Result, false);
             // Delay is assigned before the error checks, so the caller gets whatever was left in
             // data even when the command fails. On a failed send that is 0.
             Delay = data;
@@ -238,7 +238,7 @@ namespace ValvoVan
             uint Error;
 
             // send command to FPGA, contents of tInBuffer are ignored
-            Error = SendCommand(112, 0, 0, ref type, ref channel, ref data, ref NotUsedInt1, ref NotUsedInt2, ref NotUsedInt3, ref tOutBuffer, ref tInBuffer, ref NotUsed, ref Result, false);
+            Error = SendCommand(COMMAND_IDs.GET_DIAGNOSTIC, 0, 0, ref type, ref channel, ref data, ref NotUsedInt1, ref NotUsedInt2, ref NotUsedInt3, ref tOutBuffer, ref tInBuffer, ref NotUsed, ref Result, false);
             if (Error != Err.AXOCT2_NO_ERROR)
                 return Error;
 
@@ -324,7 +324,7 @@ namespace ValvoVan
             System.IO.BinaryReader LowSpeedDataReader = new System.IO.BinaryReader(LowSpeedDataStream);
 
 
-            Error = SendCommand(110, 0, 0, ref NoItems,  ref NotUsedInt1, ref NotUsedInt2, ref NotUsedInt3, ref NotUsedInt4, ref NotUsed,  ref OutBuffer, ref InBuffer, ref InBufferNumBytes,  ref DummyErr,false );
+            Error = SendCommand(COMMAND_IDs.GET_LOW_SPEED_AD, 0, 0, ref NoItems,  ref NotUsedInt1, ref NotUsedInt2, ref NotUsedInt3, ref NotUsedInt4, ref NotUsed,  ref OutBuffer, ref InBuffer, ref InBufferNumBytes,  ref DummyErr,false );
             if (Error != Err.AXOCT2_NO_ERROR)
                 return Error;
             if (DummyErr !=0)
@@ -408,7 +408,7 @@ namespace ValvoVan
 
 
 
-            Error = SendCommand(207, 0, 0, ref NoItems, ref NotUsedInt1, ref NotUsedInt2, ref NotUsedInt3, ref NotUsedInt4, ref NotUsed,  ref OutBuffer, ref InBuffer, ref InBufferNumBytes, ref DummyErr, false);
+            Error = SendCommand(COMMAND_IDs.GET_FPGA_REGISTERS, 0, 0, ref NoItems, ref NotUsedInt1, ref NotUsedInt2, ref NotUsedInt3, ref NotUsedInt4, ref NotUsed,  ref OutBuffer, ref InBuffer, ref InBufferNumBytes, ref DummyErr, false);
             if (Error != Err.AXOCT2_NO_ERROR)
                 return Error;
             if (DummyErr != 0)
@@ -499,7 +499,7 @@ namespace ValvoVan
             NotUsedInt1 = RegNum;
             NotUsedInt2 = RegVal;
 
-            Error = SendCommand(208, 0, 0, ref NotUsedInt1, ref NotUsedInt2, ref NotUsedInt3, ref NotUsedInt4, ref NotUsed,  ref NotUsed, ref OutBuffer, ref InBuffer, ref NoBytes, ref DummyErr, false);
+            Error = SendCommand(COMMAND_IDs.SET_FPGA_REGISTER, 0, 0, ref NotUsedInt1, ref NotUsedInt2, ref NotUsedInt3, ref NotUsedInt4, ref NotUsed,  ref NotUsed, ref OutBuffer, ref InBuffer, ref NoBytes, ref DummyErr, false);
             if (Error != Err.AXOCT2_NO_ERROR)
                 return Error;
             if (DummyErr !=0)
@@ -521,7 +521,7 @@ namespace ValvoVan
             else
                 NotUsedInt1 = 0;
 
-            Error = SendCommand(209, 0, 0, ref NotUsedInt1, ref NotUsedInt2, ref NotUsedInt3, ref NotUsedInt4, ref NotUsed, ref NotUsed,  ref OutBuffer, ref InBuffer, ref NoBytes, ref DummyErr,false );
+            Error = SendCommand(COMMAND_IDs.FPGA_ADC_ENABLE, 0, 0, ref NotUsedInt1, ref NotUsedInt2, ref NotUsedInt3, ref NotUsedInt4, ref NotUsed, ref NotUsed,  ref OutBuffer, ref InBuffer, ref NoBytes, ref DummyErr,false );
             if (Error != Err.AXOCT2_NO_ERROR)
                 return Error;
             if (DummyErr !=0)
@@ -571,7 +571,7 @@ namespace ValvoVan
             // The byte count is 4 per float, 4 per int and 1 per bool. For example, 3 floats, 2
             // ints and 4 bools make 24 bytes. The three counts also travel in the first three
             // slots.
-            Error = SendCommand(107, 0, NumFloatScanSettings*sizeof(float) + NumIntScanSettings*sizeof(int)+NumBoolScanSettings, 
+            Error = SendCommand(COMMAND_IDs.LOAD_SCAN_SETTINGS, 0, NumFloatScanSettings*sizeof(float) + NumIntScanSettings*sizeof(int)+NumBoolScanSettings, 
                 ref NotUsedInt1,  ref NotUsedInt2, ref NotUsedInt3, ref NotUsedInt4, ref NotUsed, ref NotUsed,  ref OutBuffer, ref InBuffer, ref NoBytes,  ref  DummyErr, true);
             if (Error != Err.AXOCT2_NO_ERROR)
                 return Error;
@@ -596,7 +596,7 @@ namespace ValvoVan
             System.IO.BinaryReader DataReader = new System.IO.BinaryReader(DataStream);
 
 
-            Error = SendCommand(108, 0, 0,
+            Error = SendCommand(COMMAND_IDs.GET_SCAN_SETTINGS, 0, 0,
                  ref NumFloatScanSettings, ref NumIntScanSettings, ref NumBoolScanSettings, 
                  ref MaxStringSize, ref NotUsedInt1, ref NotUsedInt2, ref OutBuffer, ref InBuffer, 
                  ref InBufferNumBytes,  ref  DummyErr, false);
@@ -711,7 +711,7 @@ namespace ValvoVan
             NotUsedInt2 = NumIntScanSettings;
             // The payload is floats then ints, 4 bytes each. For example, 2 floats and 3 ints make
             // 20 bytes.
-            Error = SendCommand(451, 0, NumFloatScanSettings * sizeof(float) + NumIntScanSettings * sizeof(int),
+            Error = SendCommand(COMMAND_IDs.SET_MODULE_SETTINGS, 0, NumFloatScanSettings * sizeof(float) + NumIntScanSettings * sizeof(int),
                 ref NotUsedInt1, ref NotUsedInt2, ref NotUsedInt3, ref NotUsedInt4, ref NotUsed, ref NotUsed, ref OutBuffer, ref InBuffer,  ref NoBytes,  ref  DummyErr, true);
             if (Error != Err.AXOCT2_NO_ERROR)
                 return Error;
@@ -737,7 +737,7 @@ namespace ValvoVan
 
             // The device returns the float count, the int count and the name width in the first
             // three slots. Its error code comes back in the last slot, here called NotUsed.
-            Error = SendCommand(450, 0, 0,
+            Error = SendCommand(COMMAND_IDs.GET_MODULE_SETTINGS, 0, 0,
                  ref NumFloatScanSettings, ref NumIntScanSettings, ref MaxStringSize,  ref NotUsedInt1, ref NotUsedInt2, ref NotUsedInt3,  ref OutBuffer,  ref InBuffer, 
                  ref InBufferNumBytes,  ref  NotUsed, false);
             if (Error != Err.AXOCT2_NO_ERROR)
@@ -819,7 +819,7 @@ namespace ValvoVan
 
 
             NotUsedInt1 = NumIntScanSettings;
-            Error = SendCommand(204, 0, NumIntScanSettings * sizeof(int),
+            Error = SendCommand(COMMAND_IDs.SET_FPGA_SETTINGS, 0, NumIntScanSettings * sizeof(int),
                 ref NotUsedInt1, ref  NotUsedInt2, ref NotUsedInt3, ref NotUsedInt4,ref NotUsed, ref NotUsed, ref OutBuffer,  ref InBuffer,  ref NoBytes,  ref  DummyErr, true);
             if (Error != Err.AXOCT2_NO_ERROR)
                 return Error;
@@ -846,7 +846,7 @@ namespace ValvoVan
             System.IO.BinaryReader DataReader = new System.IO.BinaryReader(DataStream);
 
 
-            Error = SendCommand(203, 0, 0,
+            Error = SendCommand(COMMAND_IDs.GET_FPGA_SETTINGS, 0, 0,
                  ref NumIntScanSettings, ref NoBytes, ref NotUsedInt2, ref NotUsedInt3, ref NotUsedInt1, ref NotUsedInt4, ref OutBuffer,  ref InBuffer,
                  ref InBufferNumBytes, ref NotUsed, false);
             if (Error != Err.AXOCT2_NO_ERROR)
@@ -916,7 +916,7 @@ namespace ValvoVan
             NotUsedInt3 = NumBoolScanSettings;
             // The byte count is 4 per float, 4 per int and 1 per bool, in the same layout as
             // SetScanSettings.
-            Error = SendCommand(132, 0, NumFloatScanSettings * sizeof(float) + NumIntScanSettings * sizeof(int) + NumBoolScanSettings,
+            Error = SendCommand(COMMAND_IDs.SET_DAQ_SETTINGS, 0, NumFloatScanSettings * sizeof(float) + NumIntScanSettings * sizeof(int) + NumBoolScanSettings,
                 ref NotUsedInt1,  ref  NotUsedInt2, ref NotUsedInt3,  ref NotUsedInt4, ref NotUsed, ref NotUsed,  ref OutBuffer, ref InBuffer, ref NoBytes, ref DummyErr, true);
             if (Error != Err.AXOCT2_NO_ERROR)
                 return Error;
@@ -941,7 +941,7 @@ namespace ValvoVan
             System.IO.BinaryReader DataReader = new System.IO.BinaryReader(DataStream);
 
 
-            Error = SendCommand(131, 0, 0,
+            Error = SendCommand(COMMAND_IDs.GET_DAQ_SETTINGS, 0, 0,
                  ref NumFloatScanSettings, ref NumIntScanSettings, ref NumBoolScanSettings, ref MaxStringSize,  ref NotUsedInt1, ref NotUsedInt2, ref OutBuffer,  ref InBuffer,
                  ref InBufferNumBytes,  ref  NotUsed, false);
             if (Error != Err.AXOCT2_NO_ERROR)
@@ -1084,7 +1084,7 @@ namespace ValvoVan
             // values in them.
             SystemType = 0;
             BoardVersion = 0;
-            Error = SendCommand(123, 0, 0, ref SystemType, ref BoardVersion, ref NotUsedInt1, ref NotUsedInt2, ref NotUsedInt3, ref NotUsedInt4,  ref OutBuffer, ref InBuffer, ref NoBytes,  ref  NotUsed,false);
+            Error = SendCommand(COMMAND_IDs.GET_SYSTEM_TYPE, 0, 0, ref SystemType, ref BoardVersion, ref NotUsedInt1, ref NotUsedInt2, ref NotUsedInt3, ref NotUsedInt4,  ref OutBuffer, ref InBuffer, ref NoBytes,  ref  NotUsed,false);
             if (Error != Err.AXOCT2_NO_ERROR)
                 return Error;
             // if loop is broken we assume this is a 41000a OCT source that doesn't have the GETSYSTYPE command, call board revB with no board rev

@@ -46,7 +46,7 @@ namespace ValvoVan
 			// Command 401 sends the file-info block as payload, and its length goes in both the
 			// size argument and a parameter. Transport failures come back in Result, and
 			// device-side errors in ResponseError.
-			Result = SendCommand(401, 0, FPGABytes, ref FPGAIndex, ref Sectors,
+			Result = SendCommand(COMMAND_IDs.INIT_FPGA_DOWNLOAD, 0, FPGABytes, ref FPGAIndex, ref Sectors,
 				ref FPGABytes, ref Dummy, ref Dummy2, ref Dummy3, ref InByte, ref OutByte,
 				ref ReadBytes, ref ResponseError, true);
 			if (Result != 0)
@@ -79,7 +79,7 @@ namespace ValvoVan
 			UInt32 Dummy3 = 0;
 			UInt32 Result;
 
-			Result = SendCommand(402, 0, 0, ref FPGAIndex, ref Sectors,
+			Result = SendCommand(COMMAND_IDs.GET_INIT_FPGA_DOWNLOAD_STATUS, 0, 0, ref FPGAIndex, ref Sectors,
 				ref FPGABytes, ref Dummy, ref Dummy3, ref Dummy2, ref Ib, ref Ob,
 				ref ReadBytes, ref bytesReturned, false);
 
@@ -132,7 +132,7 @@ namespace ValvoVan
 				VerifyResult = 1;
 			}
 
-			Result = SendCommand(403, 0, (UInt32)FPGASectorOut.Length, ref Sectors,
+			Result = SendCommand(COMMAND_IDs.SAVE_FPGA_PACKET_TO_FLASH, 0, (UInt32)FPGASectorOut.Length, ref Sectors,
 				ref TotalSectorsU32, ref FPGABytes, ref FPGALoc, ref VerifyResult, ref dummy2, ref FPGASectorOut, ref FPGASectorIn,
 				ref Dummy, ref ReadBytes, false);
 
@@ -174,7 +174,7 @@ namespace ValvoVan
 			BinaryWriter bw = new BinaryWriter(ms);
 			BinaryReader br = new BinaryReader(ms);
 
-			FunctionResult = SendCommand(452, 0, 0, ref Channels, ref Dummy,
+			FunctionResult = SendCommand(COMMAND_IDs.GET_ADC_STDDEV, 0, 0, ref Channels, ref Dummy,
 				ref Dummy2, ref Dummy3, ref Dummy4, ref Dummy5, ref Ob, ref Rb,
 				ref BytesRead, ref ResponseError, false);
 
@@ -233,7 +233,7 @@ namespace ValvoVan
 			BinaryWriter bw = new BinaryWriter(ms);
 			BinaryReader br = new BinaryReader(ms);
 
-			FunctionResult = SendCommand(406, 0, 0, ref Dummy, ref Expected,
+			FunctionResult = SendCommand(COMMAND_IDs.COMMAND_TEST, 0, 0, ref Dummy, ref Expected,
 				ref Dummy2, ref Dummy3, ref Dummy4, ref Dummy5, ref Ob, ref Rb,
 				ref BytesRead, ref ResponseError, false);
 			if (FunctionResult != 0)
@@ -524,7 +524,7 @@ namespace ValvoVan
 			// it never covers a stale checksum.
 			CommandOut.u32_CommandChecksum = 0;
 			CommandOut.u32_DataSize = 0;
-			CommandOut.u32_Command = 123;
+			CommandOut.u32_Command = COMMAND_IDs.GET_SYSTEM_TYPE;
 			CommandOut.u32_Destination = 0;
 			CommandOut.u32_CommandNumber = 0;
 			CommandOut.u32_Error = 0;
@@ -542,7 +542,7 @@ namespace ValvoVan
 		{
 			HeartbeatCommandOut.u32_CommandChecksum = 0;
 			HeartbeatCommandOut.u32_DataSize = 0;
-			HeartbeatCommandOut.u32_Command = 214;
+			HeartbeatCommandOut.u32_Command = COMMAND_IDs.ENGINE_HEARTBEAT;
 			HeartbeatCommandOut.u32_Destination = 0;
 			HeartbeatCommandOut.u32_CommandNumber = 0;
 			HeartbeatCommandOut.u32_Error = 0;
@@ -559,7 +559,7 @@ namespace ValvoVan
 		{
 			HeartbeatCommandOut.u32_CommandChecksum = 0;
 			HeartbeatCommandOut.u32_DataSize = 0;
-			HeartbeatCommandOut.u32_Command = 300;
+			HeartbeatCommandOut.u32_Command = COMMAND_IDs.DAQ_HEARTBEAT;
 			HeartbeatCommandOut.u32_Destination = 0;
 			HeartbeatCommandOut.u32_CommandNumber = 0;
 			HeartbeatCommandOut.u32_Error = 0;

@@ -415,7 +415,7 @@ namespace ValvoVan
             try
             {
                 ReadTimer.Start();
-                ErrorCode = CurrentlyConnectedOCTUSBDevice.Read(ref InputBuffer, ref SizeRead, 0, TimeOut, ref ErrorString, (CommandOut.PacketHeader.CommandID == 406));
+                ErrorCode = CurrentlyConnectedOCTUSBDevice.Read(ref InputBuffer, ref SizeRead, 0, TimeOut, ref ErrorString, (CommandOut.PacketHeader.CommandID == COMMAND_IDs.COMMAND_TEST));
                 ReadTimer.Stop();
 
                 if (ErrorCode != 0)
@@ -1179,7 +1179,7 @@ namespace ValvoVan
             UInt16ArrayToByteArray(ref DACTable.LaserDAC, ref sendbytes, DACTable.Points, DACTable.Points * 2);
 
 
-            returnstatus = SendCommand(101,  // CPU_MEM_WRITE, 
+            returnstatus = SendCommand(COMMAND_IDs.LOAD_DAC,
                 101, //command id, no checksum,
                 // bytes sent
                 2 * 2 * DACTable.Points,
@@ -1213,7 +1213,7 @@ namespace ValvoVan
             uint ReturnSequence = 0;
             byte[] data1 = new byte[240000];
             byte[] sendbytes = new byte[10];
-            ret = SendCommand(102, // debug read overlay
+            ret = SendCommand(COMMAND_IDs.RETURN_DAC,
                 0, //command id, no checksum,
                 // bytes sent
                 0,

@@ -29,7 +29,6 @@ namespace ValvoVan
             byte[] ReturnedDataArray = new byte[100];
             byte[] DataToSend = new byte[100];
             uint DataOutCount = 0;
-            uint function_code = 0;
 
             // Send the command, check for timeout, and extract error and response(s)
             uint CommAndTimeoutErrors;
@@ -41,8 +40,7 @@ namespace ValvoVan
             uint Reg6 = 0;
             uint RespErr = 0;
 
-            function_code = 125;
-            CommAndTimeoutErrors = SendCommand(function_code, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
+            CommAndTimeoutErrors = SendCommand(COMMAND_IDs.ARE_OTHER_BOARDS_ATTACHED, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
                                                ref DataToSend, ref ReturnedDataArray, ref DataOutCount, ref RespErr, false);
 
             // Transport and timeout errors are checked before the board's own response error, so a
@@ -84,7 +82,6 @@ namespace ValvoVan
             byte[] ReturnedDataArray = new byte[100];
             byte[] DataToSend = new byte[100];
             uint DataOutCount = 0;
-            uint function_code = 0;
 
             // Send the command, check for timeout, and extract error and response(s)
             uint CommAndTimeoutErrors;
@@ -103,8 +100,7 @@ namespace ValvoVan
 
             // Relative lens move; a negative Position moves backwards, and the sign of Speed is
             // not checked here.
-            function_code = 134;
-            CommAndTimeoutErrors = SendCommand(function_code, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
+            CommAndTimeoutErrors = SendCommand(COMMAND_IDs.MOVE_REL_STEPPER_MOTOR, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
                                                ref DataToSend, ref ReturnedDataArray, ref DataOutCount, ref RespErr, false);
 
             if (CommAndTimeoutErrors != 0)
@@ -132,7 +128,6 @@ namespace ValvoVan
             byte[] ReturnedDataArray = new byte[100];
             byte[] DataToSend = new byte[100];
             uint DataOutCount = 0;
-            uint function_code = 0;
 
             // Send the command, check for timeout, and extract error and response(s)
             uint CommAndTimeoutErrors;
@@ -146,8 +141,7 @@ namespace ValvoVan
 
             // This VDL stop uses its own function code, separate from the lens stop (137); the two
             // are not interchangeable.
-            function_code = 376;
-            CommAndTimeoutErrors = SendCommand(function_code, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
+            CommAndTimeoutErrors = SendCommand(COMMAND_IDs.STOP_VDL, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
                                                ref DataToSend, ref ReturnedDataArray, ref DataOutCount, ref RespErr, false);
 
             if (CommAndTimeoutErrors != 0)
@@ -176,7 +170,6 @@ namespace ValvoVan
             byte[] ReturnedDataArray = new byte[100];
             byte[] DataToSend = new byte[100];
             uint DataOutCount = 0;
-            uint function_code = 0;
 
             // Send the command, check for timeout, and extract error and response(s)
             uint CommAndTimeoutErrors;
@@ -189,8 +182,7 @@ namespace ValvoVan
             uint RespErr = 0;
 
             // Stop for the tunable lens stepper; the VDL has a separate stop command (376).
-            function_code = 137;
-            CommAndTimeoutErrors = SendCommand(function_code, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
+            CommAndTimeoutErrors = SendCommand(COMMAND_IDs.STOP_STEPPER, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
                                                ref DataToSend, ref ReturnedDataArray, ref DataOutCount, ref RespErr, false);
 
             if (CommAndTimeoutErrors != 0)
@@ -220,7 +212,6 @@ namespace ValvoVan
             byte[] ReturnedDataArray = new byte[100];
             byte[] DataToSend = new byte[100];
             uint DataOutCount = 0;
-            uint function_code = 0;
 
             // Send the command, check for timeout, and extract error and response(s)
             uint CommAndTimeoutErrors;
@@ -240,8 +231,7 @@ namespace ValvoVan
             float Test = U32ToSingle(Reg1);
 
 
-            function_code = 133;
-            CommAndTimeoutErrors = SendCommand(function_code, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
+            CommAndTimeoutErrors = SendCommand(COMMAND_IDs.MOVE_ABS_STEPPER_MOTOR, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
                                                ref DataToSend, ref ReturnedDataArray, ref DataOutCount, ref RespErr, false);
 
             if (CommAndTimeoutErrors != 0)
@@ -269,7 +259,6 @@ namespace ValvoVan
             byte[] ReturnedDataArray = new byte[100];
             byte[] DataToSend = new byte[100];
             uint DataOutCount = 0;
-            uint function_code = 0;
 
             // Send the command, check for timeout, and extract error and response(s)
             uint CommAndTimeoutErrors;
@@ -283,8 +272,7 @@ namespace ValvoVan
 
 
             // No arguments; the board homes to its own stored zero-crossing position.
-            function_code = 135;
-            CommAndTimeoutErrors = SendCommand(function_code, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
+            CommAndTimeoutErrors = SendCommand(COMMAND_IDs.HOME_STEPPER_MOTOR, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
                                                ref DataToSend, ref ReturnedDataArray, ref DataOutCount, ref RespErr, false);
 
             if (CommAndTimeoutErrors != 0)
@@ -330,7 +318,6 @@ namespace ValvoVan
             byte[] ReturnedDataArray = new byte[100];
             byte[] DataToSend = new byte[100];
             uint DataOutCount = 0;
-            uint function_code = 0;
 
             // Send the command, check for timeout, and extract error and response(s)
             uint CommAndTimeoutErrors;
@@ -342,8 +329,7 @@ namespace ValvoVan
             uint Reg6 = 0;
             uint RespErr = 0;
 
-            function_code = 136;
-            CommAndTimeoutErrors = SendCommand(function_code, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
+            CommAndTimeoutErrors = SendCommand(COMMAND_IDs.GET_STEPPER_STATUS, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
                                                ref DataToSend, ref ReturnedDataArray, ref DataOutCount, ref RespErr, false);
 
             // Registers carry float bit patterns and must be turned back with U32ToSingle; a plain
@@ -395,7 +381,6 @@ namespace ValvoVan
             byte[] ReturnedDataArray = new byte[100];
             byte[] DataToSend = new byte[100];
             uint DataOutCount = 0;
-            uint function_code = 0;
             uint ErrorCode;
 
             // Send the command, check for timeout, and extract error and response(s)
@@ -408,8 +393,7 @@ namespace ValvoVan
             uint Reg6 = 0;
             uint RespErr = 0;
 
-            function_code = 145;
-            CommAndTimeoutErrors = SendCommand(function_code, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
+            CommAndTimeoutErrors = SendCommand(COMMAND_IDs.RESET_PHY, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
                                                ref DataToSend, ref ReturnedDataArray, ref DataOutCount, ref RespErr, false);
 
             // Unlike most methods here, the board's response error is returned directly, and it is
@@ -442,7 +426,6 @@ namespace ValvoVan
             byte[] ReturnedDataArray = new byte[100];
             byte[] DataToSend = new byte[100];
             uint DataOutCount = 0;
-            uint function_code = 0;
             uint ErrorCode;
 
             // Send the command, check for timeout, and extract error and response(s)
@@ -458,8 +441,7 @@ namespace ValvoVan
             // Only Reg1 is sent; the value read back arrives in Reg2.
             Reg1 = Regnum;
 
-            function_code = 143;
-            CommAndTimeoutErrors = SendCommand(function_code, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
+            CommAndTimeoutErrors = SendCommand(COMMAND_IDs.READ_FPGA_REGISTER, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
                                                ref DataToSend, ref ReturnedDataArray, ref DataOutCount, ref RespErr, false);
 
             // Regval is assigned before the error check, so it is overwritten even when the call
@@ -516,7 +498,7 @@ namespace ValvoVan
             // Arguments here are not in the usual order: the start and end numbers take the first
             // two register slots, the 100-byte array is in the send position, and the response
             // error comes back in Reg7.
-            ErrorCode = SendCommand(144, 0, 0, ref StartRegnum, ref EndRegnum, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref ReturnedDataArray,
+            ErrorCode = SendCommand(COMMAND_IDs.READ_FPGA_REGISTER_RANGE, 0, 0, ref StartRegnum, ref EndRegnum, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref ReturnedDataArray,
                                     ref DataToSend, ref DataOutCount, ref Reg7, false);
 
             // This holds only the transport or timeout result; the board's own error is Reg7,
@@ -562,7 +544,6 @@ namespace ValvoVan
             byte[] ReturnedDataArray = new byte[100];
             byte[] DataToSend = new byte[100];
             uint DataOutCount = 0;
-            uint function_code = 0;
 
             // Send the command, check for timeout, and extract error and response(s)
             uint CommAndTimeoutErrors;
@@ -576,8 +557,7 @@ namespace ValvoVan
 
 
             // Homing takes no arguments; the board keeps the resulting reference position.
-            function_code = 301;
-            CommAndTimeoutErrors = SendCommand(function_code, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
+            CommAndTimeoutErrors = SendCommand(COMMAND_IDs.HOME_VDL, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
                                                ref DataToSend, ref ReturnedDataArray, ref DataOutCount, ref RespErr, false);
 
             if (CommAndTimeoutErrors != 0)
@@ -607,7 +587,6 @@ namespace ValvoVan
             byte[] ReturnedDataArray = new byte[100];
             byte[] DataToSend = new byte[100];
             uint DataOutCount = 0;
-            uint function_code = 0;
 
             // Send the command, check for timeout, and extract error and response(s)
             uint CommAndTimeoutErrors;
@@ -624,8 +603,7 @@ namespace ValvoVan
 
             // Position and Speed are packed exactly as for the lens moves, but VDL codes are in
             // the 300 range.
-            function_code = 303;
-            CommAndTimeoutErrors = SendCommand(function_code, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
+            CommAndTimeoutErrors = SendCommand(COMMAND_IDs.MOVE_REL_VDL, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
                                                ref DataToSend, ref ReturnedDataArray, ref DataOutCount, ref RespErr, false);
 
             if (CommAndTimeoutErrors != 0)
@@ -655,7 +633,6 @@ namespace ValvoVan
             byte[] ReturnedDataArray = new byte[100];
             byte[] DataToSend = new byte[100];
             uint DataOutCount = 0;
-            uint function_code = 0;
 
             // Send the command, check for timeout, and extract error and response(s)
             uint CommAndTimeoutErrors;
@@ -670,8 +647,7 @@ namespace ValvoVan
             Reg1 = SingleToU32(Position);
             Reg2 = SingleToU32(Speed);
 
-            function_code = 302;
-            CommAndTimeoutErrors = SendCommand(function_code, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
+            CommAndTimeoutErrors = SendCommand(COMMAND_IDs.MOVE_ABS_VDL, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
                                                ref DataToSend, ref ReturnedDataArray, ref DataOutCount, ref RespErr, false);
 
             if (CommAndTimeoutErrors != 0)
@@ -700,7 +676,6 @@ namespace ValvoVan
             byte[] ReturnedDataArray = new byte[100];
             byte[] DataToSend = new byte[100];
             uint DataOutCount = 0;
-            uint function_code = 0;
 
             // Send the command, check for timeout, and extract error and response(s)
             uint CommAndTimeoutErrors;
@@ -714,8 +689,7 @@ namespace ValvoVan
 
             // The final argument is true here, unlike most commands, as it is for the FPGA data
             // download; the erase itself takes about a second.
-            function_code = 153;
-            CommAndTimeoutErrors = SendCommand(function_code, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
+            CommAndTimeoutErrors = SendCommand(COMMAND_IDs.ERASE_NVRAM, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
                                                ref DataToSend, ref ReturnedDataArray, ref DataOutCount, ref RespErr, true);
 
             if (CommAndTimeoutErrors != 0)
@@ -745,7 +719,6 @@ namespace ValvoVan
 			byte[] ReturnedDataArray = new byte[100];
 			byte[] DataToSend = new byte[100];
 			uint DataOutCount = 0;
-			uint function_code = 0;
 
 			// Send the command, check for timeout, and extract error and response(s)
 			uint CommAndTimeoutErrors;
@@ -764,8 +737,7 @@ namespace ValvoVan
                 Reg1 = 0;
 
 			// The getter pairs with this code as 184; the high-voltage setting uses 458 and 459.
-			function_code = 183;
-			CommAndTimeoutErrors = SendCommand(function_code, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
+			CommAndTimeoutErrors = SendCommand(COMMAND_IDs.SAVE_DAC_TO_FLASH, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
 			                                   ref DataToSend, ref ReturnedDataArray, ref DataOutCount, ref RespErr, false);
 				
 
@@ -789,7 +761,6 @@ namespace ValvoVan
 			byte[] ReturnedDataArray = new byte[100];
 			byte[] DataToSend = new byte[100];
 			uint DataOutCount = 0;
-			uint function_code = 0;
 
 			// Send the command, check for timeout, and extract error and response(s)
 			uint CommAndTimeoutErrors;
@@ -806,8 +777,7 @@ namespace ValvoVan
             else
                 Reg1 = 0;
 
-			function_code = 458;
-			CommAndTimeoutErrors = SendCommand(function_code, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
+			CommAndTimeoutErrors = SendCommand(COMMAND_IDs.SET_HIGH_VOLTAGE_ON_DURING_DAC_DOWNLOAD, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
 			                                   ref DataToSend, ref ReturnedDataArray, ref DataOutCount, ref RespErr, false);
 				
 
@@ -831,7 +801,6 @@ namespace ValvoVan
 			byte[] ReturnedDataArray = new byte[100];
 			byte[] DataToSend = new byte[100];
 			uint DataOutCount = 0;
-			uint function_code = 0;
             uint ErrorCode;
 
 			// Send the command, check for timeout, and extract error and response(s)
@@ -845,8 +814,7 @@ namespace ValvoVan
 			uint RespErr = 0;
 
 
-			function_code = 184;
-			CommAndTimeoutErrors = SendCommand(function_code, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
+			CommAndTimeoutErrors = SendCommand(COMMAND_IDs.GET_SAVE_DAC_STATUS, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
 			                                   ref DataToSend, ref ReturnedDataArray, ref DataOutCount, ref RespErr, false);
 
             // The flag is decoded before the error check, so on failure it reflects Reg1's value
@@ -879,7 +847,6 @@ namespace ValvoVan
 			byte[] ReturnedDataArray = new byte[100];
 			byte[] DataToSend = new byte[100];
 			uint DataOutCount = 0;
-			uint function_code = 0;
             uint ErrorCode;
 
 			// Send the command, check for timeout, and extract error and response(s)
@@ -893,8 +860,7 @@ namespace ValvoVan
 			uint RespErr = 0;
 
 
-			function_code = 459;
-			CommAndTimeoutErrors = SendCommand(function_code, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
+			CommAndTimeoutErrors = SendCommand(COMMAND_IDs.GET_HIGH_VOLTAGE_ON_DURING_DAC_DOWNLOAD_STATUS, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
 			                                   ref DataToSend, ref ReturnedDataArray, ref DataOutCount, ref RespErr, false);
 
             // Same ordering as GetSaveDACTableToFlash: the output is set even when the call fails.
@@ -928,7 +894,6 @@ namespace ValvoVan
 			byte[] ReturnedDataArray = new byte[100];
 			byte[] DataToSend = new byte[100];
 			uint DataOutCount = 0;
-			uint function_code = 0;
 
 			// Send the command, check for timeout, and extract error and response(s)
 			uint CommAndTimeoutErrors;
@@ -944,8 +909,7 @@ namespace ValvoVan
 			// value.
 			LaserOnTimeSeconds = 0;
 
-			function_code = 190;
-			CommAndTimeoutErrors = SendCommand(function_code, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
+			CommAndTimeoutErrors = SendCommand(COMMAND_IDs.GET_LASER_ON_TIME, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
 			                                   ref DataToSend, ref ReturnedDataArray, ref DataOutCount, ref RespErr, false);
 				
 
@@ -971,7 +935,6 @@ namespace ValvoVan
 			byte[] ReturnedDataArray = new byte[100];
 			byte[] DataToSend = new byte[100];
 			uint DataOutCount = 0;
-			uint function_code = 0;
 
 			// Send the command, check for timeout, and extract error and response(s)
 			uint CommAndTimeoutErrors;
@@ -984,8 +947,7 @@ namespace ValvoVan
 			uint RespErr = 0;
 
 			// Resets the board-side laser counter; it needs no arguments.
-			function_code = 191;
-			CommAndTimeoutErrors = SendCommand(function_code, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
+			CommAndTimeoutErrors = SendCommand(COMMAND_IDs.RESET_LASER_TIMER, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
 			                                   ref DataToSend, ref ReturnedDataArray, ref DataOutCount, ref RespErr, false);
 				
 
@@ -1010,7 +972,6 @@ namespace ValvoVan
 			byte[] ReturnedDataArray = new byte[100];
 			byte[] DataToSend = new byte[100];
 			uint DataOutCount = 0;
-			uint function_code = 0;
 
 			// Send the command, check for timeout, and extract error and response(s)
 			uint CommAndTimeoutErrors;
@@ -1025,8 +986,7 @@ namespace ValvoVan
 			// Seconds, the same unit GetLaserOnTime returns.
 			Reg1 = LaserOnTime;
 
-			function_code = 193;
-			CommAndTimeoutErrors = SendCommand(function_code, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
+			CommAndTimeoutErrors = SendCommand(COMMAND_IDs.SET_LASER_TIMER, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
 			                                   ref DataToSend, ref ReturnedDataArray, ref DataOutCount, ref RespErr, false);
 				
 
@@ -1052,7 +1012,6 @@ namespace ValvoVan
 			byte[] ReturnedDataArray = new byte[100];
 			byte[] DataToSend = new byte[100];
 			uint DataOutCount = 0;
-			uint function_code = 0;
 
 			// Send the command, check for timeout, and extract error and response(s)
 			uint CommAndTimeoutErrors;
@@ -1068,8 +1027,7 @@ namespace ValvoVan
 			SystemOnTimeSeconds = 0;
 
 
-			function_code = 225;
-			CommAndTimeoutErrors = SendCommand(function_code, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
+			CommAndTimeoutErrors = SendCommand(COMMAND_IDs.GET_SYSTEM_ON_TIME, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
 			                                   ref DataToSend, ref ReturnedDataArray, ref DataOutCount, ref RespErr, false);
 				
 
@@ -1094,7 +1052,6 @@ namespace ValvoVan
 			byte[] ReturnedDataArray = new byte[100];
             byte[] DataToSend = new byte[100];
             uint DataOutCount = 0;
-            uint function_code = 0;
 
             // Send the command, check for timeout, and extract error and response(s)
             uint CommAndTimeoutErrors;
@@ -1107,8 +1064,7 @@ namespace ValvoVan
             uint RespErr = 0;
 
             // System counter reset; it does not touch the laser counter (191).
-            function_code = 226;
-            CommAndTimeoutErrors = SendCommand(function_code, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
+            CommAndTimeoutErrors = SendCommand(COMMAND_IDs.RESET_SYSTEM_ON_TIMER, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
                                                ref DataToSend, ref ReturnedDataArray, ref DataOutCount, ref RespErr, false);
 
 
@@ -1133,7 +1089,6 @@ namespace ValvoVan
 			byte[] ReturnedDataArray = new byte[100];
 			byte[] DataToSend = new byte[100];
 			uint DataOutCount = 0;
-			uint function_code = 0;
 			
 			// Send the command, check for timeout, and extract error and response(s)
 			uint CommAndTimeoutErrors;
@@ -1148,8 +1103,7 @@ namespace ValvoVan
 			// Seconds, matching GetSystemOnTime.
 			Reg1 = SystemOnTime;
 
-			function_code = 227;
-			CommAndTimeoutErrors = SendCommand(function_code, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
+			CommAndTimeoutErrors = SendCommand(COMMAND_IDs.SET_SYSTEM_ON_TIMER, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
 			                                   ref DataToSend, ref ReturnedDataArray, ref DataOutCount, ref RespErr, false);
 				
 
@@ -1176,7 +1130,6 @@ namespace ValvoVan
 			byte[] ReturnedDataArray = new byte[100];
 			byte[] DataToSend = new byte[100];
 			uint DataOutCount = 0;
-			uint function_code = 0;
 	
 			// Send the command, check for timeout, and extract error and response(s)
 			uint CommAndTimeoutErrors;
@@ -1194,8 +1147,7 @@ namespace ValvoVan
 			Reg2 = ValueOut;
 
 
-			function_code = 194;
-			CommAndTimeoutErrors = SendCommand(function_code, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
+			CommAndTimeoutErrors = SendCommand(COMMAND_IDs.DEBUG_COMMAND, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
 			                                   ref DataToSend, ref ReturnedDataArray, ref DataOutCount, ref RespErr, false);
 				
 
@@ -1262,7 +1214,7 @@ namespace ValvoVan
 
 			// Same function code as DebugCommand (194), but with the command number in the first
 			// register slot and the byte count returned in BytesReturned.
-			CommAndTimeoutErrors = SendCommand(194, 0, 0,
+			CommAndTimeoutErrors = SendCommand(COMMAND_IDs.DEBUG_COMMAND, 0, 0,
 			                                   ref CommandToSend, ref Reg1, ref Reg2, ref Reg3, ref Reg4, 
 			                                   ref Reg5, ref DataToSend, 
 			                                   ref RawReturnedDataArray, ref BytesReturned,
@@ -1311,7 +1263,6 @@ namespace ValvoVan
 			byte[] ReturnedDataArray = new byte[100];
 			byte[] DataToSend = new byte[100];
 			uint DataOutCount = 0;
-			uint function_code = 0;
 	
 			// Send the command, check for timeout, and extract error and response(s)
 			uint CommAndTimeoutErrors;
@@ -1330,8 +1281,7 @@ namespace ValvoVan
 			Reg3 = Value;
 
 
-			function_code = 195;
-			CommAndTimeoutErrors = SendCommand(function_code, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
+			CommAndTimeoutErrors = SendCommand(COMMAND_IDs.WRITE_DAQ_REGISTER_BIT, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
 			                                   ref DataToSend, ref ReturnedDataArray, ref DataOutCount, ref RespErr, false);
 				
 			if (CommAndTimeoutErrors != 0)
@@ -1367,7 +1317,6 @@ namespace ValvoVan
 			byte[] ReturnedDataArray = new byte[100];
 			byte[] DataToSend = new byte[100];
 			uint DataOutCount = 0;
-			uint function_code = 0;
 	
 			// Send the command, check for timeout, and extract error and response(s)
 			uint CommAndTimeoutErrors;
@@ -1382,8 +1331,7 @@ namespace ValvoVan
 			Reg1 = RegisterNumber;
 			Reg2 = Bit;
 
-			function_code = 196;
-			CommAndTimeoutErrors = SendCommand(function_code, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
+			CommAndTimeoutErrors = SendCommand(COMMAND_IDs.READ_DAQ_REGISTER_BIT, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
 			                                   ref DataToSend, ref ReturnedDataArray, ref DataOutCount, ref RespErr, false);
 
 			// The bit value is taken before the error check, so it is written even when the call
@@ -1422,7 +1370,6 @@ namespace ValvoVan
 			byte[] ReturnedDataArray = new byte[100];
 			byte[] DataToSend = new byte[100];
 			uint DataOutCount = 0;
-			uint function_code = 0;
 	
 			// Send the command, check for timeout, and extract error and response(s)
 			uint CommAndTimeoutErrors;
@@ -1438,8 +1385,7 @@ namespace ValvoVan
 			Reg1 = PHYNumber;
 			Reg2 = RegisterNumber;
 			
-			function_code = 198;
-			CommAndTimeoutErrors = SendCommand(function_code, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
+			CommAndTimeoutErrors = SendCommand(COMMAND_IDs.READ_DAQ_PHY_REGISTER, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
 			                                   ref DataToSend, ref ReturnedDataArray, ref DataOutCount, ref RespErr, false);
 
 
@@ -1475,7 +1421,6 @@ namespace ValvoVan
 			byte[] ReturnedDataArray = new byte[100];
 			byte[] DataToSend = new byte[100];
 			uint DataOutCount = 0;
-			uint function_code = 0;
 	
 			// Send the command, check for timeout, and extract error and response(s)
 			uint CommAndTimeoutErrors;
@@ -1492,8 +1437,7 @@ namespace ValvoVan
 			Reg3 = Value;
 
 
-			function_code = 197;
-			CommAndTimeoutErrors = SendCommand(function_code, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
+			CommAndTimeoutErrors = SendCommand(COMMAND_IDs.WRITE_DAQ_PHY_REGISTER, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
 			                                   ref DataToSend, ref ReturnedDataArray, ref DataOutCount, ref RespErr, false);
 				
 			if (CommAndTimeoutErrors != 0)
@@ -1527,7 +1471,6 @@ namespace ValvoVan
 			byte[] ReturnedDataArray = new byte[100];
 			byte[] DataToSend = new byte[100];
 			uint DataOutCount = 0;
-			uint function_code = 0;
 	
 			// Send the command, check for timeout, and extract error and response(s)
 			uint CommAndTimeoutErrors;
@@ -1542,8 +1485,7 @@ namespace ValvoVan
             // Cleared first so that a failure reports 0.
             Wavelength = 0;
 			
-			function_code = 192;
-			CommAndTimeoutErrors = SendCommand(function_code, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
+			CommAndTimeoutErrors = SendCommand(COMMAND_IDs.GET_WAVELENGTH_AT_SWEEP_TRIGGER, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
 			                                   ref DataToSend, ref ReturnedDataArray, ref DataOutCount, ref RespErr, false);
 
 
@@ -1806,7 +1748,7 @@ namespace ValvoVan
 
             // The byte count goes in the third argument, and the word count, destination location
             // and start address go in the first three register slots.
-            CommAndTimeoutErrors = SendCommand(213,
+            CommAndTimeoutErrors = SendCommand(COMMAND_IDs.SET_FPGA_DATA,
                                                0, (uint)((uint)nWords * 2),
                                                ref WordInCount, ref Location, ref StartAddr,
                                                ref Reg2, ref Reg3, ref Reg4, ref RawarraydataUShort,
@@ -1835,7 +1777,6 @@ namespace ValvoVan
             byte[] ReturnedDataArray = new byte[100];
             byte[] DataToSend = new byte[100];
             uint DataOutCount = 0;
-            uint function_code = 0;
 
 
 
@@ -1851,8 +1792,7 @@ namespace ValvoVan
 
             // After this command succeeds the board is in bootloader mode, and normal commands may
             // not be answered until it returns to normal mode.
-            function_code = 400;
-            CommAndTimeoutErrors = SendCommand(function_code, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
+            CommAndTimeoutErrors = SendCommand(COMMAND_IDs.ENTER_DFU, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
                                                ref DataToSend, ref ReturnedDataArray, ref DataOutCount, ref RespErr, false);
 
             if (CommAndTimeoutErrors != 0)
@@ -1882,7 +1822,6 @@ namespace ValvoVan
             byte[] ReturnedDataArray = new byte[1000];
             byte[] DataToSend = new byte[100];
             uint DataOutCount = 0;
-            uint function_code = 0;
 
             // Send the command, check for timeout, and extract error and response(s)
             uint CommAndTimeoutErrors;
@@ -1894,8 +1833,7 @@ namespace ValvoVan
             uint Reg6 = 0;
             uint RespErr = 0;
 
-            function_code = 405;
-            CommAndTimeoutErrors = SendCommand(function_code, 0, 0,
+            CommAndTimeoutErrors = SendCommand(COMMAND_IDs.READ_FPGA_TABLE_OF_CONTENTS, 0, 0,
                                                ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
                                                ref DataToSend, ref ReturnedDataArray,
                                                ref DataOutCount, ref RespErr, false);
@@ -1972,7 +1910,6 @@ namespace ValvoVan
             byte[] ReturnedDataArray = new byte[10000];
             byte[] DataToSend = new byte[100];
             uint DataOutCount = 0;
-            uint function_code = 0;
 
             // Send the command, check for timeout, and extract error and response(s)
             uint CommAndTimeoutErrors;
@@ -1989,8 +1926,7 @@ namespace ValvoVan
             Reg1 = (uint)FPGALocation;
             Reg2 = (uint)Sector;
 
-            function_code = 404;
-            CommAndTimeoutErrors = SendCommand(function_code, 0, 0,
+            CommAndTimeoutErrors = SendCommand(COMMAND_IDs.READ_FPGA_PACKET_FROM_FLASH, 0, 0,
                                                ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
                                                ref DataToSend, ref ReturnedDataArray,
                                                ref DataOutCount, ref RespErr, false);

@@ -46,7 +46,7 @@ namespace ValvoVan
 
             // Data4 is passed by reference for both the fifth and sixth parameters. Both refer to
             // one variable, so a value written to either slot is visible through the other.
-            USBError = SendCommand(238, 0, 0, ref DataParameter, ref Data1, ref Data2, ref Data3, ref Data4, ref Data4, 
+            USBError = SendCommand(COMMAND_IDs.CLEAR_NAMED_DATA_ENTRY, 0, 0, ref DataParameter, ref Data1, ref Data2, ref Data3, ref Data4, ref Data4, 
             ref SendBuffer, ref ReceiveBuffer, ref BytesReturned, ref SubsystemError, true);
             if (USBError != 0) return USBError;
             // A USB error takes precedence over a subsystem error. Zero means both succeeded.
@@ -68,7 +68,7 @@ namespace ValvoVan
 
             UInt32 USBError = 0;
 
-            USBError = SendCommand(237, 0, 0, ref DataParameter, ref Data1, ref Data2, ref Data3, ref Data4, ref Data4,
+            USBError = SendCommand(COMMAND_IDs.CLEAR_ALL_NAMED_DATA, 0, 0, ref DataParameter, ref Data1, ref Data2, ref Data3, ref Data4, ref Data4,
             ref SendBuffer, ref ReceiveBuffer, ref BytesReturned, ref SubsystemError, true);
             if (USBError != 0) return USBError;
             if (SubsystemError != 0) return SubsystemError;
@@ -138,7 +138,7 @@ namespace ValvoVan
 
             DataParameter = (UInt32)Index;
 
-            USBError = SendCommand(235, 0, 0, ref DataParameter, ref DataType32, ref Data2, ref Data3, ref Data4, ref Data4,
+            USBError = SendCommand(COMMAND_IDs.GET_NAMED_DATA, 0, 0, ref DataParameter, ref DataType32, ref Data2, ref Data3, ref Data4, ref Data4,
             ref SendBuffer, ref ReceiveBuffer, ref BytesReturned, ref SubsystemError, false);
             if (USBError != 0) return USBError;
             if (SubsystemError != 0) return SubsystemError;
@@ -176,7 +176,7 @@ namespace ValvoVan
 
             UInt32 USBError = 0;
 
-            USBError = SendCommand(239, 0, 0, ref EntryLength, ref NumberValidEntries, ref NumberAvailableSlots, ref Data3, ref Data4, ref Data4,
+            USBError = SendCommand(COMMAND_IDs.GET_ALL_NAMED_DATA, 0, 0, ref EntryLength, ref NumberValidEntries, ref NumberAvailableSlots, ref Data3, ref Data4, ref Data4,
             ref SendBuffer, ref ReceiveBuffer, ref BytesReturned, ref SubsystemError, false);
 
             // Error 157 from the transfer is treated as an empty store. The caller's list is
@@ -313,7 +313,7 @@ namespace ValvoVan
             SendBuffer = Encoding.UTF8.GetBytes(Name);
 
             // NameLength is sent both as the payload length and as the fourth parameter.
-            USBError = SendCommand(236, 0, NameLength, ref DataParameter, ref Data1, ref DataType32, ref NameLength, ref Data4, ref Data4,
+            USBError = SendCommand(COMMAND_IDs.WRITE_NAMED_DATA, 0, NameLength, ref DataParameter, ref Data1, ref DataType32, ref NameLength, ref Data4, ref Data4,
             ref SendBuffer, ref ReceiveBuffer, ref BytesReturned, ref SubsystemError, true);
             if (USBError != 0) return USBError;
             if (SubsystemError != 0) return SubsystemError;
@@ -339,7 +339,7 @@ namespace ValvoVan
 
             // The status bits are unpacked before the error checks, so the fields are always
             // assigned even when an error code is returned.
-            USBError = SendCommand(234, 0, 0, ref Data0, ref Data1, ref Data2, ref Data3, ref Data4, ref Data4,
+            USBError = SendCommand(COMMAND_IDs.GET_SYSTEM_ERROR_STATES, 0, 0, ref Data0, ref Data1, ref Data2, ref Data3, ref Data4, ref Data4,
             ref SendBuffer, ref ReceiveBuffer, ref BytesReturned, ref SubsystemError, false);
 
             // Bit 0 is the overall error flag, and bits 1 through 16 are individual conditions.
@@ -384,7 +384,7 @@ namespace ValvoVan
 
             // The filter and laser values go in the first two parameters. The remaining slots are
             // zero for a single channel.
-            USBError = SendCommand(119, 0, 0, ref FilterVal, ref LaserVal, ref Data1, ref Data2, ref Data3, ref Data4,
+            USBError = SendCommand(COMMAND_IDs.PARK_FILTER, 0, 0, ref FilterVal, ref LaserVal, ref Data1, ref Data2, ref Data3, ref Data4,
             ref SendBuffer, ref ReceiveBuffer, ref BytesReturned, ref SubsystemError, false);
             if (USBError != 0) return USBError;
             return SubsystemError;
@@ -403,7 +403,7 @@ namespace ValvoVan
 
             // This uses the same command, 119, as the single-channel form, with the second
             // channel's values in the third and fourth parameters.
-            USBError = SendCommand(119, 0, 0, ref FilterVal, ref LaserVal, ref FilterVal2, ref LaserVal2, 
+            USBError = SendCommand(COMMAND_IDs.PARK_FILTER, 0, 0, ref FilterVal, ref LaserVal, ref FilterVal2, ref LaserVal2, 
             ref Data2, ref Data3,
             ref SendBuffer, ref ReceiveBuffer, ref BytesReturned, ref SubsystemError, false);
             if (USBError != 0) return USBError;
@@ -427,7 +427,7 @@ namespace ValvoVan
             // The count is zeroed before sending, so every early return reports no entries.
             // BootErrors is replaced only on success.
             NumBootErrors = 0;  //initialize the output in case the command doesn't make it to a subsystem for some reason.
-            USBError = SendCommand(120, 0, 0, ref z1, ref Data1, ref Data2, ref Data3, ref Data4, ref Data4,
+            USBError = SendCommand(COMMAND_IDs.GET_BOOT_ERRORS, 0, 0, ref z1, ref Data1, ref Data2, ref Data3, ref Data4, ref Data4,
             ref SendBuffer, ref ReceiveBuffer, ref BytesReturned, ref SubsystemError, false);
             if (USBError != 0) return USBError;
             if (SubsystemError != 0) return SubsystemError;
@@ -460,7 +460,7 @@ namespace ValvoVan
             UInt32 Data0 = 0;
             // The entry count comes back in the second parameter; that many values (four bytes
             // each) are converted into DebugData, which must already be large enough for them.
-            USBError = SendCommand(460, 0, 0, ref Data0, ref NumOfEntries, ref Data1, ref Data2, ref Data3, ref Data4,
+            USBError = SendCommand(COMMAND_IDs.GET_DEBUG_BUFFER, 0, 0, ref Data0, ref NumOfEntries, ref Data1, ref Data2, ref Data3, ref Data4,
             ref SendBuffer, ref ReceiveBuffer, ref Bytes, ref SubsystemError, false);
             if (USBError != 0) return USBError;
             if (SubsystemError != 0) return SubsystemError;
@@ -476,7 +476,7 @@ namespace ValvoVan
             UInt32 SubsystemError = 0;
             // F1 to F6 are in/out. They are sent as the six parameters and hold whatever the
             // device returns.
-            return SendCommand(461, 0, 0, ref F1, ref F2, ref F3, ref F4, ref F5, ref F6,
+            return SendCommand(COMMAND_IDs.GET_DEBUG_DATA, 0, 0, ref F1, ref F2, ref F3, ref F4, ref F5, ref F6,
             ref SendBuffer, ref ReceiveBuffer, ref Bytes, ref SubsystemError, false);
         }
 
@@ -495,7 +495,7 @@ namespace ValvoVan
             UInt32 NumEntries = 0;
             UInt32 EntrySize = 0;
 
-            USBError = SendCommand(127, 0, 0, ref Dummy, ref NumEntries, ref EntrySize, ref UnusedParams, ref UnusedParams, ref UnusedParams,
+            USBError = SendCommand(COMMAND_IDs.GET_DEBUG_TEXT, 0, 0, ref Dummy, ref NumEntries, ref EntrySize, ref UnusedParams, ref UnusedParams, ref UnusedParams,
             ref SendBuffer, ref ReceiveBuffer, ref BytesReturned, ref SubsystemError, false); //standard version
             if (USBError != 0) return USBError;
             if (SubsystemError != 0) return SubsystemError;
@@ -589,7 +589,7 @@ namespace ValvoVan
             UInt32 Data4 = 0;
             UInt32 SubsystemError = 0;
             UInt32 USBError = 0;
-            USBError = SendCommand(430, 0, 0, ref Data1, ref Data2, ref Data3, ref Data4, ref Data4, ref Data4,
+            USBError = SendCommand(COMMAND_IDs.GET_SYSTEM_INFO, 0, 0, ref Data1, ref Data2, ref Data3, ref Data4, ref Data4, ref Data4,
             ref SendBuffer, ref ReceiveBuffer, ref BytesReturned, ref SubsystemError, false);
             if (USBError != 0) return USBError;
             if (SubsystemError != 0) return SubsystemError;
@@ -621,7 +621,7 @@ namespace ValvoVan
 
             UInt32 USBError = 0;
 
-            USBError = SendCommand(128, 0, 0, ref Data1, ref Data2, ref Data3, ref Data4, ref Data4, ref Data4,
+            USBError = SendCommand(COMMAND_IDs.CLEAR_DEBUG_TEXT, 0, 0, ref Data1, ref Data2, ref Data3, ref Data4, ref Data4, ref Data4,
             ref SendBuffer, ref ReceiveBuffer, ref BytesReturned, ref SubsystemError, false);
             if (USBError != 0) return USBError;
             if (SubsystemError != 0) return SubsystemError;
@@ -648,7 +648,7 @@ namespace ValvoVan
 
             UInt32 i;
 
-            USBError = SendCommand(216, 0, 0, ref NumSystemErrors, ref Temp0, ref Data12, ref Data3, ref Data4, ref Data4,
+            USBError = SendCommand(COMMAND_IDs.GET_CURRENT_ERRORS, 0, 0, ref NumSystemErrors, ref Temp0, ref Data12, ref Data3, ref Data4, ref Data4,
             ref SendBuffer, ref ReceiveBuffer, ref BytesReturned, ref SubsystemError, false);
             if (USBError != 0) return USBError;
             if (SubsystemError != 0) return SubsystemError;
@@ -716,7 +716,7 @@ namespace ValvoVan
 
             UInt32 USBError = 0;
 
-            USBError = SendCommand(217, 0, 0, ref Data1, ref Data2, ref Data3, ref Data4, ref Data4, ref Data4,
+            USBError = SendCommand(COMMAND_IDs.CLEAR_CURRENT_ERRORS, 0, 0, ref Data1, ref Data2, ref Data3, ref Data4, ref Data4, ref Data4,
             ref SendBuffer, ref ReceiveBuffer, ref BytesReturned, ref SubsystemError, false);
             if (USBError != 0) return USBError;
             if (SubsystemError != 0) return SubsystemError;
@@ -739,7 +739,7 @@ namespace ValvoVan
 
             UInt32 USBError = 0;
 
-            USBError = SendCommand(453, 0, 0, ref Data0, ref Data1, ref Data2, ref Data3, ref Data4, ref Data4,
+            USBError = SendCommand(COMMAND_IDs.GET_SYSTEM_STATUS_GEN_2, 0, 0, ref Data0, ref Data1, ref Data2, ref Data3, ref Data4, ref Data4,
             ref SendBuffer, ref ReceiveBuffer, ref BytesReturned, ref SubsystemError, false);
 
             // The count is cleared after sending but before any return, so every failure reports
@@ -780,7 +780,7 @@ namespace ValvoVan
                 Data0 = 0;
             }
 
-            USBError = SendCommand(455, 0, 0, ref Data0, ref Data1, ref Data2, ref Data3, ref Data4, ref Data4,
+            USBError = SendCommand(COMMAND_IDs.BYPASS_INTERLOCK, 0, 0, ref Data0, ref Data1, ref Data2, ref Data3, ref Data4, ref Data4,
             ref SendBuffer, ref ReceiveBuffer, ref BytesReturned, ref SubsystemError, false);
 
             if (USBError != 0) return USBError;
@@ -808,7 +808,7 @@ namespace ValvoVan
             // two's-complement value.
             Data0 = (UInt32)ProgramIndex;
 
-            USBError = SendCommand(454, 0, 0, ref Data0, ref Data1, ref Data2, ref Data3, ref Data4, ref Data4,
+            USBError = SendCommand(COMMAND_IDs.SWITCH_FPGA_PROGRAM, 0, 0, ref Data0, ref Data1, ref Data2, ref Data3, ref Data4, ref Data4,
             ref SendBuffer, ref ReceiveBuffer, ref BytesReturned, ref SubsystemError, false);
             if (USBError != 0) return USBError;
             if (SubsystemError != 0) return SubsystemError;
@@ -831,7 +831,7 @@ namespace ValvoVan
 
             UInt32 USBError;
             
-            USBError = SendCommand(121, 0, 0, ref Data0, ref Data1, ref Data2, ref Data3, ref Data4, ref Data4,
+            USBError = SendCommand(COMMAND_IDs.GET_SYSTEM_STATUS, 0, 0, ref Data0, ref Data1, ref Data2, ref Data3, ref Data4, ref Data4,
             ref SendBuffer, ref ReceiveBuffer, ref BytesReturned, ref SubsystemError, false);
 
             // The count is cleared after sending but before any return, so every failure reports
@@ -878,7 +878,7 @@ namespace ValvoVan
             UInt32 TotalDWords=0;
             UInt32 DWordsPerDAC = 0;
 
-            USBError = SendCommand(421, 0, 0, ref TotalDWords, ref DWordsPerDAC, ref Data0, ref Data1, ref Data2, ref Data3,
+            USBError = SendCommand(COMMAND_IDs.GET_DAC_REGISTERS, 0, 0, ref TotalDWords, ref DWordsPerDAC, ref Data0, ref Data1, ref Data2, ref Data3,
             ref SendBuffer, ref ReceiveBuffer, ref BytesReturned, ref SubsystemError, false);
 
             if (USBError != 0) return USBError;
@@ -922,7 +922,7 @@ namespace ValvoVan
 
             UInt32 USBError;
 
-            USBError = SendCommand(424, 0, 0, ref Register, ref Data1, ref Data2, ref Data3, ref Data4, ref Data4,
+            USBError = SendCommand(COMMAND_IDs.GET_DAC_REGISTER, 0, 0, ref Register, ref Data1, ref Data2, ref Data3, ref Data4, ref Data4,
             ref SendBuffer, ref ReceiveBuffer, ref BytesReturned, ref SubsystemError, false);
 
             if (USBError != 0) return USBError;
@@ -948,7 +948,7 @@ namespace ValvoVan
             UInt32 USBError=0;
 
             // The third parameter selects which DAC is written.
-            USBError = SendCommand(420, 0, 0, ref RegisterNumber, ref Value, ref WhichDAC, ref Data2, ref Data3, ref Data4,
+            USBError = SendCommand(COMMAND_IDs.SET_DAC_REGISTER, 0, 0, ref RegisterNumber, ref Value, ref WhichDAC, ref Data2, ref Data3, ref Data4,
             ref SendBuffer, ref ReceiveBuffer, ref BytesReturned, ref SubsystemError, false);
 
             if (USBError != 0) return USBError;
@@ -975,7 +975,7 @@ namespace ValvoVan
             UInt32 WordsPerTable = 0;
 
 
-            USBError = SendCommand(423, 0, 0, ref WordsPerTable, ref TableSize32, ref Data1, ref Data2, ref Data3, ref Data4,
+            USBError = SendCommand(COMMAND_IDs.GET_DAC_REGISTER_SETUP_TABLE, 0, 0, ref WordsPerTable, ref TableSize32, ref Data1, ref Data2, ref Data3, ref Data4,
             ref SendBuffer, ref ReceiveBuffer, ref BytesReturned, ref SubsystemError, false);
 
             if (USBError != 0) return USBError;
@@ -1035,7 +1035,7 @@ namespace ValvoVan
             // The payload length is the serialized byte count.
             UInt32 WordsPerTable = (UInt32)(DACRegisterSetupTable.WhichDAC.Length);
             SendBuffer = DACRegisterSetupTable.ToByteArray();
-            UInt32 USBError = SendCommand(422 /*SEND_DAC_REGISTERS*/, 0, (UInt32)SendBuffer.Length, ref WordsPerTable, ref Data1, ref Data2, ref Data3, ref Data4, ref Data4,
+            UInt32 USBError = SendCommand(COMMAND_IDs.SET_DAC_REGISTER_SETUP_TABLE, 0, (UInt32)SendBuffer.Length, ref WordsPerTable, ref Data1, ref Data2, ref Data3, ref Data4, ref Data4,
             ref SendBuffer, ref ReceiveBuffer, ref BytesReturned, ref SubsystemError, false);
             if (USBError != 0) return USBError;
             if (SubsystemError != 0) return SubsystemError;
@@ -1071,7 +1071,7 @@ namespace ValvoVan
             UInt32 Data4 = 0;
             UInt32 SubsystemError = 0;
 
-            UInt32 USBError, i;
+            UInt32 USBError;
 
             // Polling is sent as 1 for on and 0 for off in the first parameter.
             if (PollingOn == true)
@@ -1083,8 +1083,7 @@ namespace ValvoVan
                 Data0 = 0;
             }
 
-            i = 124;
-            USBError = SendCommand(i, 0, 0, ref Data0, ref Data1, ref Data2, ref Data3, ref Data4, ref Data4,
+            USBError = SendCommand(COMMAND_IDs.SET_LOW_SPEED_AD_POLLING, 0, 0, ref Data0, ref Data1, ref Data2, ref Data3, ref Data4, ref Data4,
             ref SendBuffer, ref ReceiveBuffer, ref BytesReturned, ref SubsystemError, false);
             if (USBError != 0) return USBError;
             return SubsystemError;
@@ -1106,7 +1105,7 @@ namespace ValvoVan
 
             UInt32 USBError;
             
-            USBError = SendCommand(113, 0, 0, ref Data0, ref Data1, ref Data2, ref Data3, ref Data4, ref Data4,
+            USBError = SendCommand(COMMAND_IDs.GET_USB_DATA, 0, 0, ref Data0, ref Data1, ref Data2, ref Data3, ref Data4, ref Data4,
             ref SendBuffer, ref ReceiveBuffer, ref BytesReturned, ref SubsystemError, false);
             if (USBError != 0) return USBError;
             if (SubsystemError != 0) return SubsystemError;
@@ -1145,7 +1144,7 @@ namespace ValvoVan
                 Data0 = 0;
             }
 
-            USBError = SendCommand(114, 0, 0, ref Data0, ref Data1, ref Data2, ref Data3, ref Data4, ref Data4,
+            USBError = SendCommand(COMMAND_IDs.SET_TIMER_ENABLE, 0, 0, ref Data0, ref Data1, ref Data2, ref Data3, ref Data4, ref Data4,
             ref SendBuffer, ref ReceiveBuffer, ref BytesReturned, ref SubsystemError, false);
             if (USBError != 0) return USBError;
             if (SubsystemError != 0) return SubsystemError;

@@ -168,7 +168,7 @@ namespace ValvoVan
          Payload1 = FPGAConfigTable.Points;
 
          Rtn = SendCommand(
-            (UInt32)CommandCodes.SetFPGARegisters,
+            COMMAND_IDs.SET_FPGA_CONFIG_TABLE,
             0,//offset
             FPGAConfigTable.Points * 4,//payload size
             ref Payload1,
@@ -201,7 +201,7 @@ namespace ValvoVan
          byte[] Spare = new byte[10];
 
          Rtn = SendCommand(
-            (UInt32)CommandCodes.GetFPGARegisters,
+            COMMAND_IDs.GET_FPGA_CONFIG_TABLE,
             0,//offset
             0,//payload size
             ref Payload1,
@@ -245,7 +245,7 @@ namespace ValvoVan
          Payload1 = (UInt32)ConfigNumber;
 
          Rtn = SendCommand(
-            (UInt32)CommandCodes.SwitchConfigurations,
+            COMMAND_IDs.SWITCH_CONFIGURATION,
             0,//offset
             0,//payload size
             ref Payload1,
@@ -282,7 +282,7 @@ namespace ValvoVan
          byte[] Spare = new byte[10];
 
          Rtn = SendCommand(
-            (UInt32)CommandCodes.GetCurrentConfigurationNumber,
+            COMMAND_IDs.GET_CONFIGURATION,
             0,//offset
             0,//payload size
             ref Payload1,
@@ -317,7 +317,7 @@ namespace ValvoVan
          byte[] Spare = new byte[10];
 
          Rtn = SendCommand(
-            (UInt32)CommandCodes.GetLoadedConfigurations,
+            COMMAND_IDs.GET_LOADED_CONFIGURATIONS,
             0,//offset
             0,//payload size
             ref Payload1,
@@ -474,7 +474,7 @@ namespace ValvoVan
          Payload2 = (UInt32)Speed;
          Payload3 = (UInt32)FastOrSlow;
          UInt32 Rtn = SendCommand(
-            (UInt32)CommandCodes.InitDACDownload,
+            COMMAND_IDs.INITIALIZE_DAC_DOWNLOAD,
             0,//address/register
             0,//payload size
             ref Payload1,
@@ -507,7 +507,7 @@ namespace ValvoVan
          UInt32 ExternalStatus = 0;
 
          UInt32 Rtn = SendCommand(
-            (UInt32)CommandCodes.InitDACDownloadGetStatus,
+            COMMAND_IDs.GET_INIT_DAC_DOWNLOAD_STATUS,
             0,//address/register
             0,//payload size
             ref Payload1,
@@ -551,7 +551,7 @@ namespace ValvoVan
          else Payload4 = 0;
          Payload5 = TotalPoints;
          UInt32 Rtn = SendCommand(
-            (UInt32)CommandCodes.DownloadOneDACSector,
+            COMMAND_IDs.DOWNLOAD_DAC_TABLE_SECTOR,
             0,//address/register
             (uint)Data.Length,//payload size
             ref Payload1,
@@ -585,7 +585,7 @@ namespace ValvoVan
          UInt32 ExternalStatus = 0;
 
          UInt32 Rtn = SendCommand(
-            (UInt32)CommandCodes.ReadDACTableOfContents,
+            COMMAND_IDs.READ_DAC_HEADER_FROM_FLASH,
             0,//address/register
             0,//payload size
             ref Payload1,
@@ -620,7 +620,7 @@ namespace ValvoVan
 
          Payload1 = (uint)Sector;
          UInt32 Rtn = SendCommand(
-            (UInt32)CommandCodes.ReadDACSector,
+            COMMAND_IDs.READ_DAC_PACKET_FROM_FLASH,
             0,//address/register
             0,//payload size
             ref Payload1,

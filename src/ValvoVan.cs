@@ -249,7 +249,7 @@ namespace ValvoVan
 
             // Scan control returns either the transport error or the device's ReturnState; 0 means
             // success in both cases.
-            err = SendCommand(103, 0, 0, ref Arg1, ref Arg2, ref Arg3, ref Arg4, ref Arg5, ref Arg6, ref DataOut, ref DataIn, ref DataInLen, ref ReturnState, false);
+            err = SendCommand(COMMAND_IDs.START_SWEEP, 0, 0, ref Arg1, ref Arg2, ref Arg3, ref Arg4, ref Arg5, ref Arg6, ref DataOut, ref DataIn, ref DataInLen, ref ReturnState, false);
 
             if (err != 0)
             {
@@ -282,7 +282,7 @@ namespace ValvoVan
 
             err = 0;
 
-            err = SendCommand(104, 0, 0, ref Arg1, ref Arg2, ref Arg3, ref Arg4, ref Arg5, ref Arg6, ref DataOut, ref DataIn, ref DataInLen, ref ReturnState, false);
+            err = SendCommand(COMMAND_IDs.END_SWEEP, 0, 0, ref Arg1, ref Arg2, ref Arg3, ref Arg4, ref Arg5, ref Arg6, ref DataOut, ref DataIn, ref DataInLen, ref ReturnState, false);
 
             if (err != 0)
             {
@@ -315,7 +315,7 @@ namespace ValvoVan
 
             DataInLen = 0;
 
-            err = SendCommand(146, 0, 0, ref Arg1, ref Arg2, ref Arg3, ref Arg4, ref Arg5, ref Arg6, ref DataOut, ref DataIn, ref DataInLen, ref ReturnState, false);
+            err = SendCommand(COMMAND_IDs.LIGHT_SOURCE_CURRENT_ON, 0, 0, ref Arg1, ref Arg2, ref Arg3, ref Arg4, ref Arg5, ref Arg6, ref DataOut, ref DataIn, ref DataInLen, ref ReturnState, false);
 
             if (err != 0)
             {
@@ -347,7 +347,7 @@ namespace ValvoVan
 
             DataInLen = 0;
 
-            err = SendCommand(147, 0, 0, ref Arg1, ref Arg2, ref Arg3, ref Arg4, ref Arg5, ref Arg6, ref DataOut, ref DataIn, ref DataInLen, ref ReturnState, false);
+            err = SendCommand(COMMAND_IDs.LIGHT_SOURCE_CURRENT_OFF, 0, 0, ref Arg1, ref Arg2, ref Arg3, ref Arg4, ref Arg5, ref Arg6, ref DataOut, ref DataIn, ref DataInLen, ref ReturnState, false);
 
             if (err != 0)
             {
@@ -424,7 +424,7 @@ namespace ValvoVan
 
             err = 0;
 
-            err = SendCommand(154, 0, 0, ref Arg1, ref Arg2, ref Arg3, ref Arg4, ref Arg5, ref Arg6, ref DataOut, ref DataIn, ref DataInLen, ref ReturnState, false);
+            err = SendCommand(COMMAND_IDs.GET_BOARD_TEMP, 0, 0, ref Arg1, ref Arg2, ref Arg3, ref Arg4, ref Arg5, ref Arg6, ref DataOut, ref DataIn, ref DataInLen, ref ReturnState, false);
 
             // Temperatures arrive as integer hundredths, so 2534 becomes 25.34. They are assigned
             // even when the command failed, in which case they hold whatever values the failed
@@ -482,7 +482,7 @@ namespace ValvoVan
             else
             {
 
-                err = SendCommand(122, 0, 0, ref Arg1, ref Arg2, ref Arg3, ref Arg4, ref Arg5, ref Arg6, ref DataOut, ref DataIn, ref DataInLen, ref ReturnState, false);
+                err = SendCommand(COMMAND_IDs.SW_RESET, 0, 0, ref Arg1, ref Arg2, ref Arg3, ref Arg4, ref Arg5, ref Arg6, ref DataOut, ref DataIn, ref DataInLen, ref ReturnState, false);
 
                 if (err != 0)
                 {
@@ -549,7 +549,7 @@ namespace ValvoVan
 
             // Erase, firmware, FPGA and ID-writing commands pass true as the last SendCommand
             // argument, while reads and scan control pass false.
-            err = SendCommand(156, 0, 0, ref Arg1, ref Arg2, ref Arg3, ref Arg4, ref Arg5, ref Arg6, ref DataOut, ref DataIn, ref DataInLen, ref ReturnState, true);
+            err = SendCommand(COMMAND_IDs.ERASE_FLASH, 0, 0, ref Arg1, ref Arg2, ref Arg3, ref Arg4, ref Arg5, ref Arg6, ref DataOut, ref DataIn, ref DataInLen, ref ReturnState, true);
 
             if (err != 0)
             {
@@ -582,7 +582,7 @@ namespace ValvoVan
 
             err = 0;
 
-            err = SendCommand(100, 0, 0, ref Arg1, ref Arg2, ref Arg3, ref Arg4, ref Arg5, ref Arg6, ref DataOut, ref DataIn, ref DataInLen, ref ReturnState, false);
+            err = SendCommand(COMMAND_IDs.GET_FW_VERSION, 0, 0, ref Arg1, ref Arg2, ref Arg3, ref Arg4, ref Arg5, ref Arg6, ref DataOut, ref DataIn, ref DataInLen, ref ReturnState, false);
 
             if (err != 0)
             {
@@ -622,7 +622,7 @@ namespace ValvoVan
 
             err = 0;
 
-            err = SendCommand(126, 0, 0, ref Arg1, ref Arg2, ref Arg3, ref Arg4, ref Arg5, ref Arg6, ref DataOut, ref DataIn, ref DataInLen, ref ReturnState, false);
+            err = SendCommand(COMMAND_IDs.GET_NUMERICAL_FV_VERSION, 0, 0, ref Arg1, ref Arg2, ref Arg3, ref Arg4, ref Arg5, ref Arg6, ref DataOut, ref DataIn, ref DataInLen, ref ReturnState, false);
 
             if (err != 0)
             {
@@ -744,7 +744,7 @@ namespace ValvoVan
 
             // If this command fails, the error is not checked, and an empty or partial string
             // comes back.
-            err = SendCommand(109, 0, 0, ref Arg1, ref Arg2, ref Arg3, ref Arg4, ref Arg5, ref Arg6, ref DataOut, ref DataIn, ref DataInLen, ref ReturnState, false);
+            err = SendCommand(COMMAND_IDs.GET_ERROR_STRING, 0, 0, ref Arg1, ref Arg2, ref Arg3, ref Arg4, ref Arg5, ref Arg6, ref DataOut, ref DataIn, ref DataInLen, ref ReturnState, false);
 
             string MyString;
 
@@ -790,7 +790,7 @@ namespace ValvoVan
 
             DataOutLen = (UInt32)Firmware.GetLongLength(0);
 
-            err = SendCommand(105, 0, DataOutLen, ref Arg1, ref Arg2, ref Arg3, ref Arg4, ref Arg5, ref Arg6, ref Firmware, ref DataIn, ref DataInLen, ref ReturnState, true);
+            err = SendCommand(COMMAND_IDs.LOAD_FIRMWARE, 0, DataOutLen, ref Arg1, ref Arg2, ref Arg3, ref Arg4, ref Arg5, ref Arg6, ref Firmware, ref DataIn, ref DataInLen, ref ReturnState, true);
 
             if (err != 0)
             {
@@ -840,7 +840,7 @@ namespace ValvoVan
             
             // The image size goes out both as the data length and as the first argument. Arg2 is 0
             // to write to flash and 1 otherwise.
-            err = SendCommand(201, 0, ImageSizeTotal, ref ImageSizeTotal, ref Arg2, ref Arg3, ref Arg4, ref Arg5, ref Arg6, ref FPGAImage, ref DataIn, ref DataInLen, ref ReturnState, true);
+            err = SendCommand(COMMAND_IDs.LOAD_FPGA, 0, ImageSizeTotal, ref ImageSizeTotal, ref Arg2, ref Arg3, ref Arg4, ref Arg5, ref Arg6, ref FPGAImage, ref DataIn, ref DataInLen, ref ReturnState, true);
 
 
             if (err != 0)
@@ -876,7 +876,7 @@ namespace ValvoVan
 
             err = 0;
 
-            err = SendCommand(202, 0, 0, ref Arg1, ref Arg2, ref Arg3, ref Arg4, ref Arg5, ref Arg6, ref DataOut, ref DataIn, ref DataInLen, ref ReturnState, true);
+            err = SendCommand(COMMAND_IDs.RESET_FPGA, 0, 0, ref Arg1, ref Arg2, ref Arg3, ref Arg4, ref Arg5, ref Arg6, ref DataOut, ref DataIn, ref DataInLen, ref ReturnState, true);
 
             if (err != 0)
             {
@@ -970,7 +970,7 @@ namespace ValvoVan
                 // next entry of BytesInSections, the section total, the image size and the loop
                 // index i as arguments. The last section reads the entry after it, which the split
                 // loop left at zero.
-                err = SendCommand(210, 0, BytesInSections[i], ref BytesInSections[i], ref StartOffsetInSections[i], ref BytesInSections[i + 1], ref NumSectionsTotal, ref ImageSizeTotal, ref i, ref SectionBuf, ref DataIn, ref DataInLen, ref ReturnState, true);
+                err = SendCommand(COMMAND_IDs.LOAD_FPGA_MULTISECTION, 0, BytesInSections[i], ref BytesInSections[i], ref StartOffsetInSections[i], ref BytesInSections[i + 1], ref NumSectionsTotal, ref ImageSizeTotal, ref i, ref SectionBuf, ref DataIn, ref DataInLen, ref ReturnState, true);
 
                 ProgressArgs.FPGASectionsSent = (int)i;
                 // The total is reported one less than the section count, so the last section
@@ -1030,7 +1030,7 @@ namespace ValvoVan
 
             err = 0;
 
-            err = SendCommand(206, 0, 0, ref Arg1, ref Arg2, ref Arg3, ref Arg4, ref Arg5, ref Arg6, ref DataOut, ref DataIn, ref DataInLen, ref ReturnState, true);
+            err = SendCommand(COMMAND_IDs.JUST_PROGRAM_FPGA, 0, 0, ref Arg1, ref Arg2, ref Arg3, ref Arg4, ref Arg5, ref Arg6, ref DataOut, ref DataIn, ref DataInLen, ref ReturnState, true);
 
             if (err != 0)
             {
@@ -1072,7 +1072,7 @@ namespace ValvoVan
             // DataIn and DataOut are passed in swapped order here, so the device's response lands
             // in the BytesToRead * 4 buffer named DataOut. The element count comes back in
             // DataOutLen.
-            err = SendCommand(205, 0, 0, ref BytesToRead, ref StartAddr, ref Arg3, ref Arg4, ref Arg5, ref Arg6, ref DataIn, ref DataOut, ref DataOutLen, ref ReturnState, true);
+            err = SendCommand(COMMAND_IDs.GET_FPGA_IMAGE, 0, 0, ref BytesToRead, ref StartAddr, ref Arg3, ref Arg4, ref Arg5, ref Arg6, ref DataIn, ref DataOut, ref DataOutLen, ref ReturnState, true);
 
             if (err != 0)
             {
@@ -1111,7 +1111,7 @@ namespace ValvoVan
             DataInLen = 0;
 
             err = 0;
-            err = SendCommand(106, 0, 0, ref Arg1, ref Arg2, ref Arg3, ref Arg4, ref Arg5, ref Arg6, ref DataOut, ref DataIn, ref DataInLen, ref ReturnState, false);
+            err = SendCommand(COMMAND_IDs.GET_BUILD_DATE, 0, 0, ref Arg1, ref Arg2, ref Arg3, ref Arg4, ref Arg5, ref Arg6, ref DataOut, ref DataIn, ref DataInLen, ref ReturnState, false);
 
             if (err != 0)
             {
@@ -1145,7 +1145,7 @@ namespace ValvoVan
             string s;
             int i;
 
-            err = SendCommand(118, 0, 0, ref Arg1, ref Arg2, ref Arg3, ref Arg4, ref Arg5, ref Arg6, ref DataOut, ref DataIn, ref DataInLen, ref ReturnState, false);
+            err = SendCommand(COMMAND_IDs.GET_SERIAL_NUM, 0, 0, ref Arg1, ref Arg2, ref Arg3, ref Arg4, ref Arg5, ref Arg6, ref DataOut, ref DataIn, ref DataInLen, ref ReturnState, false);
 
             // Bytes of 0xFF are turned into NULs before decoding, so an unwritten field reads as
             // an empty string rather than as 0xFF characters. The text is then cut at the first
@@ -1203,7 +1203,7 @@ namespace ValvoVan
 
             // DataOutLen also goes out as the first argument. Arg1 sits in the sixth argument
             // slot, since this method declares no Arg6.
-            err = SendCommand(117, 0, DataOutLen, ref DataOutLen, ref Arg2, ref Arg3, ref Arg4, ref Arg5, ref Arg1, ref DataOut, ref DataIn, ref DataInLen, ref ReturnState, true);
+            err = SendCommand(COMMAND_IDs.SET_SERIAL_NUM, 0, DataOutLen, ref DataOutLen, ref Arg2, ref Arg3, ref Arg4, ref Arg5, ref Arg1, ref DataOut, ref DataIn, ref DataInLen, ref ReturnState, true);
 
             if (err != 0)
             {
@@ -1236,7 +1236,7 @@ namespace ValvoVan
             DataInLen = 0;
 
 
-            err = SendCommand(186, 0, 0, ref Arg1, ref Arg2, ref Arg3, ref Arg4, ref Arg5, ref Arg6, ref DataOut, ref DataIn, ref DataInLen, ref ReturnState, false);
+            err = SendCommand(COMMAND_IDs.GET_PART_NUM, 0, 0, ref Arg1, ref Arg2, ref Arg3, ref Arg4, ref Arg5, ref Arg6, ref DataOut, ref DataIn, ref DataInLen, ref ReturnState, false);
 
             for (int i = 0; i < DataIn.Length; i++)
             {
@@ -1286,7 +1286,7 @@ namespace ValvoVan
             DataOut = System.Text.Encoding.UTF8.GetBytes(PartNumber);
 
 
-            err = SendCommand(185, 0, DataOutLen, ref DataOutLen, ref Arg2, ref Arg3, ref Arg4, ref Arg5, ref Arg1, ref DataOut, ref DataIn, ref DataInLen, ref ReturnState, true);
+            err = SendCommand(COMMAND_IDs.SET_PART_NUM, 0, DataOutLen, ref DataOutLen, ref Arg2, ref Arg3, ref Arg4, ref Arg5, ref Arg1, ref DataOut, ref DataIn, ref DataInLen, ref ReturnState, true);
 
             if (err != 0)
             {
@@ -1318,7 +1318,7 @@ namespace ValvoVan
 
             DataInLen = 0;
 
-            err = SendCommand(230, 0, 0, ref Arg1, ref Arg2, ref Arg3, ref Arg4, ref Arg5, ref Arg6, ref DataOut, ref DataIn, ref DataInLen, ref ReturnState, false);
+            err = SendCommand(COMMAND_IDs.GET_MANUFACTURER, 0, 0, ref Arg1, ref Arg2, ref Arg3, ref Arg4, ref Arg5, ref Arg6, ref DataOut, ref DataIn, ref DataInLen, ref ReturnState, false);
 
             // NULs are trimmed from both ends, and the text is then cut at any NUL left inside.
             // When the device reports a non-zero length in Arg1, the string is also shortened to
@@ -1364,7 +1364,7 @@ namespace ValvoVan
             DataInLen = 0;
             Wavelength = 0;
 
-            err = SendCommand(231, 0, 0, ref Arg1, ref Arg2, ref Arg3, ref Arg4, ref Arg5, ref Arg6, ref DataOut, ref DataIn, ref DataInLen, ref ReturnState, false);
+            err = SendCommand(COMMAND_IDs.GET_WAVELENGTH_AT_END_TRIGGER, 0, 0, ref Arg1, ref Arg2, ref Arg3, ref Arg4, ref Arg5, ref Arg6, ref DataOut, ref DataIn, ref DataInLen, ref ReturnState, false);
 
             if (err != 0)
             {
@@ -1405,7 +1405,7 @@ namespace ValvoVan
             DataInLen = 0;
             KClockFSR = 0;
 
-            err = SendCommand(232, 0, 0, ref Arg1, ref Arg2, ref Arg3, ref Arg4, ref Arg5, ref Arg6, ref DataOut, ref DataIn, ref DataInLen, ref ReturnState, false);
+            err = SendCommand(COMMAND_IDs.GET_KCLOCK_FSR, 0, 0, ref Arg1, ref Arg2, ref Arg3, ref Arg4, ref Arg5, ref Arg6, ref DataOut, ref DataIn, ref DataInLen, ref ReturnState, false);
 
             if (err != 0)
             {
@@ -1448,7 +1448,7 @@ namespace ValvoVan
 
             err = 0;
 
-            err = SendCommand(233, 0, 0, ref Arg1, ref Arg2, ref Arg3, ref Arg4, ref Arg5, ref Arg6, ref DataOut, ref DataIn, ref DataInLen, ref ReturnState, false);
+            err = SendCommand(COMMAND_IDs.RESET_SYSTEM_ERROR_STATE, 0, 0, ref Arg1, ref Arg2, ref Arg3, ref Arg4, ref Arg5, ref Arg6, ref DataOut, ref DataIn, ref DataInLen, ref ReturnState, false);
 
             if (err != 0)
             {
