@@ -331,7 +331,7 @@ namespace ValvoVan
                 return DummyErr;
             // A reply longer than the 2000-byte buffer is refused with 1005 before it is copied.
             if ( InBufferNumBytes > 2000)
-                return 1005; // return generic error for badn number returned
+                return Host_Error_Codes.INTERNAL_DATA_ERROR; // return generic error for badn number returned
 
 
             // Copying the reply into a stream lets BinaryReader read the little-endian values in
@@ -359,7 +359,7 @@ namespace ValvoVan
 
             catch
             {
-                return 1005; // return generic error for badn number returned
+                return Host_Error_Codes.INTERNAL_DATA_ERROR; // return generic error for badn number returned
             }
 
             try
@@ -376,7 +376,7 @@ namespace ValvoVan
 
             catch
             {
-                return 1005; // return generic error for badn number returned
+                return Host_Error_Codes.INTERNAL_DATA_ERROR; // return generic error for badn number returned
             }
 
 
@@ -417,7 +417,7 @@ namespace ValvoVan
             // limits would index past the buffer in the copy loop below and throw an exception
             // outside the try block.
             if (InBufferNumBytes > 1000000)
-                return 1005; // return generic error for badn number returned
+                return Host_Error_Codes.INTERNAL_DATA_ERROR; // return generic error for badn number returned
 
             Is32Bit = false;
             // The device reports a width of 32 to mean 4-byte register values. Any other value
@@ -453,7 +453,7 @@ namespace ValvoVan
 
             catch
             {
-                return 1005; // return generic error for badn number returned
+                return Host_Error_Codes.INTERNAL_DATA_ERROR; // return generic error for badn number returned
             }
 
             ValueString = new char[NotUsedInt1];
@@ -471,7 +471,7 @@ namespace ValvoVan
 
             catch
             {
-                return 1005; // return generic error for badn number returned
+                return Host_Error_Codes.INTERNAL_DATA_ERROR; // return generic error for badn number returned
             }
 
 
@@ -676,7 +676,7 @@ namespace ValvoVan
 
             catch (Exception)
             {
-                return 1005; // return generic error for a reply that does not parse
+                return Host_Error_Codes.INTERNAL_DATA_ERROR; // return generic error for a reply that does not parse
             }
 
 
@@ -788,7 +788,7 @@ namespace ValvoVan
 
             catch (Exception)
             {
-                return 1005; // return generic error for a reply that does not parse
+                return Host_Error_Codes.INTERNAL_DATA_ERROR; // return generic error for a reply that does not parse
             }
 
 
@@ -865,7 +865,7 @@ namespace ValvoVan
             // there is no try block, so a shorter reply throws out of this method. The copy loop
             // above also runs before this check with no bound against the 4000-byte buffer.
             if (NumIntScanSettings > InBufferNumBytes / 4 || NoBytes > InBufferNumBytes)
-                return 1012;          // return error since wll fail reading for NumIntScanSettings and NoBytes
+                return Host_Error_Codes.ERROR_READING_FPGA_SETTINGS;          // return error since wll fail reading for NumIntScanSettings and NoBytes
 
 
             for (i = 0; i < NumIntScanSettings; i++)
@@ -1001,7 +1001,7 @@ namespace ValvoVan
 
             catch (Exception)
             {
-                return 1005; // return generic error for a reply that does not parse
+                return Host_Error_Codes.INTERNAL_DATA_ERROR; // return generic error for a reply that does not parse
             }
 
 

@@ -365,11 +365,11 @@ namespace ValvoVan
             // Counts over 50 are rejected rather than indexed past the 50-entry arrays.
             if (FloatsReturned > 50)
             {
-                return 1007;
+                return Host_Error_Codes.ERROR_READING_SCAN_SETTINGS;
             }
             if (IntsReturned > 50)
             {
-                return 1007;
+                return Host_Error_Codes.ERROR_READING_SCAN_SETTINGS;
             }
             for (i = 0; i < FloatsReturned; i++)
             {
@@ -425,7 +425,7 @@ namespace ValvoVan
         {
             if (ConnectedDeviceIndex >= ConnectedDevices.Count)
             {
-                return 1002;
+                return Host_Error_Codes.NO_DEVICE_PRESENT;
             }
             CONNECTION_TYPE ThisDeviceConnectionType = ConnectedDevices[ConnectedDeviceIndex].ConnectionType;
             UInt32 WriteRet = 0;
@@ -471,7 +471,7 @@ namespace ValvoVan
             string DebugString = "";
             if (ConnectedDeviceIndex >= ConnectedDevices.Count)
             {
-                return 1002;
+                return Host_Error_Codes.NO_DEVICE_PRESENT;
             }
             CONNECTION_TYPE ThisDeviceConnectionType = ConnectedDevices[ConnectedDeviceIndex].ConnectionType;
     
@@ -678,7 +678,7 @@ namespace ValvoVan
             }
             if (SyncPacket.u32_Error == 0x99999999)
             {
-                return 1130;
+                return Host_Error_Codes.ZERO_PACKET_ERROR_1;
             }
             return 0;
         }
@@ -731,7 +731,7 @@ namespace ValvoVan
             // is accepted as read.
             if (UseChecksum && (CalcHeaderChecksum(ref CommandHeader) != CommandHeader.u32_CommandChecksum))
             {
-                return 1003;
+                return Host_Error_Codes.CHECKSUM_ERROR;
             }
             return 0;
         }
@@ -777,7 +777,7 @@ namespace ValvoVan
             // Requests over 800000 bytes are refused with 1029 before anything is read.
             if (BytesToRead > 800000)
             {
-                return 1029;
+                return Host_Error_Codes.ERROR_DATA_SIZE_TOO_BIG;
             }
             if (BytesToRead > 0)
             {
@@ -821,7 +821,7 @@ namespace ValvoVan
                     // around and slip past the bounds check.
                     if (Input == null || (UInt64)PacketHeader.u32_StartIndex + PacketHeader.u32_DataBytes > (UInt64)Input.Length)
                     {
-                        return 1029;
+                        return Host_Error_Codes.ERROR_DATA_SIZE_TOO_BIG;
                     }
 
                     ReadRet = Read(ref Input, (int)PacketHeader.u32_DataBytes, (int)PacketHeader.u32_StartIndex, 400);
@@ -967,7 +967,7 @@ namespace ValvoVan
                         // gives up with 1004.
                         if (ErrorsThisPacket > 10) //keep it from setting into an endless loop
                         {
-                            return 1004;
+                            return Host_Error_Codes.TOO_MANY_PACKET_TRIES;
                         }
 
                         PacketRetries++;
@@ -1031,7 +1031,7 @@ namespace ValvoVan
 
             if (ConnectedDeviceIndex >= ConnectedDevices.Count)
             {
-                return 1002;
+                return Host_Error_Codes.NO_DEVICE_PRESENT;
             }
 
             CONNECTION_TYPE ThisDeviceConnectionType = ConnectedDevices[ConnectedDeviceIndex].ConnectionType;

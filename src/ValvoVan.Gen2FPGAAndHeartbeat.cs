@@ -190,7 +190,7 @@ namespace ValvoVan
 			// before copying.
 			if (BytesRead > 1000)
 			{
-				return 1005; //WRONG_NUMBER_BYTES;
+				return Host_Error_Codes.INTERNAL_DATA_ERROR;
 			}
 			for (Int32 i = 0; i < BytesRead; i++)
 			{
@@ -208,7 +208,7 @@ namespace ValvoVan
 			}
 			catch
 			{
-				return 1005;	//WRONG_NUMBER_BYTES
+				return Host_Error_Codes.INTERNAL_DATA_ERROR;
 			}
 			ChannelsReturned = Channels;
 			return 0;
@@ -246,7 +246,7 @@ namespace ValvoVan
 			}
 			if (BytesRead > 1000000)
 			{
-				return 1005; //WRONG_NUMBER_BYTES;
+				return Host_Error_Codes.INTERNAL_DATA_ERROR;
 			}
 
 			// The reply must be the byte pattern 0,1,2,…,119. Any mismatch is treated as a bad
@@ -255,7 +255,7 @@ namespace ValvoVan
 			{
 				if (Rb[i] != i)
 				{
-					return 1005; //WRONG_NUMBER_BYTES;
+					return Host_Error_Codes.INTERNAL_DATA_ERROR;
 				}
 			}
 
@@ -342,7 +342,7 @@ namespace ValvoVan
 			}
 			if (CalcHeaderChecksum(ref CommandIn) != CommandIn.u32_CommandChecksum)
 			{
-				return 1003;
+				return Host_Error_Codes.CHECKSUM_ERROR;
 			}
 			DeviceType = CommandIn.u32_Data1;
 			//Test against Engine Type and Probe Type
@@ -403,7 +403,7 @@ namespace ValvoVan
 			// The command-number check applies to every type except NETWORK.
 			if ((ConnectionType != CONNECTION_TYPE.NETWORK) && (CommandIn.u32_CommandNumber != 10))
 			{
-				return 1024; //UNEXPECTED _COMMAND_NUM;
+				return Host_Error_Codes.ERROR_CONNECTING_TO_DEVICE_FOR_HEARTBEAT;
 			}
 			return 0;
 		}
@@ -414,7 +414,7 @@ namespace ValvoVan
 			// points.
 			if (!WaitForCommandMutex())
 			{
-				return 1039;
+				return Host_Error_Codes.MUTEX_TIMEOUT;
 			}
 			CommandHeaderType CommandOut = new CommandHeaderType();
 			CommandHeaderType CommandIn = new CommandHeaderType();
@@ -747,7 +747,7 @@ namespace ValvoVan
 			{
 				OnGen2FPGADownloadMessage(new FirmwareDownloadMessageArgs(
 					"Error initializing FPGA download " + Result.ToString(), false, true));
-				return 1127;
+				return Host_Error_Codes.ERROR_SENDING_FPGA_FILE;
 			}
 			// One status read runs right after init, before the erase loop, so a failing device is
 			// reported as an init-status error.
@@ -756,7 +756,7 @@ namespace ValvoVan
 			{
 				OnGen2FPGADownloadMessage(new FirmwareDownloadMessageArgs(
 					"Error Reading FPGA download Init Status " + Result.ToString(), false, true));
-				return 1127;
+				return Host_Error_Codes.ERROR_SENDING_FPGA_FILE;
 			}
 
 			//Erase
@@ -769,7 +769,7 @@ namespace ValvoVan
 				{
 					OnGen2FPGADownloadMessage(new FirmwareDownloadMessageArgs(
 						"Error Reading FPGA Init Download Status " + Result.ToString(), false, true));
-					return 1127;
+					return Host_Error_Codes.ERROR_SENDING_FPGA_FILE;
 				}
 				// A zero sector count would divide by zero below, so only the unchanged percentage
 				// is reported.
@@ -818,7 +818,7 @@ namespace ValvoVan
 				{
 					OnGen2FPGADownloadMessage(new FirmwareDownloadMessageArgs(
 						"Error Loading FPGA Sector " + ThisSector.ToString() + "   " + Result.ToString(), false, true));
-					return 1127;
+					return Host_Error_Codes.ERROR_SENDING_FPGA_FILE;
 				}
 				// Computed before ThisSector is incremented, so the last report is one sector
 				// short of 100 %.
@@ -989,7 +989,7 @@ namespace ValvoVan
 				string MessageString = "File " + FileName + "\r\n" + e.Message;
 				MessageBox.Show(MessageString, Application.ProductName);
 				// A file that cannot be opened or read gives the FPGA file read error.
-				return 0x403;
+				return Host_Error_Codes.ERROR_READING_FPGA_DATA_FILE;
 			}
 			FPGAFromDisk.Bytes = FPGAFromDisk.DataArray.Length;
 			// Ceiling division: 10000 bytes with 4096-byte sectors gives 3 sectors.

@@ -36,7 +36,7 @@ namespace ValvoVan
                 OnFirmwareDownloadMessage(new FirmwareDownloadMessageArgs(ErrorString, false, true));
                 MessageBox.Show(ErrorString, Application.ProductName);
                 File.Delete(DFUFile);
-                return 0x464;
+                return Host_Error_Codes.ERROR_READING_GEN2_FIRMWARE_FILE;
             }
 
             //Check that file is gen2 firmware file
@@ -47,7 +47,7 @@ namespace ValvoVan
                 OnFirmwareDownloadMessage(new FirmwareDownloadMessageArgs(ErrorString, false, true));
                 MessageBox.Show(ErrorString, Application.ProductName);
                 File.Delete(DFUFile);
-                return 0x464;
+                return Host_Error_Codes.ERROR_READING_GEN2_FIRMWARE_FILE;
             }
             
             //Check if device is already in DFU mode
@@ -60,7 +60,7 @@ namespace ValvoVan
                     OnFirmwareDownloadMessage(new FirmwareDownloadMessageArgs(ErrorString, false,true));
                     MessageBox.Show(ErrorString, Application.ProductName);
                     File.Delete(DFUFile);
-                    return 0x465;
+                    return Host_Error_Codes.ERROR_CONNECTING_TO_GEN2_FIRMWARE_DEVICE;
                 }
 
                 //Make sure that device isn't in bootloader mode and stuck there
@@ -71,7 +71,7 @@ namespace ValvoVan
                     OnFirmwareDownloadMessage(new FirmwareDownloadMessageArgs(ErrorString, false, true));
                     MessageBox.Show(ErrorString, Application.ProductName);
                     File.Delete(DFUFile);
-                    return 0x465;
+                    return Host_Error_Codes.ERROR_CONNECTING_TO_GEN2_FIRMWARE_DEVICE;
                 }
 
                 //EnterDFU has sent the message to disconnect, wait for device to sleep and unplug
@@ -93,7 +93,7 @@ namespace ValvoVan
                         OnFirmwareDownloadMessage(new FirmwareDownloadMessageArgs(ErrorString, false, true));
                         MessageBox.Show(ErrorString, Application.ProductName);
                         File.Delete(DFUFile);
-                        return 0x465;
+                        return Host_Error_Codes.ERROR_CONNECTING_TO_GEN2_FIRMWARE_DEVICE;
                     }
                     if (miliseconds > 4)
                     {
@@ -132,7 +132,7 @@ namespace ValvoVan
                 OnFirmwareDownloadMessage(new FirmwareDownloadMessageArgs(ErrorString, false, true));
                 MessageBox.Show(ErrorString, Application.ProductName);
                 File.Delete(DFUFile);
-                return 0x466;
+                return Host_Error_Codes.ERROR_UPDATING_GEN2_FIRMWARE;
             }
             File.Delete(DFUFile);
             return 0;
@@ -174,7 +174,7 @@ namespace ValvoVan
                     ErrorString = "Could not connect to Gen2 OCT Device";
                     OnFirmwareDownloadMessage(new FirmwareDownloadMessageArgs(ErrorString, false, true));
                     MessageBox.Show(ErrorString, Application.ProductName);
-                    return 0x465;
+                    return Host_Error_Codes.ERROR_CONNECTING_TO_GEN2_FIRMWARE_DEVICE;
                 }
 
                 //Make sure that device isn't in bootloader mode and stuck there
@@ -183,7 +183,7 @@ namespace ValvoVan
                     ErrorString = "Could not connect to Gen2 OCT Device";
                     OnFirmwareDownloadMessage(new FirmwareDownloadMessageArgs(ErrorString, false, true));
                     MessageBox.Show(ErrorString, Application.ProductName);
-                    return 0x465;
+                    return Host_Error_Codes.ERROR_CONNECTING_TO_GEN2_FIRMWARE_DEVICE;
                 }
 
                 //EnterDFU has sent the message to disconnect, wait for device to sleep and unplug
@@ -202,7 +202,7 @@ namespace ValvoVan
                         ErrorString = "Could not detect system in DFU mode";
                         OnFirmwareDownloadMessage(new FirmwareDownloadMessageArgs(ErrorString, false, true));
                         MessageBox.Show(ErrorString, Application.ProductName);
-                        return 0x465;
+                        return Host_Error_Codes.ERROR_CONNECTING_TO_GEN2_FIRMWARE_DEVICE;
                     }
                     if (miliseconds > 4)
                     {
@@ -242,7 +242,7 @@ namespace ValvoVan
                 ErrorString = "Error Rebooting:\r\n" + ex.Message;
                 OnFirmwareDownloadMessage(new FirmwareDownloadMessageArgs(ErrorString, false, true));
                 MessageBox.Show(ErrorString, Application.ProductName);
-                return 0x466;
+                return Host_Error_Codes.ERROR_UPDATING_GEN2_FIRMWARE;
             }
             return 0;
         }
@@ -323,7 +323,7 @@ namespace ValvoVan
             // buffer size below int.MaxValue after adding 24 + 96 bytes of slack.
             if (InPacketBytes < 24 || InPacketBytes > int.MaxValue - 24 - 96)
             {
-                return 0x44C; // packet size error
+                return Host_Error_Codes.GEN2_COMM_PROTOCOL_ERROR_1; // packet size error
             }
 
             // The extra 24 + 96 bytes leave room for a final whole 96-byte copy past the reported
@@ -363,7 +363,7 @@ namespace ValvoVan
 
             if (Command.BytesIn < 0)
             {
-                return 0x44C; // packet size error, but is unclear meaning
+                return Host_Error_Codes.GEN2_COMM_PROTOCOL_ERROR_1; // packet size error, but is unclear meaning
             }
 
             return 0x00;
@@ -427,7 +427,7 @@ namespace ValvoVan
             {
                 // Any exception from the read becomes this error code, and CommandIn is left as it
                 // was.
-                return 0x44D; // non-Beldevio exception
+                return Host_Error_Codes.GEN2_USB_READ_ERROR; // non-Beldevio exception
             }
 
 
@@ -543,7 +543,7 @@ namespace ValvoVan
             {
                 // The port is closed only on failure; on success the new OCTDevice keeps it open.
                 NewPort.Close();
-                return 0x41A;  //Not Recognized Gen2 device message
+                return Host_Error_Codes.NO_ANSWER_FROM_RS232_PORT;  //Not Recognized Gen2 device message
             }
             return 0;
             
@@ -597,7 +597,7 @@ namespace ValvoVan
                 catch (Exception)
                 {
                     // timeout generally occurs on disconnect
-                    return 0x401;
+                    return Host_Error_Codes.ERROR_READING_RS232;
                 }
 
             }
@@ -800,7 +800,7 @@ namespace ValvoVan
             }
             catch
             {
-                return 0x3F2;
+                return Host_Error_Codes.ERROR_READING_DAC_FILE;
             }
 
             s = myFile.ReadLine();
@@ -810,7 +810,7 @@ namespace ValvoVan
             {
                 myFile.Close();
                 System.IO.File.Delete(TempFile);
-                return 0x3F2;
+                return Host_Error_Codes.ERROR_READING_DAC_FILE;
             }
 
             s_split = s.Split(',');
@@ -854,7 +854,7 @@ namespace ValvoVan
                 {
                     myFile.Close();
                     System.IO.File.Delete(TempFile);
-                    return 1122;    //File format error
+                    return Host_Error_Codes.DAC_FILE_LINE_DID_NOT_CONTAIN_6_VALUES;    //File format error
                 }
 
                 if (CurrIndex >= MAX_DAC_TABLE_SIZE)
@@ -959,7 +959,7 @@ namespace ValvoVan
             }
             catch
             {
-                return 0x3F2;
+                return Host_Error_Codes.ERROR_READING_DAC_FILE;
             }
 
             s = myFile.ReadLine();

@@ -1548,7 +1548,7 @@ namespace ValvoVan
 			{
 				// Any exception, such as an index beyond either array, becomes error 1005 instead
 				// of propagating.
-				return 1005;
+				return Host_Error_Codes.INTERNAL_DATA_ERROR;
 			}
 
 		}
@@ -1590,7 +1590,7 @@ namespace ValvoVan
 			}
 			catch
 			{
-				return 1005;
+				return Host_Error_Codes.INTERNAL_DATA_ERROR;
 			}
 		}
 
@@ -1688,7 +1688,7 @@ namespace ValvoVan
             {
                 // The same code, 0x403, means both "cannot open" and "too many lines", so the
                 // caller cannot tell the two apart.
-                return 0x00000403;
+                return Host_Error_Codes.ERROR_READING_FPGA_DATA_FILE;
             }
 
             DataPointsRead = 0;
@@ -1702,7 +1702,7 @@ namespace ValvoVan
                 if (DataPointsRead >= U16Data.Length)
                 {
                     reader.Close();
-                    return 0x00000403;
+                    return Host_Error_Codes.ERROR_READING_FPGA_DATA_FILE;
                 }
                 GetU16(LineRead, ref U16Data[DataPointsRead]);
                 DataPointsRead = DataPointsRead + 1;

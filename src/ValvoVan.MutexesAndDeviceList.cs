@@ -1113,13 +1113,13 @@ namespace ValvoVan
                             // after a 100 ms pause. TryError is shared across all devices in the
                             // scan and is never reset, so at most 3 retries happen per scan in
                             // total.
-                            while ((Error == 1001 ||
-                                Error == 1043 ||
-                                Error == 1044 ||
-                                Error == 1045 ||
-                                Error == 1046 ||
-                                Error == 1042 ||
-                                (Error >= 1101 && Error <= 1111) ||
+                            while ((Error == Host_Error_Codes.ERROR_WRITING_1 ||
+                                Error == Host_Error_Codes.ERROR_WRITING_2 ||
+                                Error == Host_Error_Codes.ERROR_WRITING_3 ||
+                                Error == Host_Error_Codes.ERROR_WRITING_4 ||
+                                Error == Host_Error_Codes.ERROR_WRITING_5 ||
+                                Error == Host_Error_Codes.HARD_ERROR ||
+                                (Error >= Host_Error_Codes.GEN2_USB_READ_ERROR && Error <= Host_Error_Codes.GEN2_USB_READ_TIMEOUT) ||
                                 CurrentlyConnectedOCTUSBDevice.LastUSBError != null ) &&
                                 TryError++ <= 2)
                             {

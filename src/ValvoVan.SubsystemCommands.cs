@@ -87,7 +87,7 @@ namespace ValvoVan
             if (USBError != 0) return USBError;
             if (DataType != NamedDataTypeEnum.TypeInt)
             {
-                return 1049;       //Error out of range, so is read data type mismatch error
+                return Host_Error_Codes.INCORRECT_NAMED_DATA_TYPE;       //Error out of range, so is read data type mismatch error
             }
             Value = Utilities.U32ToInt(IntValue);
             return USBError;
@@ -102,7 +102,7 @@ namespace ValvoVan
             if (USBError != 0) return USBError;
             if (DataType != NamedDataTypeEnum.TypeSingle)
             {
-                return 1049;       //Error out of range, so is read data type mismatch error
+                return Host_Error_Codes.INCORRECT_NAMED_DATA_TYPE;       //Error out of range, so is read data type mismatch error
             }
             Value = Utilities.U32ToSingle(SingleValue);
             return USBError;
@@ -116,7 +116,7 @@ namespace ValvoVan
             USBError = GetNamedData(Index, ref DataType, ref BoolValue, ref Name);
             if (DataType != NamedDataTypeEnum.TypeBool)
             {
-                return 1049;       //Error out of range, so is read data type mismatch error
+                return Host_Error_Codes.INCORRECT_NAMED_DATA_TYPE;       //Error out of range, so is read data type mismatch error
             }
             Value = Utilities.U32ToBool(BoolValue);
             return USBError;
@@ -192,7 +192,7 @@ namespace ValvoVan
             // caller's list.
             if (BytesReturned > 10000)
             {
-                return 1005;
+                return Host_Error_Codes.INTERNAL_DATA_ERROR;
             }
 
             //Convert the raw read into an array of classes
@@ -205,7 +205,7 @@ namespace ValvoVan
             UInt32 TypeFromData = 0;
             // At most 50 slots are parsed. A larger count is rejected before anything is added to
             // the list.
-            if (MemberNameLengthFromData > 50) return 1028;
+            if (MemberNameLengthFromData > 50) return Host_Error_Codes.ERROR_STRUCTURE_SIZE_DOES_NOT_MATCH;
             // Only the BytesReturned bytes are copied into the stream. Reading past them throws
             // EndOfStreamException, which the catch below turns into 1028.
             for (i=0; i<BytesReturned; i++)      //Stuff the raw buffer received from USB into a memory stream to simplify processing
@@ -249,7 +249,7 @@ namespace ValvoVan
                 }
                 catch
                 {
-                    return 1028;    //Entry Point Not Found
+                    return Host_Error_Codes.ERROR_STRUCTURE_SIZE_DOES_NOT_MATCH;    //Entry Point Not Found
                 }
             }
 
@@ -654,7 +654,7 @@ namespace ValvoVan
             if (SubsystemError != 0) return SubsystemError;
             // The error count is capped at 50 before any parsing. The first parameter, the total
             // number of system errors, is stored separately and is not capped.
-            if (Temp0 > 50) return 1028;
+            if (Temp0 > 50) return Host_Error_Codes.ERROR_STRUCTURE_SIZE_DOES_NOT_MATCH;
             NumErrors = Temp0;
 
             for (i = 0; i < BytesReturned; i++)      //Stuff the raw buffer received from USB into a memory stream to simplify processing
@@ -883,12 +883,12 @@ namespace ValvoVan
 
             if (USBError != 0) return USBError;
             // A zero divisor is rejected before the divisions below.
-            if (DWordsPerDAC == 0) return 1120;       //bad data returned
-            if (TotalDWords > (UInt32)(ReceiveBuffer.Length / 4)) return 1120;       //bad data returned
+            if (DWordsPerDAC == 0) return Host_Error_Codes.ERROR_READING_DAC_REGISTERS;       //bad data returned
+            if (TotalDWords > (UInt32)(ReceiveBuffer.Length / 4)) return Host_Error_Codes.ERROR_READING_DAC_REGISTERS;       //bad data returned
             // This ensures each array, TotalDWords / DWordsPerDAC long, holds the TotalDWords / 2
             // words read into it. With 64 total and 32 per DAC, each array is 32 long and each
             // loop reads 32 words.
-            if ((TotalDWords / 2) > (TotalDWords / DWordsPerDAC)) return 1120;       //bad data returned
+            if ((TotalDWords / 2) > (TotalDWords / DWordsPerDAC)) return Host_Error_Codes.ERROR_READING_DAC_REGISTERS;       //bad data returned
 
             FilterRegisters = new UInt32[TotalDWords / DWordsPerDAC];
             LaserRegisters = new UInt32[TotalDWords / DWordsPerDAC];
@@ -981,7 +981,7 @@ namespace ValvoVan
             if (USBError != 0) return USBError;
             // Only the reported size is checked. The arrays are always allocated at the full
             // maximum size.
-            if (TableSize32 > MAX_G2_DAC_CONFIG_TABLE_SIZE) return 1120;       //bad data returned
+            if (TableSize32 > MAX_G2_DAC_CONFIG_TABLE_SIZE) return Host_Error_Codes.ERROR_READING_DAC_REGISTERS;       //bad data returned
 
             DACRegisterSetupTable = new DACRegisterSetupTableClass();
             DACRegisterSetupTable.WhichDAC = new int[MAX_G2_DAC_CONFIG_TABLE_SIZE];
@@ -1014,7 +1014,7 @@ namespace ValvoVan
             }
             catch
             {
-                return 1128;
+                return Host_Error_Codes.ERROR_READING_DAC_SETUP_TABLE;
             }
             return 0;
         }

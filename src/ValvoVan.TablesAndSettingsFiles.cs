@@ -697,7 +697,7 @@ namespace ValvoVan
          }
          catch
          {
-            return 1010;
+            return Host_Error_Codes.ERROR_READING_DAC_FILE;
          }
 
          //first line is text line, ignore
@@ -707,7 +707,7 @@ namespace ValvoVan
          if (str.Contains("Value")) str = sr.ReadLine() ?? "";
          //next line real data
          StringElements = str.Split(',');
-         if (StringElements.Length != 3) { sr.Close(); File.Delete(TempFile); return (1010); }
+         if (StringElements.Length != 3) { sr.Close(); File.Delete(TempFile); return (Host_Error_Codes.ERROR_READING_DAC_FILE); }
          FileLines.Add(str);
 
          while (!sr.EndOfStream)
@@ -753,7 +753,7 @@ namespace ValvoVan
          }
          catch
          {
-            ret = 1011;
+            ret = Host_Error_Codes.ERROR_WRITING_FPGA_SETTINGS;
          }
          try
          {
@@ -779,7 +779,7 @@ namespace ValvoVan
          {
             FPGASettings = CreateInitialFPGASettings();
             writer.Close();
-            return 1012;
+            return Host_Error_Codes.ERROR_READING_FPGA_SETTINGS;
          }
          writer.Close();
          return (0);
@@ -799,7 +799,7 @@ namespace ValvoVan
       public UInt32 SendFPGASettings(FPGASettingsClass FPGASettings)
       {
          // An empty integer list returns 1017 without contacting the device.
-         if (FPGASettings.IntScanSettings.Count == 0) return (1017);
+         if (FPGASettings.IntScanSettings.Count == 0) return (Host_Error_Codes.FPGA_SETTINGS_ARE_EMPTY);
          int i;
          int[] IntVals = new int[FPGASettings.IntScanSettings.Count];
          // Only values are sent, in list order; names stay on the host side.
@@ -843,7 +843,7 @@ namespace ValvoVan
          }
          catch
          {
-            ret = 1013;
+            ret = Host_Error_Codes.ERROR_WRITING_DAQ_SETTINGS;
          }
          try
          {
@@ -868,7 +868,7 @@ namespace ValvoVan
          {
             DAQSettings = CreateInitialDAQSettings();
             writer.Close();
-            return 1014;
+            return Host_Error_Codes.ERROR_READING_DAQ_SETTINGS;
          }
          writer.Close();
          return (0);
@@ -886,7 +886,7 @@ namespace ValvoVan
       {
          // Only the integer list is checked for emptiness. The float and bool lists may be empty
          // and are sent with a count of 0.
-         if (DAQSettings.IntScanSettings.Count == 0) return (1018);
+         if (DAQSettings.IntScanSettings.Count == 0) return (Host_Error_Codes.DAQ_SETTINGS_ARE_EMPTY);
          int i;
          float[] FloatVals = new float[DAQSettings.FloatScanSettings.Count];
          int[] IntVals = new int[DAQSettings.IntScanSettings.Count];
@@ -955,7 +955,7 @@ namespace ValvoVan
          }
          catch (Exception)
          {
-            ret = 1008;
+            ret = Host_Error_Codes.ERROR_WRITING_SCAN_SETTINGS;
          }
          try
          {
@@ -981,7 +981,7 @@ namespace ValvoVan
             // A file that does not deserialize yields the default settings plus code 1007.
             ScanSettings = CreateInitialScanSettings();
             writer.Close();
-            return 1007;
+            return Host_Error_Codes.ERROR_READING_SCAN_SETTINGS;
          }
          writer.Close();
          return (0);
@@ -1002,7 +1002,7 @@ namespace ValvoVan
       public UInt32 SendScanSettings(AllScanSettingsClass ScanSettings)
       {
          // Only the float list is checked for emptiness before sending.
-         if (ScanSettings.FloatScanSettings.Count == 0) return (1006);
+         if (ScanSettings.FloatScanSettings.Count == 0) return (Host_Error_Codes.SCAN_SETTINGS_ARE_EMPTY);
          int i;
          float[] FloatVals = new float[ScanSettings.FloatScanSettings.Count];
          int[] IntVals = new int[ScanSettings.IntScanSettings.Count];
@@ -1040,7 +1040,7 @@ namespace ValvoVan
          // value of ret is returned afterwards.
          if ((FloatSettingsCount > 50) || (IntSettingsCount > 50) || (BoolSettingsCount > 50))
          {
-            return (1007);
+            return (Host_Error_Codes.ERROR_READING_SCAN_SETTINGS);
          }
 
          for (i = 0; i < FloatSettingsCount; i++)
@@ -1070,7 +1070,7 @@ namespace ValvoVan
          }
          catch
          {
-            ret = 1008;
+            ret = Host_Error_Codes.ERROR_WRITING_SCAN_SETTINGS;
          }
          try
          {
@@ -1094,7 +1094,7 @@ namespace ValvoVan
          {
             ModuleSettings = CreateInitialModuleSettings();
             writer.Close();
-            return 1007;
+            return Host_Error_Codes.ERROR_READING_SCAN_SETTINGS;
          }
          writer.Close();
          return (0);
@@ -1115,7 +1115,7 @@ namespace ValvoVan
       public UInt32 SendModuleSettings(ModuleSettingsClass ModuleSettings)
       {
          // An empty float list returns 1006. The integer list may be empty.
-         if (ModuleSettings.ModuleSettingsFloat.Count == 0) return (1006);
+         if (ModuleSettings.ModuleSettingsFloat.Count == 0) return (Host_Error_Codes.SCAN_SETTINGS_ARE_EMPTY);
          int i;
          float[] FloatVals = new float[ModuleSettings.ModuleSettingsFloat.Count];
          int[] IntVals = new int[ModuleSettings.ModuleSettingsInt.Count];

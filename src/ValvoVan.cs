@@ -671,73 +671,73 @@ namespace ValvoVan
                 switch (ErrorCode)
                 {
 
-                    case 1000: return ("OCT Control: Error Reading");
-                    case 1001: return ("OCT Control: Error Writing 1");
-                    case 1043: return ("OCT Control: Error Writing 2");
-                    case 1044: return ("OCT Control: Error Writing 3");
-                    case 1045: return ("OCT Control: Error Writing 4");
-                    case 1046: return ("OCT Control: Error Writing 5");
-                    case 1002: return ("OCT Control: No Device Present");
-                    case 1003: return ("OCT Control: Checksum Error");
-                    case 1004: return ("OCT Control: Too Many Packet Tries");
-                    case 1005: return ("OCT Control: Internal Data Error");
-                    case 1006: return ("Scan Settings are Empty");
-                    case 1018: return ("DAQ Settings are Empty");
-                    case 1019: return ("Handpiece Settings are Empty");
-                    case 1007: return ("Error Reading Scan Settings");
-                    case 1008: return ("Error Writing Scan Settings");
-                    case 1015: return ("Error Writing Handpiece Settings");
-                    case 1009: return ("Error Saving DAC File");
-                    case 1010: return ("Error Reading DAC File");
-                    case 1011: return ("Error Writing FPGA Settings");
-                    case 1012: return ("Error Reading FPGA Settings");
-                    case 1016: return ("Error Reading Handpiece Settings");
-                    case 1024: return ("Error connecting to device for Heartbeat");
-                    case 1022: return ("TCP Connect Error");
-                    case 1023: return ("TCP Event Socket Error");
-                    case 1020: return ("TCP Read Error");
-                    case 1021: return ("TCP Write Error");
-                    case 1025: return ("Error Reading RS232");
-                    case 1026: return ("Board Type Does not Support This Command");
-                    case 1027: return ("Error reading fpga data file");
-                    case 1028: return ("Error structure size does not match");
-                    case 1029: return ("Returned Data size too large");
-                    case 1030: return ("Firmware is empty");
-                    case 1048: return ("Warning: DAC Table is not loaded");
+                    case Host_Error_Codes.ERROR_READING: return ("OCT Control: Error Reading");
+                    case Host_Error_Codes.ERROR_WRITING_1: return ("OCT Control: Error Writing 1");
+                    case Host_Error_Codes.ERROR_WRITING_2: return ("OCT Control: Error Writing 2");
+                    case Host_Error_Codes.ERROR_WRITING_3: return ("OCT Control: Error Writing 3");
+                    case Host_Error_Codes.ERROR_WRITING_4: return ("OCT Control: Error Writing 4");
+                    case Host_Error_Codes.ERROR_WRITING_5: return ("OCT Control: Error Writing 5");
+                    case Host_Error_Codes.NO_DEVICE_PRESENT: return ("OCT Control: No Device Present");
+                    case Host_Error_Codes.CHECKSUM_ERROR: return ("OCT Control: Checksum Error");
+                    case Host_Error_Codes.TOO_MANY_PACKET_TRIES: return ("OCT Control: Too Many Packet Tries");
+                    case Host_Error_Codes.INTERNAL_DATA_ERROR: return ("OCT Control: Internal Data Error");
+                    case Host_Error_Codes.SCAN_SETTINGS_ARE_EMPTY: return ("Scan Settings are Empty");
+                    case Host_Error_Codes.DAQ_SETTINGS_ARE_EMPTY: return ("DAQ Settings are Empty");
+                    case Host_Error_Codes.HANDPIECE_SETTINGS_ARE_EMPTY: return ("Handpiece Settings are Empty");
+                    case Host_Error_Codes.ERROR_READING_SCAN_SETTINGS: return ("Error Reading Scan Settings");
+                    case Host_Error_Codes.ERROR_WRITING_SCAN_SETTINGS: return ("Error Writing Scan Settings");
+                    case Host_Error_Codes.ERROR_WRITING_HANDPIECE_SETTINGS: return ("Error Writing Handpiece Settings");
+                    case Host_Error_Codes.ERROR_SAVING_DAC_FILE: return ("Error Saving DAC File");
+                    case Host_Error_Codes.ERROR_READING_DAC_FILE: return ("Error Reading DAC File");
+                    case Host_Error_Codes.ERROR_WRITING_FPGA_SETTINGS: return ("Error Writing FPGA Settings");
+                    case Host_Error_Codes.ERROR_READING_FPGA_SETTINGS: return ("Error Reading FPGA Settings");
+                    case Host_Error_Codes.ERROR_READING_HANDPIECE_SETTINGS: return ("Error Reading Handpiece Settings");
+                    case Host_Error_Codes.ERROR_CONNECTING_TO_DEVICE_FOR_HEARTBEAT: return ("Error connecting to device for Heartbeat");
+                    case Host_Error_Codes.TCP_CONNECT_ERROR: return ("TCP Connect Error");
+                    case Host_Error_Codes.TCP_EVENT_SOCKET_ERROR: return ("TCP Event Socket Error");
+                    case Host_Error_Codes.TCP_READ_ERROR: return ("TCP Read Error");
+                    case Host_Error_Codes.TCP_WRITE_ERROR: return ("TCP Write Error");
+                    case Host_Error_Codes.ERROR_READING_RS232: return ("Error Reading RS232");
+                    case Host_Error_Codes.BOARD_DOES_NOT_SUPPORT_THIS_COMMAND: return ("Board Type Does not Support This Command");
+                    case Host_Error_Codes.ERROR_READING_FPGA_DATA_FILE: return ("Error reading fpga data file");
+                    case Host_Error_Codes.ERROR_STRUCTURE_SIZE_DOES_NOT_MATCH: return ("Error structure size does not match");
+                    case Host_Error_Codes.ERROR_DATA_SIZE_TOO_BIG: return ("Returned Data size too large");
+                    case Host_Error_Codes.ERROR_FIRMWARE_IS_EMPTY: return ("Firmware is empty");
+                    case Host_Error_Codes.DAC_TABLE_NOT_LOADED: return ("Warning: DAC Table is not loaded");
 
-                    case 1031: return ("USB Write Initialization Error - Please Reboot Device");
-                    case 1032: return ("USB Read Initialization Error - Please Reboot Device");
-                    case 1033: return ("USB Initialization Error - Please Reboot Device");
-                    case 1034: return ("USB Level 1 Timeout - Please Reboot Device");
-                    case 1035: return ("USB Level 2 Timeout - Please Reboot Device");
-                    case 1036: return ("USB Device Removed Error - Please Reboot Device");
-                    case 1037: return ("USB Readfile Error - Please Reboot Device");
-                    case 1038: return ("USB Communications Error - Please Reboot Device");
-                    case 1050: return ("No response from RS232 port");
+                    case Host_Error_Codes.ERROR_USB_WRITE_INIT: return ("USB Write Initialization Error - Please Reboot Device");
+                    case Host_Error_Codes.ERROR_USB_READ_INIT: return ("USB Read Initialization Error - Please Reboot Device");
+                    case Host_Error_Codes.ERROR_USB_INIT: return ("USB Initialization Error - Please Reboot Device");
+                    case Host_Error_Codes.USB_READ_LEVEL_1_TIMEOUT: return ("USB Level 1 Timeout - Please Reboot Device");
+                    case Host_Error_Codes.USB_READ_LEVEL_2_TIMEOUT: return ("USB Level 2 Timeout - Please Reboot Device");
+                    case Host_Error_Codes.USB_DEVICE_CLOSED: return ("USB Device Removed Error - Please Reboot Device");
+                    case Host_Error_Codes.USB_READ_READFILE_ERROR: return ("USB Readfile Error - Please Reboot Device");
+                    case Host_Error_Codes.USB_COMM_ERROR: return ("USB Communications Error - Please Reboot Device");
+                    case Host_Error_Codes.NO_ANSWER_FROM_RS232_PORT: return ("No response from RS232 port");
 
-                    case 1100: return ("Gen 2 COMM Protocol Error 1");
-                    case 1101: return ("Gen 2 USB Read Error");
-                    case 1102: return ("Gen 2 Error Writing 1");
-                    case 1103: return ("Gen 2 Error Writing 2");
-                    case 1104: return ("Gen 2 Device Connecting Error");
-                    case 1105: return ("Gen 2 Device Rebooting Error");
-                    case 1106: return ("Gen 2 Device Connecting 2 Error");
-                    case 1107: return ("Gen 2 Hard Error");
-                    case 1108: return ("Gen 2 Error Writing 3");
-                    case 1109: return ("Gen 2 Error Reading");
-                    case 1110: return ("Gen 2 Error Writing 4");
-                    case 1111: return ("Gen 2 USB Read Timeout");
+                    case Host_Error_Codes.GEN2_COMM_PROTOCOL_ERROR_1: return ("Gen 2 COMM Protocol Error 1");
+                    case Host_Error_Codes.GEN2_USB_READ_ERROR: return ("Gen 2 USB Read Error");
+                    case Host_Error_Codes.GEN2_ERROR_WRITING_1: return ("Gen 2 Error Writing 1");
+                    case Host_Error_Codes.GEN2_ERROR_WRITING_2: return ("Gen 2 Error Writing 2");
+                    case Host_Error_Codes.GEN2_DEVICE_CONNECTING: return ("Gen 2 Device Connecting Error");
+                    case Host_Error_Codes.GEN2_DEVICE_REBOOTING: return ("Gen 2 Device Rebooting Error");
+                    case Host_Error_Codes.GEN2_DEVICE_CONNECTING_2: return ("Gen 2 Device Connecting 2 Error");
+                    case Host_Error_Codes.GEN2_HARD_ERROR: return ("Gen 2 Hard Error");
+                    case Host_Error_Codes.GEN2_ERROR_WRITING_3: return ("Gen 2 Error Writing 3");
+                    case Host_Error_Codes.GEN2_ERROR_READING: return ("Gen 2 Error Reading");
+                    case Host_Error_Codes.GEN2_ERROR_WRITING_4: return ("Gen 2 Error Writing 4");
+                    case Host_Error_Codes.GEN2_USB_READ_TIMEOUT: return ("Gen 2 USB Read Timeout");
 
-                    case 1120: return ("ERROR_READING_DAC_REGISTERS");
-                    case 1121: return ("TIMEOUT_WAITING_FOR_DAC_DOWNLOAD");
-                    case 1122: return ("DAC_FILE_LINE_DID_NOT_CONTAIN_6_VALUES");
-                    case 1123: return ("ERROR_READING_DAC_SETUP_FILE");
-                    case 1124: return ("ERROR_READING_GEN2_FIRMWARE_FILE");
-                    case 1125: return ("ERROR_CONNECTING_TO_GEN2_FIRMWARE_DEVICE");
-                    case 1126: return ("ERROR_UPDATING_GEN2_FIRMWARE");
-                    case 1127: return ("ERROR_SENDING_FPGA_FILE");
-                    case 1128: return ("ERROR_READING_DAC_SETUP_TABLE");
-                    case 1129: return ("USB_OPEN_MUTEX_TIMEOUT");
+                    case Host_Error_Codes.ERROR_READING_DAC_REGISTERS: return ("ERROR_READING_DAC_REGISTERS");
+                    case Host_Error_Codes.TIMEOUT_WAITING_FOR_DAC_DOWNLOAD: return ("TIMEOUT_WAITING_FOR_DAC_DOWNLOAD");
+                    case Host_Error_Codes.DAC_FILE_LINE_DID_NOT_CONTAIN_6_VALUES: return ("DAC_FILE_LINE_DID_NOT_CONTAIN_6_VALUES");
+                    case Host_Error_Codes.ERROR_READING_DAC_SETUP_FILE: return ("ERROR_READING_DAC_SETUP_FILE");
+                    case Host_Error_Codes.ERROR_READING_GEN2_FIRMWARE_FILE: return ("ERROR_READING_GEN2_FIRMWARE_FILE");
+                    case Host_Error_Codes.ERROR_CONNECTING_TO_GEN2_FIRMWARE_DEVICE: return ("ERROR_CONNECTING_TO_GEN2_FIRMWARE_DEVICE");
+                    case Host_Error_Codes.ERROR_UPDATING_GEN2_FIRMWARE: return ("ERROR_UPDATING_GEN2_FIRMWARE");
+                    case Host_Error_Codes.ERROR_SENDING_FPGA_FILE: return ("ERROR_SENDING_FPGA_FILE");
+                    case Host_Error_Codes.ERROR_READING_DAC_SETUP_TABLE: return ("ERROR_READING_DAC_SETUP_TABLE");
+                    case Host_Error_Codes.USB_OPEN_MUTEX_TIMEOUT: return ("USB_OPEN_MUTEX_TIMEOUT");
                     default: return ("OCT Control: Unknown Error  " + ErrorCode);
                 }
             }
@@ -785,7 +785,7 @@ namespace ValvoVan
             // both the data size and the payload.
             if (Firmware == null)
             {
-                return 1030;  // Error - Firmware is Null
+                return Host_Error_Codes.ERROR_FIRMWARE_IS_EMPTY;  // Error - Firmware is Null
             }
 
             DataOutLen = (UInt32)Firmware.GetLongLength(0);
