@@ -105,13 +105,13 @@ namespace ValvoVan
             {
                 // Type 12 is a connect failure. Code 1 marks the event socket; code 0 marks the
                 // command socket.
-                DAQEventArgs NewDAQEventArgs = new DAQEventArgs(12, 1, (uint)OCT_ERROR_CODE.ERROR_DAQ_NOT_CONNECTED, 0, 0, 0, 0, 0, 0, 0, ANE.Message);
+                DAQEventArgs NewDAQEventArgs = new DAQEventArgs(DAQ_EVENT_TYPES.ERROR, 1, (uint)OCT_ERROR_CODE.ERROR_DAQ_NOT_CONNECTED, 0, 0, 0, 0, 0, 0, 0, ANE.Message);
                 ParentControl.OnDAQEvent(NewDAQEventArgs);
                 return (uint)OCT_ERROR_CODE.ERROR_DAQ_NOT_CONNECTED;
             }
             catch (SocketException SE)
             {
-                DAQEventArgs NewDAQEventArgs = new DAQEventArgs(12, 1, (uint)OCT_ERROR_CODE.ERROR_DAQ_NOT_CONNECTED, 0, 0, 0, 0, 0, 0, 0, SE.Message);
+                DAQEventArgs NewDAQEventArgs = new DAQEventArgs(DAQ_EVENT_TYPES.ERROR, 1, (uint)OCT_ERROR_CODE.ERROR_DAQ_NOT_CONNECTED, 0, 0, 0, 0, 0, 0, 0, SE.Message);
                 ParentControl.OnDAQEvent(NewDAQEventArgs);
                 return (uint)OCT_ERROR_CODE.ERROR_DAQ_NOT_CONNECTED;
             }
@@ -176,14 +176,14 @@ namespace ValvoVan
             }
             catch (ArgumentNullException ANE)
             {
-                DAQEventArgs NewDAQEventArgs = new DAQEventArgs(12, 0, (uint)OCT_ERROR_CODE.ERROR_DAQ_NOT_CONNECTED, 0, 0, 0, 0, 0, 0, 0, ANE.Message);
+                DAQEventArgs NewDAQEventArgs = new DAQEventArgs(DAQ_EVENT_TYPES.ERROR, 0, (uint)OCT_ERROR_CODE.ERROR_DAQ_NOT_CONNECTED, 0, 0, 0, 0, 0, 0, 0, ANE.Message);
                 ParentControl.OnDAQEvent(NewDAQEventArgs);
                 UpdateSocketConnectEvent();
                 return ((uint)OCT_ERROR_CODE.ERROR_DAQ_NOT_CONNECTED);
             }
             catch (SocketException SE)
             {
-                DAQEventArgs NewDAQEventArgs = new DAQEventArgs(12, 0, (uint)OCT_ERROR_CODE.ERROR_DAQ_NOT_CONNECTED, 0, 0, 0, 0, 0, 0, 0, SE.Message);
+                DAQEventArgs NewDAQEventArgs = new DAQEventArgs(DAQ_EVENT_TYPES.ERROR, 0, (uint)OCT_ERROR_CODE.ERROR_DAQ_NOT_CONNECTED, 0, 0, 0, 0, 0, 0, 0, SE.Message);
                 ParentControl.OnDAQEvent(NewDAQEventArgs);
                 UpdateSocketConnectEvent();
                 return ((uint)OCT_ERROR_CODE.ERROR_DAQ_NOT_CONNECTED);
@@ -397,7 +397,7 @@ namespace ValvoVan
         {
             DAQIsConnected = true;
             ParentControl.AddDAQToDeviceList();
-            DAQEventArgs NewDAQEventArgs = new DAQEventArgs(10, 20, 0, 0, 0, 0, 0, 0, 0, 0, "");
+            DAQEventArgs NewDAQEventArgs = new DAQEventArgs(DAQ_EVENT_TYPES.CONNECT_DISCONNECT, DAQ_CONNECT_CODES.DAQ_CONNECTED, 0, 0, 0, 0, 0, 0, 0, 0, "");
             ParentControl.OnDAQEvent(NewDAQEventArgs);
             ParentControl.OnOCTDeviceConnectOrDisconnect(); 
             UpdateSocketConnectEvent();
@@ -407,7 +407,7 @@ namespace ValvoVan
         {
             DAQIsConnected = false;
             ParentControl.RemoveDAQFromDeviceList();
-            DAQEventArgs NewDAQEventArgs = new DAQEventArgs(10, 21, 0, 0, 0, 0, 0, 0, 0, 0, "");
+            DAQEventArgs NewDAQEventArgs = new DAQEventArgs(DAQ_EVENT_TYPES.CONNECT_DISCONNECT, DAQ_CONNECT_CODES.DAQ_DISCONNECTED, 0, 0, 0, 0, 0, 0, 0, 0, "");
             ParentControl.OnDAQEvent(NewDAQEventArgs);
             ParentControl.OnOCTDeviceConnectOrDisconnect(); 
             UpdateSocketConnectEvent();

@@ -60,7 +60,7 @@ namespace ValvoVan
         {
             // Events from any other VID/PID are ignored, so unrelated USB devices never flip
             // DeviceIsConnecting.
-            if (e != null && e.Device != null && e.Device.IdVendor == 0x1343 && e.Device.IdProduct == 0x0010)
+            if (e != null && e.Device != null && e.Device.IdVendor == BELDEVIO_USB_ID.BELDEVIO_OCT_VID && e.Device.IdProduct == BELDEVIO_USB_ID.BELDEVIO_OCT_PID)
             {
                 DebugLog.WriteToDebugLog(e.EventType.ToString());
                 switch (e.EventType)

@@ -611,17 +611,6 @@ namespace ValvoVan
         public const uint NAMED_DATA_KEY = 0xABCD;
     }
 
-    
-
-    /// <summary>
-    /// Sizes the Gen 2 and RS232 paths use, held under these names elsewhere.
-    /// </summary>
-    class OCTGen2DLLConsts
-    {
-        public const int XPORT_CMD_HDR_SIZE = CommandHeaderType.COMMAND_HEADER_SIZE_BYTES;
-        public const int BytesPerFPGASector = GEN2DEFINES.FLASH_SECTOR_SIZE;
-    }
-
     /// <summary>
     /// The range of device types a serial device may report: the engine (light source) up to the
     /// handpiece.

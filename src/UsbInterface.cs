@@ -27,8 +27,7 @@ namespace ValvoVan
     class BELDEVIO_USB_ID
     {
         /// <summary>
-        /// TestOpenDevices and GetNumUSBDevicesPresent match on these two IDs; OnDeviceNotifyEvent
-        /// repeats the same values as literals, so change both places together.
+        /// TestOpenDevices, GetNumUSBDevicesPresent and OnDeviceNotifyEvent match on these two IDs.
         /// </summary>
         public const int BELDEVIO_OCT_VID = 0x1343;
         public const int BELDEVIO_OCT_PID = 0x0010;

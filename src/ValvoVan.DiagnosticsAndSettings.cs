@@ -181,7 +181,7 @@ namespace ValvoVan
             data = Delay;
             // The delay must fit in 8 bits. Values from 256 upward are refused with 1008 before
             // anything is sent.
-            if (Delay > 255)
+            if (Delay > OCT_DATA_SIZES.MAX_CLOCK_DELAY)
                 return 1008;
 
             // send command to FPGA, contents of tInBuffer are ignored
@@ -1018,13 +1018,13 @@ namespace ValvoVan
             string SystemTypeString = "";
             switch (SystemType)
             {
-                case 0x28: SystemTypeString = "Engine";
+                case OCT_SYSTEM_TYPES.SYSTEM_TYPE_OCT_SOURCE: SystemTypeString = "Engine";
                     break;
-                case 0x29: SystemTypeString = "Cameralink ADC";
+                case OCT_SYSTEM_TYPES.SYSTEM_TYPE_OCT_CAMERALINK: SystemTypeString = "Cameralink ADC";
                     break;
-                case 0x2A: SystemTypeString = "DAQ";
+                case OCT_SYSTEM_TYPES.SYSTEM_TYPE_OCT_DAQ: SystemTypeString = "DAQ";
                     break;
-                case 0x2B: SystemTypeString = "Engine Gen 2";
+                case OCT_SYSTEM_TYPES.SYSTEM_TYPE_OCT_ENGINE_GEN_2: SystemTypeString = "Engine Gen 2";
                     break;
                default: break;
             }
@@ -1042,17 +1042,17 @@ namespace ValvoVan
             string BoardVersionString = "";
             switch (BoardVersion)
             {
-                case 1: BoardVersionString = "Rev B"; 
+                case OCT_BOARD_VERSIONS.ENGINE_BOARD_REV_B: BoardVersionString = "Rev B"; 
                     break;
-                case 2: BoardVersionString = "Rev C";
+                case OCT_BOARD_VERSIONS.ENGINE_BOARD_REV_C: BoardVersionString = "Rev C";
                     break;
-                case 3: BoardVersionString = "Rev D";
+                case OCT_BOARD_VERSIONS.ENGINE_BOARD_REV_D: BoardVersionString = "Rev D";
                     break;
-                case 4: BoardVersionString = "Rev E";
+                case OCT_BOARD_VERSIONS.ENGINE_BOARD_REV_E: BoardVersionString = "Rev E";
                     break;
-                case 5: BoardVersionString = "Rev F";
+                case OCT_BOARD_VERSIONS.ENGINE_BOARD_REV_F: BoardVersionString = "Rev F";
                     break;
-                case 6: BoardVersionString = "SFF Rev A";
+                case OCT_BOARD_VERSIONS.ENGINE_BOARD_SFF_REV_A: BoardVersionString = "SFF Rev A";
                     break;
                 default:
                     BoardVersionString = "";
@@ -1091,7 +1091,7 @@ namespace ValvoVan
             
             if (NotUsed == 14)
             {
-                SystemType = 0x28;
+                SystemType = OCT_SYSTEM_TYPES.SYSTEM_TYPE_OCT_SOURCE;
                 SystemTypeString = "Assumed OCT Source";
                 BoardVersionString = "Unknwon";
             }

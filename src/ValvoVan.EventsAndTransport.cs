@@ -520,13 +520,13 @@ namespace ValvoVan
             switch (SystemType)
             {
                 //Enumerate all possible strings rather than putting them in and reading from a file
-                case 0:
+                case OCT_SYSTEM_TYPES.SYSTEM_TYPE_NOT_CONNECTED:
                     return("Unknown");
-                case 40:
+                case OCT_SYSTEM_TYPES.SYSTEM_TYPE_OCT_SOURCE:
                     return("Light Source");
-                case 41:
+                case OCT_SYSTEM_TYPES.SYSTEM_TYPE_OCT_CAMERALINK:
                     return("Cameralink ADC");
-                case 42:
+                case OCT_SYSTEM_TYPES.SYSTEM_TYPE_OCT_DAQ:
                     return("DAQ");
                 default:
                     return("Unknown");
@@ -629,13 +629,13 @@ namespace ValvoVan
             UInt32 ReadRet;
             MemoryStream TempMemStream = new MemoryStream();
             BinaryReader TempReader = new BinaryReader(TempMemStream);
-            Byte[] TempByteArray = new Byte[12];
-            ReadRet = Read (ref TempByteArray, 12, 0, 400);
+            Byte[] TempByteArray = new Byte[PacketHeaderType.PACKET_HEADER_SIZE_BYTES];
+            ReadRet = Read (ref TempByteArray, PacketHeaderType.PACKET_HEADER_SIZE_BYTES, 0, OCT_DEVICE_DEFINES.READ_TIMEOUT);
             if (ReadRet != 0)
             {
                 return ReadRet;
             }            
-            TempMemStream.Write(TempByteArray, 0, 12);
+            TempMemStream.Write(TempByteArray, 0, PacketHeaderType.PACKET_HEADER_SIZE_BYTES);
             TempReader.BaseStream.Seek(0, SeekOrigin.Begin);
             try
             {
@@ -658,13 +658,13 @@ namespace ValvoVan
             UInt32 ReadRet;
             MemoryStream TempMemStream = new MemoryStream();
             BinaryReader TempReader = new BinaryReader(TempMemStream);
-            Byte[] TempByteArray = new Byte[16];
-            ReadRet = Read(ref TempByteArray, 16, 0, 400);
+            Byte[] TempByteArray = new Byte[SyncHeaderType.SYNC_HEADER_SIZE_BYTES];
+            ReadRet = Read(ref TempByteArray, SyncHeaderType.SYNC_HEADER_SIZE_BYTES, 0, OCT_DEVICE_DEFINES.READ_TIMEOUT);
             if (ReadRet != 0)
             {
                 return ReadRet;
             }
-            TempMemStream.Write(TempByteArray, 0, 16);
+            TempMemStream.Write(TempByteArray, 0, SyncHeaderType.SYNC_HEADER_SIZE_BYTES);
             TempReader.BaseStream.Seek(0, SeekOrigin.Begin);
             try
             {
@@ -695,19 +695,19 @@ namespace ValvoVan
             BinaryReader TempReader = new BinaryReader(TempMemStream);
  	        if(WritesToFlash)
 	        {
-		        ReadTimeout = 50000; //50s
+		        ReadTimeout = OCT_DEVICE_DEFINES.READ_TIMEOUT_WITH_FLASH_WRITE; //50s
             }
             else
             {
-                ReadTimeout = 400; // <1s
+                ReadTimeout = OCT_DEVICE_DEFINES.READ_TIMEOUT; // <1s
             }
-            Byte[] bytes = new byte[48];
-            ReadRet = Read(ref bytes, 48, 0, (int)ReadTimeout);           
+            Byte[] bytes = new byte[CommandHeaderType.COMMAND_HEADER_SIZE_BYTES];
+            ReadRet = Read(ref bytes, CommandHeaderType.COMMAND_HEADER_SIZE_BYTES, 0, (int)ReadTimeout);           
             if (ReadRet != 0)
             {
                 return ReadRet;
             }            
-            TempMemStream.Write(bytes, 0, 48);
+            TempMemStream.Write(bytes, 0, CommandHeaderType.COMMAND_HEADER_SIZE_BYTES);
             TempReader.BaseStream.Seek(0, SeekOrigin.Begin);
             try
             {
@@ -775,7 +775,7 @@ namespace ValvoVan
             PacketHeaderType PacketHeader = new PacketHeaderType();
             SyncHeaderType SyncHeader = new SyncHeaderType();
             // Requests over 800000 bytes are refused with 1029 before anything is read.
-            if (BytesToRead > 800000)
+            if (BytesToRead > OCT_DATA_SIZES.MAX_RETURNED_DATA_AMOUNT)
             {
                 return Host_Error_Codes.ERROR_DATA_SIZE_TOO_BIG;
             }
@@ -824,7 +824,7 @@ namespace ValvoVan
                         return Host_Error_Codes.ERROR_DATA_SIZE_TOO_BIG;
                     }
 
-                    ReadRet = Read(ref Input, (int)PacketHeader.u32_DataBytes, (int)PacketHeader.u32_StartIndex, 400);
+                    ReadRet = Read(ref Input, (int)PacketHeader.u32_DataBytes, (int)PacketHeader.u32_StartIndex, OCT_DEVICE_DEFINES.READ_TIMEOUT);
                     if (ReadRet != 0)
                     {
                         return ReadRet;
@@ -882,7 +882,7 @@ namespace ValvoVan
                     LogTicksPreRun = DateTime.Now.Ticks;
                     // This sets the chunk size. For example, 1000 bytes go as 400, 400 and 200 at
                     // offsets 0, 400 and 800.
-                    ThisPacketBytes = System.Math.Min(400, (BytesToSend - PacketNum));
+                    ThisPacketBytes = System.Math.Min(OCT_DEVICE_DEFINES.MAX_PACKET_SIZE, (BytesToSend - PacketNum));
                     TimingTracking[0] = (DateTime.Now.Ticks - LogTicksPreRun);
                     PacketHeader.u32_DataBytes = ThisPacketBytes;
                     PacketHeader.u32_StartIndex = PacketNum;

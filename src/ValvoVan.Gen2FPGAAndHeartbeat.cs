@@ -307,7 +307,7 @@ namespace ValvoVan
 			UInt32 Result = 0;
 			UInt32 DeviceType;
 
-			byte[] OutArray = new byte[OCTGen2DLLConsts.XPORT_CMD_HDR_SIZE];
+			byte[] OutArray = new byte[CommandHeaderType.COMMAND_HEADER_SIZE_BYTES];
 
 			SetupDeviceTypeMessage(ref CommandOut);
 			GetArrayFromCommandHeader(ref CommandOut, ref OutArray);
@@ -318,8 +318,8 @@ namespace ValvoVan
 			}
 			// Short pause before reading, then a 400 timeout for one header-sized reply.
 			System.Threading.Thread.Sleep(4);
-			byte[] InArray = new byte[OCTGen2DLLConsts.XPORT_CMD_HDR_SIZE];
-			Result = RS232Read(SP, ref InArray, OCTGen2DLLConsts.XPORT_CMD_HDR_SIZE, 0, 400);
+			byte[] InArray = new byte[CommandHeaderType.COMMAND_HEADER_SIZE_BYTES];
+			Result = RS232Read(SP, ref InArray, CommandHeaderType.COMMAND_HEADER_SIZE_BYTES, 0, OCT_DEVICE_DEFINES.READ_TIMEOUT);
 			if (Result != 0)
 			{
 				return Result;
@@ -358,7 +358,7 @@ namespace ValvoVan
 			CommandHeaderType CommandOut = new CommandHeaderType();
 			CommandHeaderType CommandIn = new CommandHeaderType();
 			UInt32 Result = 0;
-			byte[] OutArray = new byte[OCTGen2DLLConsts.XPORT_CMD_HDR_SIZE];
+			byte[] OutArray = new byte[CommandHeaderType.COMMAND_HEADER_SIZE_BYTES];
 
 			SetupHeartbeatMessage(ref CommandOut);
 			if (SwitchBaudRate)
@@ -384,14 +384,14 @@ namespace ValvoVan
 			}
 
 			System.Threading.Thread.Sleep(4);
-			byte[] InArray = new byte[OCTGen2DLLConsts.XPORT_CMD_HDR_SIZE];
+			byte[] InArray = new byte[CommandHeaderType.COMMAND_HEADER_SIZE_BYTES];
 			if (ConnectionType == CONNECTION_TYPE.RS232)
 			{
-				Result = RS232Read(SP, ref InArray, OCTGen2DLLConsts.XPORT_CMD_HDR_SIZE, 0, 400);
+				Result = RS232Read(SP, ref InArray, CommandHeaderType.COMMAND_HEADER_SIZE_BYTES, 0, OCT_DEVICE_DEFINES.READ_TIMEOUT);
 			}
 			else if (ConnectionType == CONNECTION_TYPE.NETWORK)
 			{
-				Result = ConnectedDAQDevice.Read(ref InArray, OCTGen2DLLConsts.XPORT_CMD_HDR_SIZE, 0, 400);
+				Result = ConnectedDAQDevice.Read(ref InArray, CommandHeaderType.COMMAND_HEADER_SIZE_BYTES, 0, OCT_DEVICE_DEFINES.READ_TIMEOUT);
 			}
 			if (Result != 0)
 			{
@@ -419,7 +419,7 @@ namespace ValvoVan
 			CommandHeaderType CommandOut = new CommandHeaderType();
 			CommandHeaderType CommandIn = new CommandHeaderType();
 			UInt32 Result = 0;
-			byte[] OutArray = new byte[OCTGen2DLLConsts.XPORT_CMD_HDR_SIZE];
+			byte[] OutArray = new byte[CommandHeaderType.COMMAND_HEADER_SIZE_BYTES];
 
 			SetupHeartbeatMessage(ref CommandOut);
 			GetArrayFromCommandHeader(ref CommandOut, ref OutArray);
@@ -431,8 +431,8 @@ namespace ValvoVan
 				return Result;
 			}
 
-			byte[] InArray = new byte[OCTGen2DLLConsts.XPORT_CMD_HDR_SIZE];
-			Result = ConnectedDAQDevice.Read(ref InArray, OCTGen2DLLConsts.XPORT_CMD_HDR_SIZE, 0, 400);
+			byte[] InArray = new byte[CommandHeaderType.COMMAND_HEADER_SIZE_BYTES];
+			Result = ConnectedDAQDevice.Read(ref InArray, CommandHeaderType.COMMAND_HEADER_SIZE_BYTES, 0, OCT_DEVICE_DEFINES.READ_TIMEOUT);
 			if (Result != 0)
 			{
 				// A failed read marks the device disconnected, but a failed write leaves Connected
@@ -575,7 +575,7 @@ namespace ValvoVan
 
 		/// <summary>
 		/// Field order and little-endian UInt32 writes define the wire header. It must match
-		/// GetCommandHeaderFromArray and XPORT_CMD_HDR_SIZE.
+		/// GetCommandHeaderFromArray and COMMAND_HEADER_SIZE_BYTES.
 		/// </summary>
 		private void GetArrayFromCommandHeader(ref CommandHeaderType CommandHeader, ref byte[] ByteArray)
 		{
@@ -602,8 +602,8 @@ namespace ValvoVan
 			MemoryStream ms = new MemoryStream();
 			BinaryReader br = new BinaryReader(ms);
 
-			// A ByteArray shorter than XPORT_CMD_HDR_SIZE throws here, outside the try.
-			ms.Write(ByteArray, 0, OCTGen2DLLConsts.XPORT_CMD_HDR_SIZE);
+			// A ByteArray shorter than COMMAND_HEADER_SIZE_BYTES throws here, outside the try.
+			ms.Write(ByteArray, 0, CommandHeaderType.COMMAND_HEADER_SIZE_BYTES);
 			br.BaseStream.Seek(0, SeekOrigin.Begin);
 			try
 			{
@@ -724,8 +724,8 @@ namespace ValvoVan
 		{
 			UInt32 Result;
 			Int32 SectorsRemaining = 0;
-			byte[] OutByte = new byte[OCTGen2DLLConsts.BytesPerFPGASector];
-			byte[] InByte = new byte[OCTGen2DLLConsts.BytesPerFPGASector];
+			byte[] OutByte = new byte[GEN2DEFINES.FLASH_SECTOR_SIZE];
+			byte[] InByte = new byte[GEN2DEFINES.FLASH_SECTOR_SIZE];
 			Int32 Percentage = 0;
 			Int32 TotalBytes = 0;
 			Int32 ThisIndex = 0;
@@ -804,8 +804,8 @@ namespace ValvoVan
 			{
 				// Example with 4096-byte sectors and a 10000-byte image: sectors 0 and 1 are full,
 				// and sector 2 runs from 8192 to 10000, so SectorLength is 1808.
-				StartIndex = ThisSector * OCTGen2DLLConsts.BytesPerFPGASector;
-				EndIndex = Math.Min(StartIndex + OCTGen2DLLConsts.BytesPerFPGASector, FPGAToDownload.DataArray.Length);
+				StartIndex = ThisSector * GEN2DEFINES.FLASH_SECTOR_SIZE;
+				EndIndex = Math.Min(StartIndex + GEN2DEFINES.FLASH_SECTOR_SIZE, FPGAToDownload.DataArray.Length);
 				SectorLength = EndIndex - StartIndex;
 				// OutByte is not cleared between sectors, so a short final sector still holds
 				// bytes from the previous sector past SectorLength. All of OutByte is sent, and
@@ -871,7 +871,7 @@ namespace ValvoVan
 		public bool CheckIfGen2FirmwareIsValid(string FileName)
 		{
 			string MessageString = "";
-			UInt16 USB_VID_Check = 1155;
+			UInt16 USB_VID_Check = (UInt16)ST_DFU_VID;
 			UInt16 USB_PID_Check = 0;
 			UInt16 MicroType = 0;
 
@@ -905,7 +905,7 @@ namespace ValvoVan
 		{
 			StringBuilder SB = new System.Text.StringBuilder();
 			string line;
-			byte[] InByte = new byte[OCTGen2DLLConsts.BytesPerFPGASector];
+			byte[] InByte = new byte[GEN2DEFINES.FLASH_SECTOR_SIZE];
 			OCTGen2FPGATableOfContentsClass TableOfContents = new OCTGen2FPGATableOfContentsClass();
 
 			UInt32 Result = ReadFPGATableOfContents(ref TableOfContents);
@@ -941,7 +941,7 @@ namespace ValvoVan
 				FPGAFromSystem = new OCTGen2FPGAImageClass();
 				// The readback is sized to whole sectors, so it can be longer than Bytes, and the
 				// tail is padded with zeros.
-				FPGAFromSystem.DataArray = new byte[TableOfContents.TableOfContents[FPGAIndex].Sectors * OCTGen2DLLConsts.BytesPerFPGASector];
+				FPGAFromSystem.DataArray = new byte[TableOfContents.TableOfContents[FPGAIndex].Sectors * GEN2DEFINES.FLASH_SECTOR_SIZE];
 				for (int i = 0; i < FPGAFromSystem.DataArray.Length; i++)
 				{
 					FPGAFromSystem.DataArray[i] = 0;
@@ -965,7 +965,7 @@ namespace ValvoVan
 					}
 					// Each read copies a full sector whatever VerifyBytes reports. InByte is
 					// zeroed first so leftover data is never copied.
-					Array.Copy(InByte, 0, FPGAFromSystem.DataArray, i * OCTGen2DLLConsts.BytesPerFPGASector, OCTGen2DLLConsts.BytesPerFPGASector);
+					Array.Copy(InByte, 0, FPGAFromSystem.DataArray, i * GEN2DEFINES.FLASH_SECTOR_SIZE, GEN2DEFINES.FLASH_SECTOR_SIZE);
 					OnGen2FPGADownloadMessage(new FirmwareDownloadMessageArgs("Reading Sector " + i.ToString() + " of " +
 						TableOfContents.TableOfContents[FPGAIndex].Sectors.ToString(), true, false));
 					Application.DoEvents();
@@ -993,7 +993,7 @@ namespace ValvoVan
 			}
 			FPGAFromDisk.Bytes = FPGAFromDisk.DataArray.Length;
 			// Ceiling division: 10000 bytes with 4096-byte sectors gives 3 sectors.
-			FPGAFromDisk.Sectors = (FPGAFromDisk.Bytes + OCTGen2DLLConsts.BytesPerFPGASector - 1) / OCTGen2DLLConsts.BytesPerFPGASector;
+			FPGAFromDisk.Sectors = (FPGAFromDisk.Bytes + GEN2DEFINES.FLASH_SECTOR_SIZE - 1) / GEN2DEFINES.FLASH_SECTOR_SIZE;
 			FPGAFromDisk.FPGAFileInfo.FileName = System.IO.Path.GetFileName(FileName);
 			FPGAFromDisk.FPGAFileInfo.FileDate = System.IO.File.GetLastWriteTime(FileName);
 			FPGAFromDisk.FPGAFileInfo.NonZeros = Utilities.CountNonZerosInByteArray(FPGAFromDisk.DataArray);

@@ -532,7 +532,7 @@ namespace ValvoVan
                 NewOCTDevice.U32_FirmwareVersion = 11100;
                 NewOCTDevice.CommunicationScheme = COMMUNICATION_SCHEME_VERSION.SCHEME_1;
                 NewOCTDevice.DeviceSerialNum = "Unknown";
-                NewOCTDevice.BoardType = 40;
+                NewOCTDevice.BoardType = OCT_SYSTEM_TYPES.SYSTEM_TYPE_OCT_SOURCE;
                 ConnectedDevices.Add(NewOCTDevice);
                 NewDeviceIndex = ConnectedDevices.IndexOf(NewOCTDevice);
 
@@ -673,7 +673,7 @@ namespace ValvoVan
             NewDevice.U32_FirmwareVersion = 11100;
             NewDevice.CommunicationScheme = COMMUNICATION_SCHEME_VERSION.SCHEME_1;
             NewDevice.DeviceSerialNum = "Unknown";
-            NewDevice.BoardType = 40;
+            NewDevice.BoardType = OCT_SYSTEM_TYPES.SYSTEM_TYPE_OCT_SOURCE;
            
             return 0;
         }

@@ -79,13 +79,13 @@ namespace ValvoVan
                 // Opening the named mutex first lets every running copy of the program share one
                 // command lock. Creating it with initiallyOwned false means no copy owns it just
                 // by starting.
-                if (Mutex.TryOpenExisting("BeldevioOCTCommandMutex", out CommandMutex) == true) //This Mutex has already been created by another copy of this app
+                if (Mutex.TryOpenExisting(DEFINES.COMMAND_MUTEX_STRING, out CommandMutex) == true) //This Mutex has already been created by another copy of this app
                 {
                     DebugLog.WriteToDebugLog("Opened existing Mutex: " + CommandMutex.ToString());
                 }
                 else //Create a new Mutex (should only be created on first instance of this application)
                 {
-                    CommandMutex = new Mutex(false, "BeldevioOCTCommandMutex");
+                    CommandMutex = new Mutex(false, DEFINES.COMMAND_MUTEX_STRING);
                     DebugLog.WriteToDebugLog("Created New Mutex " + CommandMutex.ToString());
                 }
             }
@@ -101,12 +101,12 @@ namespace ValvoVan
             {
                 // OpenExisting throws when no mutex with this name exists yet, and the catch then
                 // creates it.
-                USBOpenMutex = Mutex.OpenExisting("BeldevioOCTUSBOpenMutex");
+                USBOpenMutex = Mutex.OpenExisting(DEFINES.USB_OPEN_MUTEX_STRING);
                 DebugLog.WriteToDebugLog("Opened existing Mutex " + CommandMutex.ToString());
             }
             catch (Exception)
             {
-                USBOpenMutex = new Mutex(false, "BeldevioOCTUSBOpenMutex");
+                USBOpenMutex = new Mutex(false, DEFINES.USB_OPEN_MUTEX_STRING);
                 DebugLog.WriteToDebugLog("Created New Mutex " + CommandMutex.ToString());
             }
         }
@@ -115,12 +115,12 @@ namespace ValvoVan
         {
             try
             {
-                NetworkThreadMutex = Mutex.OpenExisting("BeldevioOCTNetworkThreadMutex");
+                NetworkThreadMutex = Mutex.OpenExisting(DEFINES.NETWORK_OPEN_MUTEX_STRING);
                 DebugLog.WriteToDebugLog("Opened existing Network Thread Mutex " + CommandMutex.ToString());
             }
             catch
             {
-                NetworkThreadMutex = new Mutex(false, "BeldevioOCTNetworkThreadMutex");
+                NetworkThreadMutex = new Mutex(false, DEFINES.NETWORK_OPEN_MUTEX_STRING);
                 DebugLog.WriteToDebugLog("Created New Network Thread Mutex " + CommandMutex.ToString());
             }
         }
@@ -132,7 +132,7 @@ namespace ValvoVan
                 DebugLog.WriteToDebugLog("Wait Network Thread");
                 // The 1 ms timeout makes this a near-instant poll. A false result means the mutex
                 // is held elsewhere, not that an error occurred.
-                if (NetworkThreadMutex.WaitOne(1))
+                if (NetworkThreadMutex.WaitOne(OCT_DEVICE_DEFINES.NETWORK_THREAD_MUTEX_TIMEOUT))
                 {
                     DebugLog.WriteToDebugLog("Aquired Mutex");
                     MutexAquired = true;
@@ -191,7 +191,7 @@ namespace ValvoVan
                 DebugLog.WriteToDebugLog("Wait");
                 // The command mutex is named, so it is shared by every process on the machine. The
                 // caller waits up to 2 s and then gets false.
-                if (CommandMutex.WaitOne(2000))
+                if (CommandMutex.WaitOne(OCT_DEVICE_DEFINES.COMMAND_MUTEX_TIMEOUT))
                 {
                     DebugLog.WriteToDebugLog("Aquired Command Mutex");
 
@@ -238,7 +238,7 @@ namespace ValvoVan
             try
             {
                 DebugLog.WriteToDebugLog("Wait USBOpenMutex   HO: " + HaveOpenMutex);
-                if (USBOpenMutex.WaitOne(2000))
+                if (USBOpenMutex.WaitOne(OCT_DEVICE_DEFINES.USB_OPEN_MUTEX_TIMEOUT))
                 {
                     DebugLog.WriteToDebugLog("Aquired USBOpenMutex");
                     HaveOpenMutex = true;
@@ -842,7 +842,7 @@ namespace ValvoVan
                 RS232PassthroughDevice.PassThrough_HostDeviceType = CONNECTION_TYPE.NETWORK;
                 // Destination selects the board behind the network unit: 1 when NoMirrorIsAttached
                 // is set, 2 when NoConfigOrCorrectionIsAttached is set.
-                RS232PassthroughDevice.Destination = 1;
+                RS232PassthroughDevice.Destination = DESTINATION_PORTS.RS232_1;
                 ConnectedDevices.Add(RS232PassthroughDevice);
                 ConnectToOCTDevice(ConnectedDevices.Count - 1);
                 FillInRS232PassthroughDeviceInfo(ref RS232PassthroughDevice);
@@ -853,7 +853,7 @@ namespace ValvoVan
                 RS232PassthroughDevice = new OCTDevice();
                 RS232PassthroughDevice.ConnectionType = CONNECTION_TYPE.RS232_PASSTHROUGH;
                 RS232PassthroughDevice.PassThrough_HostDeviceType = CONNECTION_TYPE.NETWORK;
-                RS232PassthroughDevice.Destination = 2;
+                RS232PassthroughDevice.Destination = DESTINATION_PORTS.RS232_2;
                 ConnectedDevices.Add(RS232PassthroughDevice);
                 ConnectToOCTDevice(ConnectedDevices.Count - 1);
                 FillInRS232PassthroughDeviceInfo(ref RS232PassthroughDevice);
@@ -1090,10 +1090,10 @@ namespace ValvoVan
                     try
                     {
                         // ...for any device that is our OCT device... 
-                        if (UsbDevice.AllLibUsbDevices[UsbIndex].Vid == BELDEVIO_USB_ID.BELDEVIO_OCT_VID && UsbDevice.AllLibUsbDevices[UsbIndex].Pid == 0x10 )
+                        if (UsbDevice.AllLibUsbDevices[UsbIndex].Vid == BELDEVIO_USB_ID.BELDEVIO_OCT_VID && UsbDevice.AllLibUsbDevices[UsbIndex].Pid == BELDEVIO_USB_ID.BELDEVIO_OCT_PID)
                         {
                             NewDevice = new OCTDevice();
-                            if (UsbDevice.AllLibUsbDevices[UsbIndex].Rev == 0x12C)
+                            if (UsbDevice.AllLibUsbDevices[UsbIndex].Rev == BELDEVIO_USB_ID.GEN_2_REV)
                             {
                                 NewDevice.ConnectionType = CONNECTION_TYPE.USB_GEN_2;
                             }

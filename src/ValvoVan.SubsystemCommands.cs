@@ -343,24 +343,24 @@ namespace ValvoVan
             ref SendBuffer, ref ReceiveBuffer, ref BytesReturned, ref SubsystemError, false);
 
             // Bit 0 is the overall error flag, and bits 1 through 16 are individual conditions.
-            SystemErrorStates.SystemIsInError = GetBoolFromBitmap(Data0, 0);
-            SystemErrorStates.BPowerMonitorInError = GetBoolFromBitmap(Data0, 1);          //Power Monitor IC in error
-            SystemErrorStates.B33RefInError = GetBoolFromBitmap(Data0, 2);                 //Power Monitor 3.3Vref in error
-            SystemErrorStates.BMinus5VInError = GetBoolFromBitmap(Data0, 3);               //Power Monitor Minus 5 in error
-            SystemErrorStates.B5VInError = GetBoolFromBitmap(Data0, 4);                    //Power Monitor 5V in error
-            SystemErrorStates.B15VInError = GetBoolFromBitmap(Data0, 5);                   //Power Monitor 15V in error
-            SystemErrorStates.BHighVoltageInError = GetBoolFromBitmap(Data0, 6);
-            SystemErrorStates.TEC0Error = GetBoolFromBitmap(Data0, 7);                     //TEC in error
-            SystemErrorStates.TEC1Error = GetBoolFromBitmap(Data0, 8);                     //Laser 1 TEC in error
-            SystemErrorStates.BoardTempError = GetBoolFromBitmap(Data0, 9);                //SPI temp in error
-            SystemErrorStates.B12VInError = GetBoolFromBitmap(Data0, 10);                  //Power Monitor 12 input Voltage in error
-            SystemErrorStates.B6VInError = GetBoolFromBitmap(Data0, 11);                   //Power Monitor 6V input Voltage in error
+            SystemErrorStates.SystemIsInError = GetBoolFromBitmap(Data0, ERROR_STATE_MASKS.ERROR_STATE_MASK_SYSTEM);
+            SystemErrorStates.BPowerMonitorInError = GetBoolFromBitmap(Data0, ERROR_STATE_MASKS.ERROR_STATE_MASK_POWER_MONITOR);          //Power Monitor IC in error
+            SystemErrorStates.B33RefInError = GetBoolFromBitmap(Data0, ERROR_STATE_MASKS.ERROR_STATE_MASK_33_REF);                 //Power Monitor 3.3Vref in error
+            SystemErrorStates.BMinus5VInError = GetBoolFromBitmap(Data0, ERROR_STATE_MASKS.ERROR_STATE_MASK_M5V);               //Power Monitor Minus 5 in error
+            SystemErrorStates.B5VInError = GetBoolFromBitmap(Data0, ERROR_STATE_MASKS.ERROR_STATE_MASK_5V);                    //Power Monitor 5V in error
+            SystemErrorStates.B15VInError = GetBoolFromBitmap(Data0, ERROR_STATE_MASKS.ERROR_STATE_MASK_15V);                   //Power Monitor 15V in error
+            SystemErrorStates.BHighVoltageInError = GetBoolFromBitmap(Data0, ERROR_STATE_MASKS.ERROR_STATE_MASK_HIGH_VOLTAGE);
+            SystemErrorStates.TEC0Error = GetBoolFromBitmap(Data0, ERROR_STATE_MASKS.ERROR_STATE_MASK_TEC_0);                     //TEC in error
+            SystemErrorStates.TEC1Error = GetBoolFromBitmap(Data0, ERROR_STATE_MASKS.ERROR_STATE_MASK_TEC_1);                     //Laser 1 TEC in error
+            SystemErrorStates.BoardTempError = GetBoolFromBitmap(Data0, ERROR_STATE_MASKS.ERROR_STATE_MASK_BOARD_TEMP_ERROR);                //SPI temp in error
+            SystemErrorStates.B12VInError = GetBoolFromBitmap(Data0, ERROR_STATE_MASKS.ERROR_STATE_MASK_12V);                  //Power Monitor 12 input Voltage in error
+            SystemErrorStates.B6VInError = GetBoolFromBitmap(Data0, ERROR_STATE_MASKS.ERROR_STATE_MASK_6V);                   //Power Monitor 6V input Voltage in error
 
-            SystemErrorStates.B2P5VInError = GetBoolFromBitmap(Data0, 12);                 //Power Monitor 2.5V input in error
-            SystemErrorStates.B1P8VInError = GetBoolFromBitmap(Data0, 13);                 //Power Monitor 1.8V input in error
-            SystemErrorStates.BM15VInError = GetBoolFromBitmap(Data0, 14);                //Power Monitor -15V in error
-            SystemErrorStates.CPUTemperatureInError = GetBoolFromBitmap(Data0, 15);        //CPU die temperature exceeded
-            SystemErrorStates.ClockBoardInError = GetBoolFromBitmap(Data0, 16);            //Clock board in error
+            SystemErrorStates.B2P5VInError = GetBoolFromBitmap(Data0, ERROR_STATE_MASKS.ERROR_STATE_MASK_2P5V);                 //Power Monitor 2.5V input in error
+            SystemErrorStates.B1P8VInError = GetBoolFromBitmap(Data0, ERROR_STATE_MASKS.ERROR_STATE_MASK_1P8V);                 //Power Monitor 1.8V input in error
+            SystemErrorStates.BM15VInError = GetBoolFromBitmap(Data0, ERROR_STATE_MASKS.ERROR_STATE_MASK_M15V);                //Power Monitor -15V in error
+            SystemErrorStates.CPUTemperatureInError = GetBoolFromBitmap(Data0, ERROR_STATE_MASKS.ERROR_STATE_MASK_CPU_TEMP);        //CPU die temperature exceeded
+            SystemErrorStates.ClockBoardInError = GetBoolFromBitmap(Data0, ERROR_STATE_MASKS.ERROR_STATE_MASK_CLOCK_BOARD);            //Clock board in error
 
             if (USBError != 0) return USBError;
             if (SubsystemError != 0) return SubsystemError;
@@ -506,7 +506,7 @@ namespace ValvoVan
 
             // Device type 43 returns fixed-width records: NumEntries records of EntrySize bytes
             // each.
-            if (ConnectedDevices[ConnectedDeviceIndex].DeviceType == 43)
+            if (ConnectedDevices[ConnectedDeviceIndex].DeviceType == OCT_SYSTEM_TYPES.SYSTEM_TYPE_OCT_ENGINE_GEN_2)
             {
                 // The product is taken in 64 bits so a large count times size cannot wrap. For
                 // example, 20 entries of 100 bytes is exactly 2000 and is accepted.
@@ -654,7 +654,7 @@ namespace ValvoVan
             if (SubsystemError != 0) return SubsystemError;
             // The error count is capped at 50 before any parsing. The first parameter, the total
             // number of system errors, is stored separately and is not capped.
-            if (Temp0 > 50) return Host_Error_Codes.ERROR_STRUCTURE_SIZE_DOES_NOT_MATCH;
+            if (Temp0 > OCT_DATA_SIZES.MAX_ERRORS) return Host_Error_Codes.ERROR_STRUCTURE_SIZE_DOES_NOT_MATCH;
             NumErrors = Temp0;
 
             for (i = 0; i < BytesReturned; i++)      //Stuff the raw buffer received from USB into a memory stream to simplify processing

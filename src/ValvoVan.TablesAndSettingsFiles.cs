@@ -418,7 +418,7 @@ namespace ValvoVan
          UInt32 Rtn;
          OCTGen2DACTableSectorClass Sector;
 
-         const int MaxPointsPerSector = 400;
+         const int MaxPointsPerSector = OCT_DATA_SIZES.DAC_TABLE_POINTS_PER_SECTOR;
 
          int PointsDone = 0;
          int ThisSectorPoints = 0;

@@ -830,11 +830,11 @@ namespace ValvoVan
             // The flag is inverted on the wire: flash writes send 0 and other loads send 1.
             if (WriteToFlash == true)
             {
-                Arg2 = 0;
+                Arg2 = OCT_FPGA_WRITE_TO_FLASH_OPTIONS.WRITE_FPGA_TO_FLASH_AFTER_PROGRAMMING;
             }
             else
             {
-                Arg2 = 1;
+                Arg2 = OCT_FPGA_WRITE_TO_FLASH_OPTIONS.DONT_WRITE_FPGA_TO_FLASH_AFTER_PROGRAMMING;
             }
 
             
@@ -920,12 +920,12 @@ namespace ValvoVan
             Byte[] SectionBuf;
             // One entry per 65500-byte section, one for the last part and one spare that the last
             // send reads as the next section's length.
-            UInt32[] BytesInSections = new UInt32[ImageSizeTotal / 65500 + 2];
-            UInt32[] StartOffsetInSections = new UInt32[ImageSizeTotal / 65500 + 2];
+            UInt32[] BytesInSections = new UInt32[ImageSizeTotal / OCT_DATA_SIZES.FPGA_MULTIPART_PROGRAM_SIZE + 2];
+            UInt32[] StartOffsetInSections = new UInt32[ImageSizeTotal / OCT_DATA_SIZES.FPGA_MULTIPART_PROGRAM_SIZE + 2];
             UInt32 Remaining;
             UInt32 NumSectionsTotal;
 
-            SectionBuf = new Byte[65500];
+            SectionBuf = new Byte[OCT_DATA_SIZES.FPGA_MULTIPART_PROGRAM_SIZE];
 
             OffsetToSend = 0;
             NumSectionsTotal = 0;
@@ -947,7 +947,7 @@ namespace ValvoVan
 
                 // A remainder under 65500 ends the split. An image that is an exact multiple of
                 // 65500 gets one more section of length zero after the full ones.
-                if (Remaining < 65500)
+                if (Remaining < OCT_DATA_SIZES.FPGA_MULTIPART_PROGRAM_SIZE)
                 {
 
                     BytesInSections[i] = Remaining;
@@ -955,7 +955,7 @@ namespace ValvoVan
                 }
                 else
                 {
-                    BytesInSections[i] = 65500;
+                    BytesInSections[i] = OCT_DATA_SIZES.FPGA_MULTIPART_PROGRAM_SIZE;
                     OffsetToSend += BytesInSections[i];
                 }
             }
