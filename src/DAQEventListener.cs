@@ -69,7 +69,7 @@ namespace ValvoVan
         {
             try
             {
-                byte[] TheBytes = new byte[244];
+                byte[] TheBytes = new byte[DAQEventType.DAQ_EVENT_SIZE_BYTES];
                 System.IO.MemoryStream MS = new System.IO.MemoryStream();
                 BinaryReader br = new BinaryReader(MS);
 
@@ -80,14 +80,14 @@ namespace ValvoVan
 
                 // A record can arrive in pieces, so reading goes on until all 244 bytes are in.
                 // Zero bytes means the peer closed the connection.
-                for (int Received = 0, Count; Received < 244; Received += Count)
+                for (int Received = 0, Count; Received < DAQEventType.DAQ_EVENT_SIZE_BYTES; Received += Count)
                 {
-                    if ((Count = NetStream.Read(TheBytes, Received, 244 - Received)) == 0)
+                    if ((Count = NetStream.Read(TheBytes, Received, DAQEventType.DAQ_EVENT_SIZE_BYTES - Received)) == 0)
                     {
                         return (uint)OCT_ERROR_CODE.ERROR_DAQ_TIMEOUT;
                     }
                 }
-                MS.Write(TheBytes, 0, 244); 
+                MS.Write(TheBytes, 0, DAQEventType.DAQ_EVENT_SIZE_BYTES);
                 br.BaseStream.Seek(0, SeekOrigin.Begin);
                 // A parse failure is swallowed, so the event still reaches the host. EventIn is
                 // the caller's reused variable, so fields not reached keep the previous event's

@@ -273,27 +273,27 @@ namespace ValvoVan
             MyStopWatch.Start();
             
             CommandOut.PacketHeader.CommandID = Command.CommandID;
-            CommandOut.PacketHeader.TotalBytes = Command.BytesOut + 24; // global header
+            CommandOut.PacketHeader.TotalBytes = Command.BytesOut + GEN2DEFINES.INTEGER_ARRAY_DATA_HEADER_BYTE_COUNT; // global header
             CommandOut.PacketHeader.ReadWrite = ReadWriteEnum.WRITE;
 
             // Packet count rounds up over 96-byte payloads; TotalBytes counts the 24-byte header
             // (six Int32 words), so a command with 100 data bytes has TotalBytes 124 and goes out
             // as 2 packets.
-            Packets = ((int)CommandOut.PacketHeader.TotalBytes + 96 - 1) / 96;
+            Packets = ((int)CommandOut.PacketHeader.TotalBytes + GEN2DEFINES.PACKET_DATA_SIZE - 1) / GEN2DEFINES.PACKET_DATA_SIZE;
 
             byte[] CommandDataArray = CommandDataToByteArray(Command.DataOut);
 
             for (i = 0; i < Packets; i++)
             {
-                BytesThisPacket = 96;
+                BytesThisPacket = GEN2DEFINES.PACKET_DATA_SIZE;
                 CommandOut.PacketData.Spare1 = (uint)Packets;
                 CommandOut.PacketData.Spare2 = 0;
                 CommandOut.PacketData.Spare3 = 0;
                 CommandOut.PacketData.ThisPacketNumber = (uint)i;
-                DataIndex = 96 * i;
+                DataIndex = GEN2DEFINES.PACKET_DATA_SIZE * i;
                 // The last packet copies only what is left of the serialized array, so bytes past
                 // that in Data keep whatever the previous packet left there.
-                BytesThisPacket = Math.Min(CommandDataArray.Length - DataIndex, 96);
+                BytesThisPacket = Math.Min(CommandDataArray.Length - DataIndex, GEN2DEFINES.PACKET_DATA_SIZE);
                 Array.Copy(CommandDataArray, DataIndex, CommandOut.PacketData.Data, 0, BytesThisPacket);
 
 
@@ -315,13 +315,13 @@ namespace ValvoVan
             // The response size comes from the reply to the last outgoing packet; that reply's
             // payload already holds the first 96 bytes of the answer, so reading continues from
             // packet 1.
-            InPackets = ((int)CommandIn.PacketHeader.TotalBytes + 96 - 1) / 96;
+            InPackets = ((int)CommandIn.PacketHeader.TotalBytes + GEN2DEFINES.PACKET_DATA_SIZE - 1) / GEN2DEFINES.PACKET_DATA_SIZE;
             CommandOut.PacketHeader.ReadWrite = ReadWriteEnum.READ;
             InPacketBytes = (uint)CommandIn.PacketHeader.TotalBytes;
 
             // TotalBytes below 24 cannot hold the six-word header, and the upper bound keeps the
             // buffer size below int.MaxValue after adding 24 + 96 bytes of slack.
-            if (InPacketBytes < 24 || InPacketBytes > int.MaxValue - 24 - 96)
+            if (InPacketBytes < GEN2DEFINES.INTEGER_ARRAY_DATA_HEADER_BYTE_COUNT || InPacketBytes > int.MaxValue - GEN2DEFINES.INTEGER_ARRAY_DATA_HEADER_BYTE_COUNT - GEN2DEFINES.PACKET_DATA_SIZE)
             {
                 return Host_Error_Codes.GEN2_COMM_PROTOCOL_ERROR_1; // packet size error
             }
@@ -329,9 +329,9 @@ namespace ValvoVan
             // The extra 24 + 96 bytes leave room for a final whole 96-byte copy past the reported
             // size; for example 130 bytes gives 2 packets and copies 192 bytes into a 250-byte
             // buffer.
-            InputBuffer = new byte[InPacketBytes + 24 + 96];
+            InputBuffer = new byte[InPacketBytes + GEN2DEFINES.INTEGER_ARRAY_DATA_HEADER_BYTE_COUNT + GEN2DEFINES.PACKET_DATA_SIZE];
 
-            Array.Copy(CommandIn.PacketData.Data, 0, InputBuffer, 0, 96);
+            Array.Copy(CommandIn.PacketData.Data, 0, InputBuffer, 0, GEN2DEFINES.PACKET_DATA_SIZE);
 
             for (i = 1; i < InPackets; i++)
             {
@@ -348,8 +348,8 @@ namespace ValvoVan
                 }
                 else
                 {
-                    Index = i * 96;
-                    Array.Copy(CommandIn.PacketData.Data, 0, InputBuffer, Index, 96);
+                    Index = i * GEN2DEFINES.PACKET_DATA_SIZE;
+                    Array.Copy(CommandIn.PacketData.Data, 0, InputBuffer, Index, GEN2DEFINES.PACKET_DATA_SIZE);
                 }
             }
 
@@ -359,7 +359,7 @@ namespace ValvoVan
             MyStopWatch.Stop();
 
             // InPacketBytes is at least 24 after the check above, so this subtraction cannot wrap.
-            Command.BytesIn = InPacketBytes - 24; // response;
+            Command.BytesIn = InPacketBytes - GEN2DEFINES.INTEGER_ARRAY_DATA_HEADER_BYTE_COUNT; // response;
 
             if (Command.BytesIn < 0)
             {
@@ -388,8 +388,8 @@ namespace ValvoVan
             CommandOut.PacketHeader.ResponseErrorCode = 0;
             CommandOut.PacketChecksum = CommandOut.CalcChecksum();
             byte[] OutputBuffer = OCTGen2Utilities.Gen2CommandPacketToByteArrayWithChecksum(CommandOut);
-            byte[] InputBuffer = new byte[136];
-            int SizeRead = 136;
+            byte[] InputBuffer = new byte[GEN2DEFINES.PACKET_SIZE];
+            int SizeRead = GEN2DEFINES.PACKET_SIZE;
 
             //
             // output the data;
@@ -397,7 +397,7 @@ namespace ValvoVan
             Stopwatch WriteTimer = new Stopwatch();
 
             WriteTimer.Start();
-            ErrorCode = Write(ref OutputBuffer, 136, 0, WritesToFlash);
+            ErrorCode = Write(ref OutputBuffer, GEN2DEFINES.PACKET_SIZE, 0, WritesToFlash);
             WriteTimer.Stop();
 
             if (ErrorCode != 0)
@@ -406,11 +406,11 @@ namespace ValvoVan
             }
 
             Stopwatch ReadTimer = new Stopwatch();
-            int TimeOut = 2000;
+            int TimeOut = GEN2DEFINES.PACKET_TIMEOUT;
 
             // Flash writes take a 10 second read timeout instead of 2 seconds.
             if (WritesToFlash == true)
-                TimeOut = 10000;
+                TimeOut = GEN2DEFINES.PACKET_TIMEOUT_WRITES_TO_FLASH;
 
             try
             {
@@ -445,7 +445,7 @@ namespace ValvoVan
         {
             MemoryStream MS = new MemoryStream();
             BinaryWriter BW = new BinaryWriter(MS);
-            for (int i = 0; i < 6; i++)
+            for (int i = 0; i < GEN2DEFINES.INTEGER_ARRAY_DATA_HEADER_COUNT; i++)
             {
                 BW.Write(CommandData.IntegerArray[i]);
             }
@@ -460,14 +460,14 @@ namespace ValvoVan
             BinaryReader BR = new BinaryReader(new MemoryStream(ByteArray));
             Gen2CommandDataClass CommandData = new Gen2CommandDataClass();
 
-            for (int i = 0; i < 6; i++)
+            for (int i = 0; i < GEN2DEFINES.INTEGER_ARRAY_DATA_HEADER_COUNT; i++)
             {
                 CommandData.IntegerArray[i] = BR.ReadInt32();
             }
 
             // Everything after the 24-byte header becomes Data, including any padding at the end
             // of the buffer.
-            CommandData.Data = BR.ReadBytes(((int)ByteArray.Length) - 24);
+            CommandData.Data = BR.ReadBytes(ByteArray.Length - GEN2DEFINES.INTEGER_ARRAY_DATA_HEADER_BYTE_COUNT);
 
             return CommandData;
         }
