@@ -93,14 +93,12 @@ namespace ValvoVan
         /// </summary>
         public uint CalcChecksum()
         {
-            uint t;
             uint chk = 0;
             byte[] PacketByteArray = OCTGen2Utilities.Gen2CommandPacketToByteArrayNoChecksum(this);
 
             for (int i = 0; i < PacketByteArray.Length; i++)
             {
-                t = PacketByteArray[i];
-                chk += t;
+                chk += PacketByteArray[i];
             }
             return chk;
         }
@@ -235,10 +233,10 @@ namespace ValvoVan
         public byte[] ToByteArray()
         {
             MemoryStream ms = new MemoryStream();
-            System.Runtime.Serialization.Formatters.Binary.BinaryFormatter foo = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+            System.Runtime.Serialization.Formatters.Binary.BinaryFormatter Formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
             try
             {
-                foo.Serialize(ms, this);
+                Formatter.Serialize(ms, this);
             }
             catch (Exception)
             {
@@ -254,16 +252,16 @@ namespace ValvoVan
         /// </summary>
         public void FromByteArray(byte[] ba)
         {
-            FPGAFileInfoClass foo2 = new FPGAFileInfoClass();
-            System.Runtime.Serialization.Formatters.Binary.BinaryFormatter foo = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
-            foo.Binder = new FPGAFileInfoBinder();
+            FPGAFileInfoClass FileInfoRead = new FPGAFileInfoClass();
+            System.Runtime.Serialization.Formatters.Binary.BinaryFormatter Formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+            Formatter.Binder = new FPGAFileInfoBinder();
             MemoryStream ms = new MemoryStream();
             ms.Write(ba, 0, ba.Length);
             ms.Seek(0, System.IO.SeekOrigin.Begin);
             try
             {
-                foo2 = (FPGAFileInfoClass)foo.Deserialize(ms);
-                this.CopyFrom(foo2);
+                FileInfoRead = (FPGAFileInfoClass)Formatter.Deserialize(ms);
+                this.CopyFrom(FileInfoRead);
             }
             catch (Exception)
             {

@@ -27,8 +27,8 @@ namespace ValvoVan
                                                                   ref int TECTemp, ref uint PointsReturned, ref int[] TECTemps, ref uint[] TECTimes, ref uint[] TECStates)
         {
             uint Error;
-            uint RawPointsReturned=0;
-            uint RawBytes = 0;
+            uint RawBytesReturned=0;
+            uint DeviceError = 0;
             uint tmp;
             uint RawTECTemp = 0;
             // The reply is unpacked from this 2000-byte buffer, so at most 166 points (2000/12)
@@ -49,13 +49,13 @@ namespace ValvoVan
             }
 
             Error = SendCommand(COMMAND_IDs.GET_TEC_STATE, 0, 0, ref xChannel, ref CountsInRange, ref CountsWarmingUp, ref CountsOutOfRange, ref TECError,
-                                                            ref RawTECTemp, ref OutBuffer, ref InBuffer, ref RawPointsReturned, ref RawBytes, false);
+                                                            ref RawTECTemp, ref OutBuffer, ref InBuffer, ref RawBytesReturned, ref DeviceError, false);
             if (Error != Err.AXOCT2_NO_ERROR)
                 return Error;
-            // RawBytes sits in the error slot of SendCommand, so a nonzero value is the device's
-            // own error code and is passed straight back to the caller.
-            if (RawBytes!=0)
-                return RawBytes;
+            // A nonzero DeviceError is the device's own error code and is passed straight back to
+            // the caller.
+            if (DeviceError!=0)
+                return DeviceError;
 
 
 
@@ -66,7 +66,7 @@ namespace ValvoVan
             TECTemp = (int)RawTECTemp;
             // Each returned point takes 12 bytes: a 4-byte temperature, a 4-byte time and a 4-byte
             // state. For example, 120 raw bytes give 10 points.
-            PointsReturned = RawPointsReturned / 12;
+            PointsReturned = RawBytesReturned / 12;
             // The reply holds three blocks one after another, each PointsReturned*4 bytes long:
             // temperatures at offset 0, times at PointsReturned*4, and states at PointsReturned*8.
             // Changing the divisor above moves all three offsets.
@@ -97,13 +97,12 @@ namespace ValvoVan
         internal uint ResetTECInternal(uint Channel)
         {
             byte[] tInBuffer = new byte[100], tOutBuffer = new byte[100];
-            uint NotUsed = 0, NotUsedInt1=0, NotUsedInt2 = 0, NotUsedInt3 = 0, NotUsedInt4 = 0;
+            uint NotUsed = 0, NotUsedInt2 = 0, NotUsedInt3 = 0, NotUsedInt4 = 0;
             uint Result=0;
             uint Error;
 
-            NotUsedInt1 = Channel;
             // send command to FPGA, contents of tInBuffer are ignored
-            Error = SendCommand(COMMAND_IDs.RESET_TEC, 0, 0, ref NotUsedInt1, ref NotUsedInt2, ref NotUsedInt3, ref NotUsedInt4, ref NotUsed, ref NotUsed,  ref tInBuffer,  ref tOutBuffer, ref NotUsed, ref Result, false);
+            Error = SendCommand(COMMAND_IDs.RESET_TEC, 0, 0, ref Channel, ref NotUsedInt2, ref NotUsedInt3, ref NotUsedInt4, ref NotUsed, ref NotUsed,  ref tInBuffer,  ref tOutBuffer, ref NotUsed, ref Result, false);
             if (Error != Err.AXOCT2_NO_ERROR)
                 return Error;
                                                
@@ -143,17 +142,17 @@ namespace ValvoVan
         {
             byte[] tInBuffer = new byte[100], tOutBuffer = new byte[100];
             uint NotUsed = 0, NotUsedInt2 = 0;
-            uint NotUsedInt1,NotUsedInt3 = 0;
+            uint ScaledData,NotUsedInt3 = 0;
             uint Result = 0, NotUsedInt4 = 0;
             uint Error;
 
             // The float goes out as a fixed-point value in thousandths. For example, 1.2345
             // becomes 1234, since the cast drops the fraction. A negative value does not give a
             // meaningful uint.
-            NotUsedInt1 = (uint)(SingleData * 1000d);
+            ScaledData = (uint)(SingleData * 1000d);
 
             // send command to FPGA, contents of tInBuffer are ignored
-            Error = SendCommand(COMMAND_IDs.WRITE_TO_DIAGNOSTIC, 0, 0, ref type, ref channel, ref data, ref NotUsedInt1, ref NotUsedInt2,ref NotUsedInt3,  
+            Error = SendCommand(COMMAND_IDs.WRITE_TO_DIAGNOSTIC, 0, 0, ref type, ref channel, ref data, ref ScaledData, ref NotUsedInt2,ref NotUsedInt3,  
                 ref tOutBuffer, ref tInBuffer, ref NotUsedInt4, ref Result, false);
             if (Error != Err.AXOCT2_NO_ERROR)
                 return Error;
@@ -169,7 +168,7 @@ namespace ValvoVan
         public uint SetClockDelay(uint Delay)
         {
             byte[] tInBuffer = new byte[100], tOutBuffer = new byte[100];
-            uint NotUsed = 0, ScalingData=0, NotUsedInt3=0;
+            uint NotUsed = 0, NotUsedInt3=0;
             uint Result = 0, channel = 0, data=0, NotUsedInt4=0;
             uint type;
             uint Error;
@@ -308,15 +307,15 @@ namespace ValvoVan
         /// <summary>
         /// The reply is laid out as NoItems 16-bit raw values, then NoItems 4-byte floats, then
         /// NoItems names of fixed width. The name width comes back in the second slot
-        /// (NotUsedInt1). The caller's arrays must hold NoItems entries.
+        /// (NameWidth). The caller's arrays must hold NoItems entries.
         /// </summary>
         public uint GetLowSpeedAD(ref uint[] RawVals, ref float[] ScaledVals, ref string[] FieldNames, ref uint ChannelsReturned)
         {
             byte[] InBuffer = new byte[2000];
             byte[] OutBuffer = new byte[100];
-            uint DummyErr=0, InBufferNumBytes = 0;
+            uint DeviceError=0, InBufferNumBytes = 0;
             uint NotUsed = 0, NoItems = 0;
-            uint NotUsedInt1 = 0, NotUsedInt2 = 0, NotUsedInt3 = 0, NotUsedInt4 = 0;
+            uint NameWidth = 0, NotUsedInt2 = 0, NotUsedInt3 = 0, NotUsedInt4 = 0;
             uint Error, i;
             char[] ValueString = new char[40];
             System.IO.MemoryStream LowSpeedDataStream = new System.IO.MemoryStream();
@@ -324,11 +323,11 @@ namespace ValvoVan
             System.IO.BinaryReader LowSpeedDataReader = new System.IO.BinaryReader(LowSpeedDataStream);
 
 
-            Error = SendCommand(COMMAND_IDs.GET_LOW_SPEED_AD, 0, 0, ref NoItems,  ref NotUsedInt1, ref NotUsedInt2, ref NotUsedInt3, ref NotUsedInt4, ref NotUsed,  ref OutBuffer, ref InBuffer, ref InBufferNumBytes,  ref DummyErr,false );
+            Error = SendCommand(COMMAND_IDs.GET_LOW_SPEED_AD, 0, 0, ref NoItems,  ref NameWidth, ref NotUsedInt2, ref NotUsedInt3, ref NotUsedInt4, ref NotUsed,  ref OutBuffer, ref InBuffer, ref InBufferNumBytes,  ref DeviceError,false );
             if (Error != Err.AXOCT2_NO_ERROR)
                 return Error;
-            if (DummyErr !=0)
-                return DummyErr;
+            if (DeviceError !=0)
+                return DeviceError;
             // A reply longer than the 2000-byte buffer is refused with 1005 before it is copied.
             if ( InBufferNumBytes > 2000)
                 return Host_Error_Codes.INTERNAL_DATA_ERROR; // return generic error for badn number returned
@@ -366,9 +365,9 @@ namespace ValvoVan
             {
                 for (i = 0; i < NoItems; i++)
                 {
-                    // Each name occupies exactly NotUsedInt1 characters, padded with nulls that
+                    // Each name occupies exactly NameWidth characters, padded with nulls that
                     // Trim removes.
-                    ValueString = LowSpeedDataReader.ReadChars((int)NotUsedInt1);
+                    ValueString = LowSpeedDataReader.ReadChars((int)NameWidth);
                     FieldNames[i] = (new string(ValueString)).Trim('\0');
                 }
 
@@ -397,22 +396,21 @@ namespace ValvoVan
         {
             byte[] InBuffer = new byte[20000];
             byte[] OutBuffer = new byte[100];
-            uint DummyErr = 0, InBufferNumBytes = 0;
+            uint DeviceError = 0, InBufferNumBytes = 0;
             uint NotUsed = 0, NoItems = 0;
-            uint NotUsedInt1 = 0, NotUsedInt2 = 0, NotUsedInt3 = 0, NotUsedInt4 = 0;
+            uint NameWidth = 0, RegisterWidth = 0, NotUsedInt3 = 0, NotUsedInt4 = 0;
             uint Error, i;
-            char[] ValueString = new char[40];
             System.IO.MemoryStream RegDataStream = new System.IO.MemoryStream();
             System.IO.BinaryWriter RegDataWriter = new System.IO.BinaryWriter(RegDataStream);
             System.IO.BinaryReader RegDataReader = new System.IO.BinaryReader(RegDataStream);
 
 
 
-            Error = SendCommand(COMMAND_IDs.GET_FPGA_REGISTERS, 0, 0, ref NoItems, ref NotUsedInt1, ref NotUsedInt2, ref NotUsedInt3, ref NotUsedInt4, ref NotUsed,  ref OutBuffer, ref InBuffer, ref InBufferNumBytes, ref DummyErr, false);
+            Error = SendCommand(COMMAND_IDs.GET_FPGA_REGISTERS, 0, 0, ref NoItems, ref NameWidth, ref RegisterWidth, ref NotUsedInt3, ref NotUsedInt4, ref NotUsed,  ref OutBuffer, ref InBuffer, ref InBufferNumBytes, ref DeviceError, false);
             if (Error != Err.AXOCT2_NO_ERROR)
                 return Error;
-            if (DummyErr != 0)
-                return DummyErr;
+            if (DeviceError != 0)
+                return DeviceError;
             // This limit is far larger than the 20000-byte InBuffer, so a count between the two
             // limits would index past the buffer in the copy loop below and throw an exception
             // outside the try block.
@@ -423,7 +421,7 @@ namespace ValvoVan
             // The device reports a width of 32 to mean 4-byte register values. Any other value
             // means 2-byte values, and reading with the wrong width would shift every value and
             // name after it.
-            if (NotUsedInt2 == 32)
+            if (RegisterWidth == 32)
                 Is32Bit = true;
 
             for (i = 0; i < InBufferNumBytes; i++)
@@ -456,14 +454,13 @@ namespace ValvoVan
                 return Host_Error_Codes.INTERNAL_DATA_ERROR; // return generic error for badn number returned
             }
 
-            ValueString = new char[NotUsedInt1];
             string tmpString;
             try
             {
                 for (i = 0; i < NoItems; i++)
                 {
                     
-                    tmpString = new string(RegDataReader.ReadChars((int)NotUsedInt1));
+                    tmpString = new string(RegDataReader.ReadChars((int)NameWidth));
                     FieldNames[i] = tmpString.Trim('\0');
                 }
 
@@ -492,18 +489,15 @@ namespace ValvoVan
         {
             byte[] InBuffer = new byte[100];
             byte[] OutBuffer = new byte[100];
-            uint NoBytes = 0,  NotUsed = 0, NotUsedInt1, NotUsedInt2, NotUsedInt3 = 0, NotUsedInt4 = 0;
+            uint NoBytes = 0,  NotUsed = 0, NotUsedInt3 = 0, NotUsedInt4 = 0;
             uint Error;
-            uint DummyErr = 0;
+            uint DeviceError = 0;
 
-            NotUsedInt1 = RegNum;
-            NotUsedInt2 = RegVal;
-
-            Error = SendCommand(COMMAND_IDs.SET_FPGA_REGISTER, 0, 0, ref NotUsedInt1, ref NotUsedInt2, ref NotUsedInt3, ref NotUsedInt4, ref NotUsed,  ref NotUsed, ref OutBuffer, ref InBuffer, ref NoBytes, ref DummyErr, false);
+            Error = SendCommand(COMMAND_IDs.SET_FPGA_REGISTER, 0, 0, ref RegNum, ref RegVal, ref NotUsedInt3, ref NotUsedInt4, ref NotUsed,  ref NotUsed, ref OutBuffer, ref InBuffer, ref NoBytes, ref DeviceError, false);
             if (Error != Err.AXOCT2_NO_ERROR)
                 return Error;
-            if (DummyErr !=0)
-                return DummyErr;
+            if (DeviceError !=0)
+                return DeviceError;
             return 0;
         }
 
@@ -511,21 +505,21 @@ namespace ValvoVan
         {
             byte[] InBuffer = new byte[100];
             byte[] OutBuffer = new byte[100];
-            uint NoBytes = 0,  NotUsed = 0, NotUsedInt1, NotUsedInt2 = 0, NotUsedInt3 = 0, NotUsedInt4 = 0;
+            uint NoBytes = 0,  NotUsed = 0, EnableValue, NotUsedInt2 = 0, NotUsedInt3 = 0, NotUsedInt4 = 0;
             uint Error;
-            uint DummyErr = 0;
+            uint DeviceError = 0;
 
             // The device takes 1 to enable the ADC and 0 to disable it.
             if (Enable)
-                NotUsedInt1 = 1;
+                EnableValue = 1;
             else
-                NotUsedInt1 = 0;
+                EnableValue = 0;
 
-            Error = SendCommand(COMMAND_IDs.FPGA_ADC_ENABLE, 0, 0, ref NotUsedInt1, ref NotUsedInt2, ref NotUsedInt3, ref NotUsedInt4, ref NotUsed, ref NotUsed,  ref OutBuffer, ref InBuffer, ref NoBytes, ref DummyErr,false );
+            Error = SendCommand(COMMAND_IDs.FPGA_ADC_ENABLE, 0, 0, ref EnableValue, ref NotUsedInt2, ref NotUsedInt3, ref NotUsedInt4, ref NotUsed, ref NotUsed,  ref OutBuffer, ref InBuffer, ref NoBytes, ref DeviceError,false );
             if (Error != Err.AXOCT2_NO_ERROR)
                 return Error;
-            if (DummyErr !=0)
-                return DummyErr;
+            if (DeviceError !=0)
+                return DeviceError;
             return 0;
         }
 
@@ -534,9 +528,9 @@ namespace ValvoVan
         {
             byte[] InBuffer = new byte[100];
             byte[] OutBuffer = new byte[1000];
-            uint NoBytes = 0, NotUsed = 0, NotUsedInt1, NotUsedInt2=0, NotUsedInt3 = 0, NotUsedInt4 = 0;
+            uint NoBytes = 0, NotUsed = 0, NotUsedInt4 = 0;
             uint Error, i;
-            uint DummyErr = 0;
+            uint DeviceError = 0;
             System.IO.MemoryStream DataStream = new System.IO.MemoryStream();
             System.IO.BinaryWriter FloatWriter = new System.IO.BinaryWriter(DataStream);
 
@@ -565,18 +559,15 @@ namespace ValvoVan
 
 
 
-            NotUsedInt1 = NumFloatScanSettings;
-            NotUsedInt2 = NumIntScanSettings;
-            NotUsedInt3 = NumBoolScanSettings;
             // The byte count is 4 per float, 4 per int and 1 per bool. For example, 3 floats, 2
             // ints and 4 bools make 24 bytes. The three counts also travel in the first three
             // slots.
             Error = SendCommand(COMMAND_IDs.LOAD_SCAN_SETTINGS, 0, NumFloatScanSettings*sizeof(float) + NumIntScanSettings*sizeof(int)+NumBoolScanSettings, 
-                ref NotUsedInt1,  ref NotUsedInt2, ref NotUsedInt3, ref NotUsedInt4, ref NotUsed, ref NotUsed,  ref OutBuffer, ref InBuffer, ref NoBytes,  ref  DummyErr, true);
+                ref NumFloatScanSettings,  ref NumIntScanSettings, ref NumBoolScanSettings, ref NotUsedInt4, ref NotUsed, ref NotUsed,  ref OutBuffer, ref InBuffer, ref NoBytes,  ref  DeviceError, true);
             if (Error != Err.AXOCT2_NO_ERROR)
                 return Error;
-            if (DummyErr != 0)
-                return DummyErr;
+            if (DeviceError != 0)
+                return DeviceError;
             return 0;
         }
 
@@ -587,7 +578,7 @@ namespace ValvoVan
         {
             byte[] InBuffer = new byte[10000];
             byte[] OutBuffer = new byte[100];
-            uint DummyErr = 0;
+            uint DeviceError = 0;
             uint NotUsedInt1 = 0, NotUsedInt2 = 0;
             uint MaxStringSize = 0, InBufferNumBytes = 0;
             uint Error, i;
@@ -599,11 +590,11 @@ namespace ValvoVan
             Error = SendCommand(COMMAND_IDs.GET_SCAN_SETTINGS, 0, 0,
                  ref NumFloatScanSettings, ref NumIntScanSettings, ref NumBoolScanSettings, 
                  ref MaxStringSize, ref NotUsedInt1, ref NotUsedInt2, ref OutBuffer, ref InBuffer, 
-                 ref InBufferNumBytes,  ref  DummyErr, false);
+                 ref InBufferNumBytes,  ref  DeviceError, false);
             if (Error != Err.AXOCT2_NO_ERROR)
                 return Error;
-            if (DummyErr != 0)
-                return DummyErr;
+            if (DeviceError != 0)
+                return DeviceError;
             // An oversized reply makes this method return success without filling the outputs, so
             // callers cannot tell it apart from a real read.
             if (InBufferNumBytes > 10000)
@@ -689,9 +680,9 @@ namespace ValvoVan
         {
             byte[] InBuffer = new byte[100];
             byte[] OutBuffer = new byte[1000];
-            uint NotUsed = 0, NotUsedInt1, NotUsedInt2 = 0, NotUsedInt3 = 0, NotUsedInt4 = 0;
+            uint NotUsed = 0, NotUsedInt3 = 0, NotUsedInt4 = 0;
             uint Error, i;
-            uint DummyErr = 0;
+            uint DeviceError = 0;
             System.IO.MemoryStream DataStream = new System.IO.MemoryStream();
             System.IO.BinaryWriter FloatWriter = new System.IO.BinaryWriter(DataStream);
             uint NoBytes = 0;
@@ -707,16 +698,14 @@ namespace ValvoVan
 
 
 
-            NotUsedInt1 = NumFloatScanSettings;
-            NotUsedInt2 = NumIntScanSettings;
             // The payload is floats then ints, 4 bytes each. For example, 2 floats and 3 ints make
             // 20 bytes.
             Error = SendCommand(COMMAND_IDs.SET_MODULE_SETTINGS, 0, NumFloatScanSettings * sizeof(float) + NumIntScanSettings * sizeof(int),
-                ref NotUsedInt1, ref NotUsedInt2, ref NotUsedInt3, ref NotUsedInt4, ref NotUsed, ref NotUsed, ref OutBuffer, ref InBuffer,  ref NoBytes,  ref  DummyErr, true);
+                ref NumFloatScanSettings, ref NumIntScanSettings, ref NotUsedInt3, ref NotUsedInt4, ref NotUsed, ref NotUsed, ref OutBuffer, ref InBuffer,  ref NoBytes,  ref  DeviceError, true);
             if (Error != Err.AXOCT2_NO_ERROR)
                 return Error;
-            if (DummyErr != 0)
-                return DummyErr;
+            if (DeviceError != 0)
+                return DeviceError;
             return 0;
         }
 
@@ -727,7 +716,7 @@ namespace ValvoVan
         {
             byte[] InBuffer = new byte[10000];
             byte[] OutBuffer = new byte[100];
-            uint NotUsed = 0, MaxStringSize = 0, InBufferNumBytes = 0;
+            uint DeviceError = 0, MaxStringSize = 0, InBufferNumBytes = 0;
             uint Error, i;
             uint NotUsedInt1 = 0, NotUsedInt2 = 0, NotUsedInt3 = 0;
             System.IO.MemoryStream DataStream = new System.IO.MemoryStream();
@@ -736,14 +725,14 @@ namespace ValvoVan
 
 
             // The device returns the float count, the int count and the name width in the first
-            // three slots. Its error code comes back in the last slot, here called NotUsed.
+            // three slots. Its error code comes back in the last slot.
             Error = SendCommand(COMMAND_IDs.GET_MODULE_SETTINGS, 0, 0,
                  ref NumFloatScanSettings, ref NumIntScanSettings, ref MaxStringSize,  ref NotUsedInt1, ref NotUsedInt2, ref NotUsedInt3,  ref OutBuffer,  ref InBuffer, 
-                 ref InBufferNumBytes,  ref  NotUsed, false);
+                 ref InBufferNumBytes,  ref  DeviceError, false);
             if (Error != Err.AXOCT2_NO_ERROR)
                 return Error;
-            if (NotUsed != 0)
-                return NotUsed;
+            if (DeviceError != 0)
+                return DeviceError;
             // As in GetScanSettings, an oversized reply returns success and leaves the outputs
             // unfilled.
             if (InBufferNumBytes > 10000)
@@ -802,9 +791,9 @@ namespace ValvoVan
         {
             byte[] InBuffer = new byte[100];
             byte[] OutBuffer = new byte[1000];
-            uint NoBytes = 0, NotUsed = 0, NotUsedInt1, NotUsedInt2=0, NotUsedInt3 = 0, NotUsedInt4 = 0;
+            uint NoBytes = 0, NotUsed = 0, NotUsedInt2=0, NotUsedInt3 = 0, NotUsedInt4 = 0;
             uint Error, i;
-            uint DummyErr = 0;
+            uint DeviceError = 0;
             System.IO.MemoryStream DataStream = new System.IO.MemoryStream();
             System.IO.BinaryWriter FloatWriter = new System.IO.BinaryWriter(DataStream);
 
@@ -818,19 +807,18 @@ namespace ValvoVan
 
 
 
-            NotUsedInt1 = NumIntScanSettings;
             Error = SendCommand(COMMAND_IDs.SET_FPGA_SETTINGS, 0, NumIntScanSettings * sizeof(int),
-                ref NotUsedInt1, ref  NotUsedInt2, ref NotUsedInt3, ref NotUsedInt4,ref NotUsed, ref NotUsed, ref OutBuffer,  ref InBuffer,  ref NoBytes,  ref  DummyErr, true);
+                ref NumIntScanSettings, ref  NotUsedInt2, ref NotUsedInt3, ref NotUsedInt4,ref NotUsed, ref NotUsed, ref OutBuffer,  ref InBuffer,  ref NoBytes,  ref  DeviceError, true);
             if (Error != Err.AXOCT2_NO_ERROR)
                 return Error;
-            if (DummyErr != 0)
-                return DummyErr;
+            if (DeviceError != 0)
+                return DeviceError;
             return 0;
         }
 
 
         /// <summary>
-        /// Here the name width comes back in the second slot (NoBytes), not in a separate
+        /// Here the name width comes back in the second slot (NameWidth), not in a separate
         /// MaxStringSize.
         /// </summary>
         public uint GetFPGASettings(ref uint NumIntScanSettings, ref int[] IntScanSettings,  ref string[] IntScanSettingNames)
@@ -838,7 +826,7 @@ namespace ValvoVan
         {
             byte[] InBuffer = new byte[4000];
             byte[] OutBuffer = new byte[100];
-            uint NoBytes = 0, NotUsed = 0, NotUsedInt4 = 0, InBufferNumBytes = 0;
+            uint NameWidth = 0, DeviceError = 0, NotUsedInt4 = 0, InBufferNumBytes = 0;
             uint Error, i;
             uint NotUsedInt1 = 0, NotUsedInt2 = 0, NotUsedInt3 = 0;
             System.IO.MemoryStream DataStream = new System.IO.MemoryStream();
@@ -847,12 +835,12 @@ namespace ValvoVan
 
 
             Error = SendCommand(COMMAND_IDs.GET_FPGA_SETTINGS, 0, 0,
-                 ref NumIntScanSettings, ref NoBytes, ref NotUsedInt2, ref NotUsedInt3, ref NotUsedInt1, ref NotUsedInt4, ref OutBuffer,  ref InBuffer,
-                 ref InBufferNumBytes, ref NotUsed, false);
+                 ref NumIntScanSettings, ref NameWidth, ref NotUsedInt2, ref NotUsedInt3, ref NotUsedInt1, ref NotUsedInt4, ref OutBuffer,  ref InBuffer,
+                 ref InBufferNumBytes, ref DeviceError, false);
             if (Error != Err.AXOCT2_NO_ERROR)
                 return Error;
-            if (NotUsed != 0)
-                return NotUsed;
+            if (DeviceError != 0)
+                return DeviceError;
             for (i = 0; i < InBufferNumBytes; i++)
             {
                 DataWriter.Write(InBuffer[i]);
@@ -864,8 +852,8 @@ namespace ValvoVan
             // width does not exceed the whole reply. It does not check that all the names fit, and
             // there is no try block, so a shorter reply throws out of this method. The copy loop
             // above also runs before this check with no bound against the 4000-byte buffer.
-            if (NumIntScanSettings > InBufferNumBytes / 4 || NoBytes > InBufferNumBytes)
-                return Host_Error_Codes.ERROR_READING_FPGA_SETTINGS;          // return error since wll fail reading for NumIntScanSettings and NoBytes
+            if (NumIntScanSettings > InBufferNumBytes / 4 || NameWidth > InBufferNumBytes)
+                return Host_Error_Codes.ERROR_READING_FPGA_SETTINGS;          // return error since wll fail reading for NumIntScanSettings and NameWidth
 
 
             for (i = 0; i < NumIntScanSettings; i++)
@@ -877,7 +865,7 @@ namespace ValvoVan
             for (i = 0; i < NumIntScanSettings; i++)
             {
                 string tmpString;
-                tmpString =  new string(DataReader.ReadChars((int)NoBytes));
+                tmpString =  new string(DataReader.ReadChars((int)NameWidth));
                 IntScanSettingNames[i] = tmpString.Trim('\0');
             }
 
@@ -893,9 +881,9 @@ namespace ValvoVan
         {
             byte[] InBuffer = new byte[100];
             byte[] OutBuffer = new byte[1000];
-            uint NoBytes = 0, NotUsed = 0, NotUsedInt1, NotUsedInt2 = 0, NotUsedInt3 = 0, NotUsedInt4 = 0;
+            uint NoBytes = 0, NotUsed = 0, NotUsedInt4 = 0;
             uint Error, i;
-            uint DummyErr = 0;
+            uint DeviceError = 0;
             System.IO.MemoryStream DataStream = new System.IO.MemoryStream();
             System.IO.BinaryWriter FloatWriter = new System.IO.BinaryWriter(DataStream);
 
@@ -911,17 +899,14 @@ namespace ValvoVan
 
 
 
-            NotUsedInt1 = NumFloatScanSettings;
-            NotUsedInt2 = NumIntScanSettings;
-            NotUsedInt3 = NumBoolScanSettings;
             // The byte count is 4 per float, 4 per int and 1 per bool, in the same layout as
             // SetScanSettings.
             Error = SendCommand(COMMAND_IDs.SET_DAQ_SETTINGS, 0, NumFloatScanSettings * sizeof(float) + NumIntScanSettings * sizeof(int) + NumBoolScanSettings,
-                ref NotUsedInt1,  ref  NotUsedInt2, ref NotUsedInt3,  ref NotUsedInt4, ref NotUsed, ref NotUsed,  ref OutBuffer, ref InBuffer, ref NoBytes, ref DummyErr, true);
+                ref NumFloatScanSettings,  ref  NumIntScanSettings, ref NumBoolScanSettings,  ref NotUsedInt4, ref NotUsed, ref NotUsed,  ref OutBuffer, ref InBuffer, ref NoBytes, ref DeviceError, true);
             if (Error != Err.AXOCT2_NO_ERROR)
                 return Error;
-            if (DummyErr != 0)
-                return DummyErr;
+            if (DeviceError != 0)
+                return DeviceError;
             return 0;
         }
 
@@ -933,7 +918,7 @@ namespace ValvoVan
         {
             byte[] InBuffer = new byte[4000];
             byte[] OutBuffer = new byte[100];
-            uint NotUsed = 0, MaxStringSize = 0, InBufferNumBytes = 0;
+            uint DeviceError = 0, MaxStringSize = 0, InBufferNumBytes = 0;
             uint Error, i;
             uint NotUsedInt1 = 0, NotUsedInt2 = 0;
             System.IO.MemoryStream DataStream = new System.IO.MemoryStream();
@@ -943,11 +928,11 @@ namespace ValvoVan
 
             Error = SendCommand(COMMAND_IDs.GET_DAQ_SETTINGS, 0, 0,
                  ref NumFloatScanSettings, ref NumIntScanSettings, ref NumBoolScanSettings, ref MaxStringSize,  ref NotUsedInt1, ref NotUsedInt2, ref OutBuffer,  ref InBuffer,
-                 ref InBufferNumBytes,  ref  NotUsed, false);
+                 ref InBufferNumBytes,  ref  DeviceError, false);
             if (Error != Err.AXOCT2_NO_ERROR)
                 return Error;
-            if (NotUsed != 0)
-                return NotUsed;
+            if (DeviceError != 0)
+                return DeviceError;
             // InBufferNumBytes is not checked against the 4000-byte buffer before this copy.
             for (i = 0; i < InBufferNumBytes; i++)
             {
@@ -1074,7 +1059,7 @@ namespace ValvoVan
         public uint GetSystemTypeAndBoardVersion(ref uint SystemType, ref uint BoardVersion, ref string SystemTypeString, ref string BoardVersionString)
         {
             byte[] InBuffer = new byte[100], OutBuffer = new byte[100];
-            uint NoBytes = 0, NotUsed = 0, NotUsedInt1 = 0, NotUsedInt2 = 0, NotUsedInt3 = 0, NotUsedInt4 = 0;
+            uint NoBytes = 0, DeviceError = 0, NotUsedInt1 = 0, NotUsedInt2 = 0, NotUsedInt3 = 0, NotUsedInt4 = 0;
             uint Error;
 
 
@@ -1084,12 +1069,12 @@ namespace ValvoVan
             // values in them.
             SystemType = 0;
             BoardVersion = 0;
-            Error = SendCommand(COMMAND_IDs.GET_SYSTEM_TYPE, 0, 0, ref SystemType, ref BoardVersion, ref NotUsedInt1, ref NotUsedInt2, ref NotUsedInt3, ref NotUsedInt4,  ref OutBuffer, ref InBuffer, ref NoBytes,  ref  NotUsed,false);
+            Error = SendCommand(COMMAND_IDs.GET_SYSTEM_TYPE, 0, 0, ref SystemType, ref BoardVersion, ref NotUsedInt1, ref NotUsedInt2, ref NotUsedInt3, ref NotUsedInt4,  ref OutBuffer, ref InBuffer, ref NoBytes,  ref  DeviceError,false);
             if (Error != Err.AXOCT2_NO_ERROR)
                 return Error;
             // if loop is broken we assume this is a 41000a OCT source that doesn't have the GETSYSTYPE command, call board revB with no board rev
             
-            if (NotUsed == 14)
+            if (DeviceError == 14)
             {
                 SystemType = OCT_SYSTEM_TYPES.SYSTEM_TYPE_OCT_SOURCE;
                 SystemTypeString = "Assumed OCT Source";
@@ -1106,7 +1091,7 @@ namespace ValvoVan
 
             // The device error is returned even in the assumed case, so a caller gets 14 along
             // with the substituted strings.
-            return NotUsed;
+            return DeviceError;
 
 
         }

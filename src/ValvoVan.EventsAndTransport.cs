@@ -543,7 +543,7 @@ namespace ValvoVan
             UInt32 Checksum = 0;
             UInt16 Short;
             MemoryStream TempMemStream = new MemoryStream(ArrayToCheck);
-            BinaryReader TempWriter = new BinaryReader(TempMemStream);
+            BinaryReader TempReader = new BinaryReader(TempMemStream);
             TempMemStream.Seek(StartByte, SeekOrigin.Begin);
             // The do-while bodies always read at least one word. Bytes values of 0 or 1 therefore
             // still read two bytes, and a range running past the array end throws
@@ -552,16 +552,16 @@ namespace ValvoVan
             {
                 do
                 {
-                    Short = TempWriter.ReadUInt16();
+                    Short = TempReader.ReadUInt16();
                     Checksum += Short;
                 } while (TempMemStream.Position < (StartByte + Bytes - 1));
-                Checksum += (Byte)TempWriter.ReadByte();
+                Checksum += (Byte)TempReader.ReadByte();
             }
             else //even checksum
             {
                 do
                 {
-                    Short = TempWriter.ReadUInt16();
+                    Short = TempReader.ReadUInt16();
                     Checksum += Short;
                 } while (TempMemStream.Position < (StartByte + Bytes));
                 

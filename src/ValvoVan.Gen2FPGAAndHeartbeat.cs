@@ -69,33 +69,32 @@ namespace ValvoVan
 		{
 			byte[] Ob = new byte[100];
 			byte[] Ib = new byte[100];
-			UInt32 bytesReturned = 0;
-			UInt32 FPGAIndex = 0;
-			UInt32 Sectors = 0;
-			UInt32 FPGABytes = 0;
+			UInt32 ResponseError = 0;
+			UInt32 TotalSectorsReturned = 0;
+			UInt32 SectorsRemainingReturned = 0;
+			UInt32 TotalBytesReturned = 0;
 			UInt32 ReadBytes = 0;
 			UInt32 Dummy = 0;
 			UInt32 Dummy2 = 0;
 			UInt32 Dummy3 = 0;
 			UInt32 Result;
 
-			Result = SendCommand(COMMAND_IDs.GET_INIT_FPGA_DOWNLOAD_STATUS, 0, 0, ref FPGAIndex, ref Sectors,
-				ref FPGABytes, ref Dummy, ref Dummy3, ref Dummy2, ref Ib, ref Ob,
-				ref ReadBytes, ref bytesReturned, false);
+			Result = SendCommand(COMMAND_IDs.GET_INIT_FPGA_DOWNLOAD_STATUS, 0, 0, ref TotalSectorsReturned, ref SectorsRemainingReturned,
+				ref TotalBytesReturned, ref Dummy, ref Dummy3, ref Dummy2, ref Ib, ref Ob,
+				ref ReadBytes, ref ResponseError, false);
 
 			if (Result != 0)
 			{
 				return Result;
 			}
-			// For this command the error-code slot is the ref named bytesReturned. Any nonzero
-			// value is returned as the error.
-			if (bytesReturned != 0)
+			// Any nonzero ResponseError is returned as the error.
+			if (ResponseError != 0)
 			{
-				return bytesReturned;
+				return ResponseError;
 			}
-			TotalSectors = (Int32)FPGAIndex;
-			SectorsRemaining = (Int32)Sectors;
-			TotalBytes = (Int32)FPGABytes;
+			TotalSectors = (Int32)TotalSectorsReturned;
+			SectorsRemaining = (Int32)SectorsRemainingReturned;
+			TotalBytes = (Int32)TotalBytesReturned;
 			return Result;
 		}
 
@@ -110,15 +109,15 @@ namespace ValvoVan
 			ref byte[] FPGASectorIn)
 		{
 			byte[] Ob = new byte[100];
-			UInt32 ReadBytes = 0;
-			UInt32 Dummy = 0;
+			UInt32 ResponseError = 0;
+			UInt32 BytesReturned = 0;
 			UInt32 dummy2 = 0;
 			UInt32 TotalSectorsU32 = 0;            //total sectors
 			UInt32 Sectors = 0;                     //this sector
 			UInt32 FPGABytes = 0;                   //bytes in this sector
 			UInt32 FPGALoc = 0;                    //address of this sector in flash
 			UInt32 Result;
-			UInt32 VerifyResult = 0;
+			UInt32 VerifyFlag = 0;
 
 			Sectors = (UInt32)ThisSector;
 			TotalSectorsU32 = (UInt32)TotalSectors;
@@ -129,22 +128,21 @@ namespace ValvoVan
 			{
 				// The device reads parameter 5 as the verify flag: 1 asks for verify, 0 writes
 				// only.
-				VerifyResult = 1;
+				VerifyFlag = 1;
 			}
 
 			Result = SendCommand(COMMAND_IDs.SAVE_FPGA_PACKET_TO_FLASH, 0, (UInt32)FPGASectorOut.Length, ref Sectors,
-				ref TotalSectorsU32, ref FPGABytes, ref FPGALoc, ref VerifyResult, ref dummy2, ref FPGASectorOut, ref FPGASectorIn,
-				ref Dummy, ref ReadBytes, false);
+				ref TotalSectorsU32, ref FPGABytes, ref FPGALoc, ref VerifyFlag, ref dummy2, ref FPGASectorOut, ref FPGASectorIn,
+				ref BytesReturned, ref ResponseError, false);
 
 			if (Result != 0)
 			{
 				return Result;
 			}
-			// ReadBytes sits in the response-error position of SendCommand, so nonzero here is a
-			// device error code.
-			if (ReadBytes != 0)
+			// A nonzero ResponseError is a device error code.
+			if (ResponseError != 0)
 			{
-				return ReadBytes;
+				return ResponseError;
 			}
 			if (Verify)
 			{

@@ -23,7 +23,7 @@ namespace ValvoVan
             ushort VersionNum;
 
             string ErrorString = "";
-            int miliseconds = 0;
+            int WaitPasses = 0;
 
             string DFUFile = System.IO.Path.GetTempFileName();
 
@@ -81,13 +81,13 @@ namespace ValvoVan
                 // replaces the last message each pass.
                 while (!USBClassLibrary.USBClass.GetUSBDevice(ST_DFU_VID, ST_DFU_PID, ref ListOfUSBDeviceProperties, false))
                 {
-                    if (miliseconds == 4)
+                    if (WaitPasses == 4)
                     {
                         OnFirmwareDownloadMessage(new FirmwareDownloadMessageArgs("Waiting for re-plug", false, false));
                         OnFirmwareDownloadMessage(new FirmwareDownloadMessageArgs("", false, false));
                     }
 
-                    if (miliseconds++ > ((10 * 40)))
+                    if (WaitPasses++ > ((10 * 40)))
                     {
                         ErrorString = "Could not detect system in DFU mode";
                         OnFirmwareDownloadMessage(new FirmwareDownloadMessageArgs(ErrorString, false, true));
@@ -95,9 +95,9 @@ namespace ValvoVan
                         File.Delete(DFUFile);
                         return Host_Error_Codes.ERROR_CONNECTING_TO_GEN2_FIRMWARE_DEVICE;
                     }
-                    if (miliseconds > 4)
+                    if (WaitPasses > 4)
                     {
-                        switch (miliseconds % 5)
+                        switch (WaitPasses % 5)
                         {
                             case 0:
                                 OnFirmwareDownloadMessage(new FirmwareDownloadMessageArgs(".", true, false));
@@ -163,7 +163,7 @@ namespace ValvoVan
         public uint RebootGen2()
         {
             string ErrorString = "";
-            int miliseconds = 0;
+            int WaitPasses = 0;
 
             //Check if device is already in DFU mode
             if (!USBClassLibrary.USBClass.GetUSBDevice(ST_DFU_VID, ST_DFU_PID, ref ListOfUSBDeviceProperties, false))
@@ -191,22 +191,22 @@ namespace ValvoVan
 
                 while (!USBClassLibrary.USBClass.GetUSBDevice(ST_DFU_VID, ST_DFU_PID, ref ListOfUSBDeviceProperties, false))
                 {
-                    if (miliseconds == 4)
+                    if (WaitPasses == 4)
                     {
                         OnFirmwareDownloadMessage(new FirmwareDownloadMessageArgs("Waiting for re-plug", false, false));
                         OnFirmwareDownloadMessage(new FirmwareDownloadMessageArgs("", false, false));
                     }
 
-                    if (miliseconds++ > ((10 * 40) ))
+                    if (WaitPasses++ > ((10 * 40) ))
                     {
                         ErrorString = "Could not detect system in DFU mode";
                         OnFirmwareDownloadMessage(new FirmwareDownloadMessageArgs(ErrorString, false, true));
                         MessageBox.Show(ErrorString, Application.ProductName);
                         return Host_Error_Codes.ERROR_CONNECTING_TO_GEN2_FIRMWARE_DEVICE;
                     }
-                    if (miliseconds > 4)
+                    if (WaitPasses > 4)
                     {
-                        switch (miliseconds % 5)
+                        switch (WaitPasses % 5)
                         {
                             case 0:
                                 OnFirmwareDownloadMessage(new FirmwareDownloadMessageArgs(".", true, false));

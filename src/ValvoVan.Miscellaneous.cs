@@ -1196,9 +1196,8 @@ namespace ValvoVan
 			uint Reg7 = 0;
             uint CommandToSend;
 
-            // The final SendCommand argument, named here ShowLoggingDialog, stays false for debug
-            // traffic.
-            bool ShowLoggingDialog = false;
+            // The final SendCommand argument, WritesToFlash, stays false for debug traffic.
+            bool WritesToFlash = false;
 
 
 			CommandToSend = CommandNumber;
@@ -1218,7 +1217,7 @@ namespace ValvoVan
 			                                   ref CommandToSend, ref Reg1, ref Reg2, ref Reg3, ref Reg4, 
 			                                   ref Reg5, ref DataToSend, 
 			                                   ref RawReturnedDataArray, ref BytesReturned,
-                                               ref Reg7, ShowLoggingDialog);
+                                               ref Reg7, WritesToFlash);
 				
 
 			if (CommAndTimeoutErrors != 0)

@@ -349,8 +349,8 @@ namespace ValvoVan
             ZeroPacketErrorData = new ZeroPacketErrorDataClass();
             ZeroPacketErrorData.TotalCommands = TotalCommandsSent;
             ZeroPacketErrorData.TotalErrors = TotalCommandErrors;
-            ZeroPacketErrorData.ZeroPacketError1Count = ZPE1C;
-            ZeroPacketErrorData.ZeroPacketError2Count = ZPE2C;
+            ZeroPacketErrorData.ZeroPacketError1Count = ZeroPacketError1Count;
+            ZeroPacketErrorData.ZeroPacketError2Count = ZeroPacketError2Count;
             GetDebugDataFields(1, ref ZeroPacketErrorData.FirmwareAllZeroPacketErrors, ref ZeroPacketErrorData.CCDMin, ref ZeroPacketErrorData.CCDMax, ref ZeroPacketErrorData.FirmwareZeroPacketErrorsatData, ref ZeroPacketErrorData.FirmwareZeroPacketErrorsatHeader, ref ZeroPacketErrorData.CCDAverage);
         }
 
@@ -528,11 +528,11 @@ namespace ValvoVan
                             }
                             if (error == SOFTWARE_ERROR.HOST_ZERO_CMD_PACKET_ERR )
                             {
-                                ZPE1C++;
+                                ZeroPacketError1Count++;
                             }
                             if (error == SOFTWARE_ERROR.HOST_ZERO_DATA_PACKET_ERR)
                             {
-                                ZPE2C++;
+                                ZeroPacketError2Count++;
                             }
 
                             // Only the two empty-packet errors are retried; success or any other
@@ -816,8 +816,8 @@ namespace ValvoVan
         internal void AddDAQToDeviceList()
         {
             OCTDevice Device;
-            bool NoMirrorIsAttached = false;
-            bool NoConfigOrCorrectionIsAttached = false;
+            bool BoardOnComm1 = false;
+            bool BoardOnComm2 = false;
 
 
             // Create list device of network type, will run in parallel with usb devices
@@ -832,23 +832,23 @@ namespace ValvoVan
             // would make this ID stale.
             ConnectedDAQDevice.DeviceID = ConnectedDevices.Count - 1;
 
-            AreOtherBoardsAttached(ref NoMirrorIsAttached, ref NoConfigOrCorrectionIsAttached);
+            AreOtherBoardsAttached(ref BoardOnComm1, ref BoardOnComm2);
 
             OCTDevice RS232PassthroughDevice;
-            if (NoMirrorIsAttached == true)
+            if (BoardOnComm1 == true)
             {
                 RS232PassthroughDevice = new OCTDevice();
                 RS232PassthroughDevice.ConnectionType = CONNECTION_TYPE.RS232_PASSTHROUGH;
                 RS232PassthroughDevice.PassThrough_HostDeviceType = CONNECTION_TYPE.NETWORK;
-                // Destination selects the board behind the network unit: 1 when NoMirrorIsAttached
-                // is set, 2 when NoConfigOrCorrectionIsAttached is set.
+                // Destination selects the board behind the network unit: 1 when BoardOnComm1 is
+                // set, 2 when BoardOnComm2 is set.
                 RS232PassthroughDevice.Destination = DESTINATION_PORTS.RS232_1;
                 ConnectedDevices.Add(RS232PassthroughDevice);
                 ConnectToOCTDevice(ConnectedDevices.Count - 1);
                 FillInRS232PassthroughDeviceInfo(ref RS232PassthroughDevice);
             }
 
-            if (NoConfigOrCorrectionIsAttached == true)
+            if (BoardOnComm2 == true)
             {
                 RS232PassthroughDevice = new OCTDevice();
                 RS232PassthroughDevice.ConnectionType = CONNECTION_TYPE.RS232_PASSTHROUGH;
@@ -968,8 +968,8 @@ namespace ValvoVan
         {
             uint op;
 
-            string VersionString = "";
-            string FullVersionString2 = "";
+            string SystemTypeString = "";
+            string BoardVersionString = "";
             string FullVersionString = "";
             UInt32 VersionMajor = 0;
             UInt32 VersionMinor = 0;
@@ -978,7 +978,7 @@ namespace ValvoVan
             string MajorString = "";
             string MinorString = "";
             string BuildString = "";
-            uint ErrorCode = 0;
+            uint BoardVersion = 0;
 
             ThisOCTDevice.CommunicationScheme = COMMUNICATION_SCHEME_VERSION.SCHEME_1;
             //Get Version string from Device
@@ -991,7 +991,7 @@ namespace ValvoVan
             }
             FillinNumericalFWVersion(ref ThisOCTDevice);
 
-            op = GetSystemTypeAndBoardVersion(ref SystemType, ref ErrorCode, ref VersionString, ref FullVersionString2);
+            op = GetSystemTypeAndBoardVersion(ref SystemType, ref BoardVersion, ref SystemTypeString, ref BoardVersionString);
             ThisOCTDevice.DeviceType = SystemType;
             if (op != SOFTWARE_ERROR.SUCCESS)
             {
@@ -1056,10 +1056,10 @@ namespace ValvoVan
             OCTDevice NewDevice;
 
             int NumOfUSBDevices = 0;
-            uint SystemType = 0, BoardVSN = 0;
+            uint SystemType = 0, BoardVersion = 0;
 
-            string NewVersion = "";
-            string NewBuild = "";
+            string SystemTypeString = "";
+            string BoardVersionString = "";
             int UsbIndex;
             int TryError = 0;
             DebugLog.WriteToDebugLog("Enter");
@@ -1108,7 +1108,7 @@ namespace ValvoVan
                             ConnectToOCTDevice(ConnectedDevices.Count - 1);
 
                             CurrentlyConnectedOCTUSBDevice.LastUSBError = null;
-                            uint Error = GetSystemTypeAndBoardVersion(ref SystemType, ref BoardVSN, ref NewVersion, ref NewBuild);
+                            uint Error = GetSystemTypeAndBoardVersion(ref SystemType, ref BoardVersion, ref SystemTypeString, ref BoardVersionString);
                             // Listed transient errors, or any recorded USB error, are retried
                             // after a 100 ms pause. TryError is shared across all devices in the
                             // scan and is never reset, so at most 3 retries happen per scan in
@@ -1124,7 +1124,7 @@ namespace ValvoVan
                                 TryError++ <= 2)
                             {
                                 Thread.Sleep(100);
-                                Error = GetSystemTypeAndBoardVersion(ref SystemType, ref BoardVSN, ref NewVersion, ref NewBuild);
+                                Error = GetSystemTypeAndBoardVersion(ref SystemType, ref BoardVersion, ref SystemTypeString, ref BoardVersionString);
                             }
                             // For a first-generation USB device that failed, taking and releasing
                             // the command mutex checks whether another process holds it. A timeout

@@ -196,16 +196,14 @@ namespace ValvoVan
             }
 
             //Convert the raw read into an array of classes
-            UInt32 MemberNameLength = EntryLength;
             // The slot count comes back in the third out-parameter and the name length per entry
             // in the first. Each entry is a 4-byte value, a 4-byte type and EntryLength name
             // bytes, after one 4-byte header word. With EntryLength 60 and 50 slots that is 4 + 50
             // * 68 = 3404 bytes.
-            UInt32 MemberNameLengthFromData = NumberAvailableSlots;
             UInt32 TypeFromData = 0;
             // At most 50 slots are parsed. A larger count is rejected before anything is added to
             // the list.
-            if (MemberNameLengthFromData > 50) return Host_Error_Codes.ERROR_STRUCTURE_SIZE_DOES_NOT_MATCH;
+            if (NumberAvailableSlots > OCT_DATA_SIZES.MAX_NUM_NAMED_DATA) return Host_Error_Codes.ERROR_STRUCTURE_SIZE_DOES_NOT_MATCH;
             // Only the BytesReturned bytes are copied into the stream. Reading past them throws
             // EndOfStreamException, which the catch below turns into 1028.
             for (i=0; i<BytesReturned; i++)      //Stuff the raw buffer received from USB into a memory stream to simplify processing
@@ -214,7 +212,7 @@ namespace ValvoVan
             }
             strm.Seek(0, System.IO.SeekOrigin.Begin);
             Rdr.ReadUInt32();   //the first word in the file is file length
-            for (i=0; i<MemberNameLengthFromData; i++)
+            for (i=0; i<NumberAvailableSlots; i++)
             {
                 OneNamedDataClass ThisEntry = new OneNamedDataClass();
                 try
@@ -231,7 +229,7 @@ namespace ValvoVan
                         ThisEntry.DataType = (NamedDataTypeEnum)TypeFromData;
                     }
                     //Stuff the raw data into the structure with extra parsing as lookup needs to be handled as well
-                    NameBuffer = Rdr.ReadBytes((Int32)MemberNameLength);
+                    NameBuffer = Rdr.ReadBytes((Int32)EntryLength);
                     for (Int32 j=0; j< NameBuffer.Length; j++)
                     {
                         // Unwritten name bytes arrive as 0xFF. Turning them into NUL lets TrimEnd
@@ -413,7 +411,7 @@ namespace ValvoVan
         {
             Byte[] ReceiveBuffer = new Byte[1000];
             Byte[] SendBuffer = new Byte[100];
-            UInt32 z1 = 0;
+            UInt32 BootErrorCount = 0;
             UInt32 BytesReturned = 0;
 
             UInt32 Data1 = 0;
@@ -427,20 +425,20 @@ namespace ValvoVan
             // The count is zeroed before sending, so every early return reports no entries.
             // BootErrors is replaced only on success.
             NumBootErrors = 0;  //initialize the output in case the command doesn't make it to a subsystem for some reason.
-            USBError = SendCommand(COMMAND_IDs.GET_BOOT_ERRORS, 0, 0, ref z1, ref Data1, ref Data2, ref Data3, ref Data4, ref Data4,
+            USBError = SendCommand(COMMAND_IDs.GET_BOOT_ERRORS, 0, 0, ref BootErrorCount, ref Data1, ref Data2, ref Data3, ref Data4, ref Data4,
             ref SendBuffer, ref ReceiveBuffer, ref BytesReturned, ref SubsystemError, false);
             if (USBError != 0) return USBError;
             if (SubsystemError != 0) return SubsystemError;
 
-            // The count may not exceed 1000 / 4 = 250 words, so z1 * 4 bytes always fit inside the
-            // receive buffer.
-            if (z1 > (UInt32)(ReceiveBuffer.Length / 4)) return 1120;       //bad data returned
+            // The count may not exceed 1000 / 4 = 250 words, so BootErrorCount * 4 bytes always fit
+            // inside the receive buffer.
+            if (BootErrorCount > (UInt32)(ReceiveBuffer.Length / 4)) return 1120;       //bad data returned
 
-            NumBootErrors = z1;     //the value 'returned' in the first parameter is the number of live boot error entries.
+            NumBootErrors = BootErrorCount;     //the value 'returned' in the first parameter is the number of live boot error entries.
             BootErrors = new UInt32[NumBootErrors];     //make a new array of exactly this size and point the caller's reference at it
-            // The conversion covers exactly z1 * 4 bytes. For example, 3 entries use bytes 0 to
-            // 11.
-            ByteArrayToUInt32(ref ReceiveBuffer, ref BootErrors, (z1 * 4), 0);
+            // The conversion covers exactly BootErrorCount * 4 bytes. For example, 3 entries use
+            // bytes 0 to 11.
+            ByteArrayToUInt32(ref ReceiveBuffer, ref BootErrors, (BootErrorCount * 4), 0);
 
             return 0;
         }
@@ -488,18 +486,18 @@ namespace ValvoVan
             Byte[] ToStringBuffer = new Byte[2000];
             Byte[] SendBuffer = new Byte[100];
             UInt32 BytesReturned = 0;
-            UInt32 Dummy = 0;
+            UInt32 CharacterCount = 0;
             UInt32 UnusedParams = 0;
             UInt32 SubsystemError = 0;
             UInt32 USBError = 0;
             UInt32 NumEntries = 0;
             UInt32 EntrySize = 0;
 
-            USBError = SendCommand(COMMAND_IDs.GET_DEBUG_TEXT, 0, 0, ref Dummy, ref NumEntries, ref EntrySize, ref UnusedParams, ref UnusedParams, ref UnusedParams,
+            USBError = SendCommand(COMMAND_IDs.GET_DEBUG_TEXT, 0, 0, ref CharacterCount, ref NumEntries, ref EntrySize, ref UnusedParams, ref UnusedParams, ref UnusedParams,
             ref SendBuffer, ref ReceiveBuffer, ref BytesReturned, ref SubsystemError, false); //standard version
             if (USBError != 0) return USBError;
             if (SubsystemError != 0) return SubsystemError;
-            NumCharacters = Dummy;  //returned in data1
+            NumCharacters = CharacterCount;  //returned in data1
 
             ConsoleMessages = "";
             StringBuilder builder = new System.Text.StringBuilder();
@@ -639,23 +637,21 @@ namespace ValvoVan
             UInt32 BytesReturned = 0;
 
             UInt32 NumSystemErrors = 0;
-            UInt32 Temp0 = 0;
+            UInt32 NumErrors = 0;
             UInt32 Data12 = 0;
             UInt32 Data3 = 0;
             UInt32 Data4 = 0;
             UInt32 SubsystemError = 0, USBError;
-            UInt32 NumErrors;
 
             UInt32 i;
 
-            USBError = SendCommand(COMMAND_IDs.GET_CURRENT_ERRORS, 0, 0, ref NumSystemErrors, ref Temp0, ref Data12, ref Data3, ref Data4, ref Data4,
+            USBError = SendCommand(COMMAND_IDs.GET_CURRENT_ERRORS, 0, 0, ref NumSystemErrors, ref NumErrors, ref Data12, ref Data3, ref Data4, ref Data4,
             ref SendBuffer, ref ReceiveBuffer, ref BytesReturned, ref SubsystemError, false);
             if (USBError != 0) return USBError;
             if (SubsystemError != 0) return SubsystemError;
             // The error count is capped at 50 before any parsing. The first parameter, the total
             // number of system errors, is stored separately and is not capped.
-            if (Temp0 > OCT_DATA_SIZES.MAX_ERRORS) return Host_Error_Codes.ERROR_STRUCTURE_SIZE_DOES_NOT_MATCH;
-            NumErrors = Temp0;
+            if (NumErrors > OCT_DATA_SIZES.MAX_ERRORS) return Host_Error_Codes.ERROR_STRUCTURE_SIZE_DOES_NOT_MATCH;
 
             for (i = 0; i < BytesReturned; i++)      //Stuff the raw buffer received from USB into a memory stream to simplify processing
             {

@@ -768,20 +768,20 @@ namespace ValvoVan
       public UInt32 ReadFPGASettingsFromFile(string filename, ref FPGASettingsClass FPGASettings)
       {
          XmlSerializer xs = new XmlSerializer(typeof(FPGASettingsClass));
-         System.IO.TextReader writer = new StreamReader(filename);
+         System.IO.TextReader reader = new StreamReader(filename);
          try
          {
             // A file that does not deserialize yields the default settings plus code 1012, so the
             // caller always gets a usable object.
-            FPGASettings = ((FPGASettingsClass)xs.Deserialize(writer));
+            FPGASettings = ((FPGASettingsClass)xs.Deserialize(reader));
          }
          catch
          {
             FPGASettings = CreateInitialFPGASettings();
-            writer.Close();
+            reader.Close();
             return Host_Error_Codes.ERROR_READING_FPGA_SETTINGS;
          }
-         writer.Close();
+         reader.Close();
          return (0);
       }
 
@@ -859,18 +859,18 @@ namespace ValvoVan
       public UInt32 ReadDAQSettingsFromFile(string filename, ref DAQSettingsClass DAQSettings)
       {
          XmlSerializer xs = new XmlSerializer(typeof(DAQSettingsClass));
-         System.IO.TextReader writer = new StreamReader(filename);
+         System.IO.TextReader reader = new StreamReader(filename);
          try
          {
-            DAQSettings = ((DAQSettingsClass)xs.Deserialize(writer));
+            DAQSettings = ((DAQSettingsClass)xs.Deserialize(reader));
          }
          catch
          {
             DAQSettings = CreateInitialDAQSettings();
-            writer.Close();
+            reader.Close();
             return Host_Error_Codes.ERROR_READING_DAQ_SETTINGS;
          }
-         writer.Close();
+         reader.Close();
          return (0);
       }
 
@@ -971,19 +971,19 @@ namespace ValvoVan
       public UInt32 ReadScanSettingsFromFile(string filename, ref AllScanSettingsClass ScanSettings)
       {
          XmlSerializer xs = new XmlSerializer(typeof(AllScanSettingsClass));
-         System.IO.TextReader writer = new StreamReader(filename);
+         System.IO.TextReader reader = new StreamReader(filename);
          try
          {
-            ScanSettings = ((AllScanSettingsClass)xs.Deserialize(writer));
+            ScanSettings = ((AllScanSettingsClass)xs.Deserialize(reader));
          }
          catch (Exception)
          {
             // A file that does not deserialize yields the default settings plus code 1007.
             ScanSettings = CreateInitialScanSettings();
-            writer.Close();
+            reader.Close();
             return Host_Error_Codes.ERROR_READING_SCAN_SETTINGS;
          }
-         writer.Close();
+         reader.Close();
          return (0);
       }
 
@@ -1085,18 +1085,18 @@ namespace ValvoVan
       public UInt32 ReadModuleSettingsFromFile(string filename, ref ModuleSettingsClass ModuleSettings)
       {
          XmlSerializer xs = new XmlSerializer(typeof(ModuleSettingsClass));
-         System.IO.TextReader writer = new StreamReader(filename);
+         System.IO.TextReader reader = new StreamReader(filename);
          try
          {
-            ModuleSettings = ((ModuleSettingsClass)xs.Deserialize(writer));
+            ModuleSettings = ((ModuleSettingsClass)xs.Deserialize(reader));
          }
          catch
          {
             ModuleSettings = CreateInitialModuleSettings();
-            writer.Close();
+            reader.Close();
             return Host_Error_Codes.ERROR_READING_SCAN_SETTINGS;
          }
-         writer.Close();
+         reader.Close();
          return (0);
       }
 

@@ -21,7 +21,6 @@ namespace ValvoVan
         public const int MAX_FPGA_SETTINGS = 14;
         private uint RegsReturned = 0;
 
-        private int debugtrap2;
         private const uint ST_DFU_VID = 0x0483;
         private const uint ST_DFU_PID = 0xDF11;
         internal uint Global_PacketSequence_Number;
@@ -51,8 +50,8 @@ namespace ValvoVan
         private bool HaveOpenMutex;
         private uint TotalCommandsSent;
         private uint TotalCommandErrors;
-        private uint ZPE1C;
-        private uint ZPE2C;
+        private uint ZeroPacketError1Count;
+        private uint ZeroPacketError2Count;
         private IContainer components;
 
         public uint WriteFPGASettingsToLocalFile(string filename, ref Int32[] FPGASettings, UInt32 NumFPGASettings)
