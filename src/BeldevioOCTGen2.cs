@@ -187,7 +187,7 @@ namespace ValvoVan
             if (this.DataArray == null) return 0;
             
             for (int i = 0; i < DataArray.Length; i++)
-                checksum += (uint) DataArray[i];
+                checksum += DataArray[i];
 
             return checksum;
         }		
@@ -370,9 +370,9 @@ namespace ValvoVan
             RetPacket.PacketData.Spare3 = br.ReadUInt32();
 
             for (int i = 0; i < GEN2DEFINES.PACKET_DATA_SIZE; i++)
-                RetPacket.PacketData.Data[i] = (byte)br.ReadByte();
+                RetPacket.PacketData.Data[i] = br.ReadByte();
 
-            RetPacket.PacketChecksum = (uint)br.ReadUInt32();
+            RetPacket.PacketChecksum = br.ReadUInt32();
 
             return RetPacket;
         }

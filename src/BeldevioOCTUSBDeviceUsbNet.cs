@@ -608,17 +608,6 @@ namespace ValvoVan
                 return (int)UsbReturnEnums.USB_READ_CONTROL_TRANSFER_ERROR;
             }
 
-
-            Stopwatch ReadTimer = new Stopwatch();
-            ReadTimer.Start();
-
-
-           
-
-            ReadTimer.Stop();
-
-            long TimerMs = ReadTimer.ElapsedMilliseconds;
-
             return (int)UsbReturnEnums.NO_USB_ERROR;
         }
 
@@ -628,19 +617,11 @@ namespace ValvoVan
         /// </summary>
         private void mEp_DataReceived(object sender, EndpointDataEventArgs e)
         {
-            int NumLoops;
-            int ByteSum = 0;
             Gen2USBReceiveDataClass Gen2USBReceiveDataObject;
-            int i;
 
             if (!Gen2USBReceiveDataObjects.TryTake(out Gen2USBReceiveDataObject))
             {
                 Gen2USBReceiveDataObject = new Gen2USBReceiveDataClass();
-            }
-
-            if (e.Count > 200)
-            {
-                NumLoops = 10;
             }
 
             // Oversized packets are dropped silently, so Read waits on until its timeout instead
@@ -653,27 +634,6 @@ namespace ValvoVan
             Array.Copy(e.Buffer, 0, Gen2USBReceiveDataObject.ReadBuffer, 0, e.Count);
 
             Gen2USBReceiveDataObject.DataCount = e.Count;
-
-            NumLoops = 0;
-            for (i = 0; i < e.Count; i++)
-            {
-
-                if (Gen2USBReceiveDataObject.ReadBuffer[i] != e.Buffer[i])
-                {
-                    NumLoops = 20;
-                }
-            }
-
-            NumLoops = 0;
-            for (i = 0; i < e.Count; i++)
-            {
-                ByteSum = ByteSum + Gen2USBReceiveDataObject.ReadBuffer[i];
-            }
-
-            if (ByteSum == 0)
-            {
-                NumLoops = 20;
-            }
 
             Gen2USBDataInQueue.Enqueue(Gen2USBReceiveDataObject);
         }

@@ -74,9 +74,9 @@ namespace ValvoVan
                 BinaryReader br = new BinaryReader(MS);
 
                 NetworkStream NetStream = DAQDevice.DAQ_TCP_Event_Client.GetStream();
-                // -1 means no timeout. A quiet board holds this thread in Read until data arrives,
-                // the socket closes or an error occurs.
-                NetStream.ReadTimeout = (int)(-1);
+                // No timeout: a quiet board holds this thread in Read until data arrives, the
+                // socket closes or an error occurs.
+                NetStream.ReadTimeout = Timeout.Infinite;
 
                 // A record can arrive in pieces, so reading goes on until all 244 bytes are in.
                 // Zero bytes means the peer closed the connection.

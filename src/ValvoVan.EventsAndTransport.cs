@@ -555,7 +555,7 @@ namespace ValvoVan
                     Short = TempReader.ReadUInt16();
                     Checksum += Short;
                 } while (TempMemStream.Position < (StartByte + Bytes - 1));
-                Checksum += (Byte)TempReader.ReadByte();
+                Checksum += TempReader.ReadByte();
             }
             else //even checksum
             {

@@ -166,7 +166,6 @@ namespace ValvoVan
 			UInt32 ResponseError = 0;
 			UInt32 Channels = 0;
 			UInt32 FunctionResult;
-			char[] SData = new char[40];
 
 			MemoryStream ms = new MemoryStream();
 			BinaryWriter bw = new BinaryWriter(ms);
@@ -455,8 +454,8 @@ namespace ValvoVan
 			DAQState.NumberOfErrorsPresent = CommandHeader.u32_Data6;
 			// This heartbeat format carries no uptimes, so both are reset to zero instead of
 			// keeping stale values.
-			DAQState.EngineUptime = (uint)0;
-			DAQState.HandpieceUptime = (uint)0;
+			DAQState.EngineUptime = 0;
+			DAQState.HandpieceUptime = 0;
 		}
 
 		void FillInDAQState(ref DAQStateClass DAQState, UInt32 DAQState2)
@@ -488,8 +487,8 @@ namespace ValvoVan
 				case HEARTBEAT_VERSION.HEARTBEAT_VERSION_1:
 					// Version 1 packs Sweeping in bit 0, light in bit 1 and the motor mode in bits
 					// 4–7. Version 2 uses a different bit layout.
-					DAQState.Sweeping = (bool)(((EngineState & 0x01) == 0) ? false : true);
-					DAQState.LightSourceOn = (bool)(((EngineState & 0x02) == 0) ? false : true);
+					DAQState.Sweeping = (EngineState & 0x01) != 0;
+					DAQState.LightSourceOn = (EngineState & 0x02) != 0;
 					DAQState.VDLMotorMode = (EngineState & 0xF0) >> 4;
 					break;
 				case HEARTBEAT_VERSION.HEARTBEAT_VERSION_2:
@@ -498,11 +497,11 @@ namespace ValvoVan
 					// no named member without throwing.
 					DAQState.TEC1State = NumToEnum<TECState>((EngineState & 0xF000) >> 12);
 					DAQState.TEC2State = NumToEnum<TECState>((EngineState & 0x0F000000) >> 24);
-					DAQState.ErrorsArePresent = (bool)(((EngineState & 0x020000) == 0) ? false : true);
-					DAQState.LightSourceOn = (bool)(((EngineState & 0x040000) == 0) ? false : true);
-					DAQState.Sweeping = (bool)(((EngineState & 0x080000) == 0) ? false : true);
-					DAQState.PointingSourceOn = (bool)(((EngineState & 0x100000) == 0) ? false : true);
-					DAQState.EngineIOUpdated = (bool)(((EngineState & 0x10000000) == 0) ? false : true);
+					DAQState.ErrorsArePresent = (EngineState & 0x020000) != 0;
+					DAQState.LightSourceOn = (EngineState & 0x040000) != 0;
+					DAQState.Sweeping = (EngineState & 0x080000) != 0;
+					DAQState.PointingSourceOn = (EngineState & 0x100000) != 0;
+					DAQState.EngineIOUpdated = (EngineState & 0x10000000) != 0;
 					break;
 			}
 		}
@@ -630,7 +629,6 @@ namespace ValvoVan
 		/// </summary>
 		private uint SingleToU32(float num)
 		{
-			byte[] buf = new byte[10];
 			MemoryStream ms = new MemoryStream();
 			BinaryReader br = new BinaryReader(ms);
 			BinaryWriter bw = new BinaryWriter(ms);
@@ -641,7 +639,6 @@ namespace ValvoVan
 
 		private float U32ToSingle(UInt32 num)
 		{
-			byte[] buf = new byte[10];
 			MemoryStream ms = new MemoryStream();
 			BinaryReader br = new BinaryReader(ms);
 			BinaryWriter bw = new BinaryWriter(ms);
@@ -901,7 +898,6 @@ namespace ValvoVan
 
 		public void ReadFPGAFromOCTGen2(int FPGAIndex, ref OCTGen2FPGAImageClass FPGAFromSystem)
 		{
-			StringBuilder SB = new System.Text.StringBuilder();
 			string line;
 			byte[] InByte = new byte[GEN2DEFINES.FLASH_SECTOR_SIZE];
 			OCTGen2FPGATableOfContentsClass TableOfContents = new OCTGen2FPGATableOfContentsClass();
@@ -979,7 +975,7 @@ namespace ValvoVan
 			{
 				using (FileStream fs = File.OpenRead(FileName))
 				{
-					FPGAFromDisk.DataArray = Utilities.ReadFully((System.IO.Stream)fs, 0);
+					FPGAFromDisk.DataArray = Utilities.ReadFully(fs, 0);
 				}
 			}
 			catch (Exception e)
@@ -995,8 +991,7 @@ namespace ValvoVan
 			FPGAFromDisk.FPGAFileInfo.FileName = System.IO.Path.GetFileName(FileName);
 			FPGAFromDisk.FPGAFileInfo.FileDate = System.IO.File.GetLastWriteTime(FileName);
 			FPGAFromDisk.FPGAFileInfo.NonZeros = Utilities.CountNonZerosInByteArray(FPGAFromDisk.DataArray);
-			FileInfo FI = new FileInfo(FileName); 
-			return (0U);
+			return 0;
 		}
 
 		public uint LeaveDFU()

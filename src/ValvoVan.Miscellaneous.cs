@@ -228,8 +228,6 @@ namespace ValvoVan
             Reg1 = SingleToU32(Position);
             Reg2 = SingleToU32(Speed);
 
-            float Test = U32ToSingle(Reg1);
-
 
             CommAndTimeoutErrors = SendCommand(COMMAND_IDs.MOVE_ABS_STEPPER_MOTOR, 0, 0, ref Reg1, ref Reg2, ref Reg3, ref Reg4, ref Reg5, ref Reg6,
                                                ref DataToSend, ref ReturnedDataArray, ref DataOutCount, ref RespErr, false);
@@ -1748,7 +1746,7 @@ namespace ValvoVan
             // The byte count goes in the third argument, and the word count, destination location
             // and start address go in the first three register slots.
             CommAndTimeoutErrors = SendCommand(COMMAND_IDs.SET_FPGA_DATA,
-                                               0, (uint)((uint)nWords * 2),
+                                               0, (uint)nWords * 2,
                                                ref WordInCount, ref Location, ref StartAddr,
                                                ref Reg2, ref Reg3, ref Reg4, ref RawarraydataUShort,
                                                ref ReturnedDataArray, ref DataOutCount, ref WordOutCount,

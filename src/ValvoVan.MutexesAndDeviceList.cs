@@ -18,11 +18,9 @@ namespace ValvoVan
         // **************** Method to Read App Versions ****************
         public void GetControlVersion(ref int Major, ref int Minor, ref int Build, ref int Private)
         {
-            string str = base.ProductVersion;
             var assemblyLocation = System.Reflection.Assembly.GetExecutingAssembly().Location;
             FileVersionInfo versionInfo = FileVersionInfo.GetVersionInfo(assemblyLocation);
 
-            str = versionInfo.FileVersion;
             Major = versionInfo.FileMajorPart;
             Minor = versionInfo.FileMinorPart;
             Build = versionInfo.FileBuildPart;

@@ -527,7 +527,7 @@ namespace ValvoVan
                 //first replace FFs with 00s in buffer then build up string with carraige return characters in it.
                 for (Int32 i = 0; i < ReceiveBuffer.Length; ++i)
                 {
-                    if (ReceiveBuffer[i] == (Byte)0xFF) ReceiveBuffer[i] = 0;
+                    if (ReceiveBuffer[i] == 0xFF) ReceiveBuffer[i] = 0;
                 }
                 Boolean CRFlag = false;
                 Int32 j = 0;

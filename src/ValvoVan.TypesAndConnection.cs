@@ -547,8 +547,6 @@ namespace ValvoVan
                     case CONNECTION_TYPE.USB:
                     case CONNECTION_TYPE.USB_GEN_2:
 
-                        OCTDevice CurrentOCTDevice = ConnectedDevices[DeviceNum];
-
                         if (CurrentlyConnectedOCTUSBDevice != null)
                         {
                             CurrentlyConnectedOCTUSBDevice.SetParent(this);

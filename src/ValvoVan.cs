@@ -428,10 +428,10 @@ namespace ValvoVan
             // Temperatures arrive as integer hundredths, so 2534 becomes 25.34. They are assigned
             // even when the command failed, in which case they hold whatever values the failed
             // call left in the arguments.
-            FPGATemp = (float)Arg1 / 100f;
-            FPGABoardTemp = (float)Arg2 / 100f;
-            EngineTemp = (float)Arg3 / 100f;
-            HandpieceTemp = (float)Arg4 / 100f;
+            FPGATemp = Arg1 / 100f;
+            FPGABoardTemp = Arg2 / 100f;
+            EngineTemp = Arg3 / 100f;
+            HandpieceTemp = Arg4 / 100f;
 
             if (err != 0)
             {
@@ -963,7 +963,7 @@ namespace ValvoVan
             for (UInt32 i = 0; i < NumSectionsTotal; i++)
             {
 
-                System.Array.Copy(FPGAImage, (long)(StartOffsetInSections[i]), SectionBuf, 0, (long)(BytesInSections[i]));
+                System.Array.Copy(FPGAImage, StartOffsetInSections[i], SectionBuf, 0, BytesInSections[i]);
 
                 // Each section is sent as command 210 with its byte count, its start offset, the
                 // next entry of BytesInSections, the section total, the image size and the loop

@@ -782,7 +782,7 @@ namespace System
         {
             using (StringFormat drawformat = new StringFormat())
             using (Graphics PBGraphics = PB.CreateGraphics())
-            using (Font PBFont = new Font("Arial", (float)8.25, FontStyle.Regular))
+            using (Font PBFont = new Font("Arial", 8.25f, FontStyle.Regular))
             {
                 drawformat.Alignment = StringAlignment.Center;
                 drawformat.LineAlignment = StringAlignment.Center;
