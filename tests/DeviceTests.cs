@@ -5,7 +5,7 @@ using Xunit;
 
 namespace ValvoVanTests
 {
-    /// <summary>Jobs 4-12 and 21-24 through the control on the network link.</summary>
+    /// <summary>Device commands through the control on the network link.</summary>
     public class DeviceTests
     {
         [Fact]

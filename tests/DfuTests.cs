@@ -8,7 +8,7 @@ using Xunit;
 
 namespace ValvoVanTests
 {
-    /// <summary>Job 19: Gen 2 firmware update through the stand-in's DFU bootloader.</summary>
+    /// <summary>Gen 2 firmware update through the stand-in's DFU bootloader.</summary>
     public class DfuTests
     {
         /// <summary>One Intel HEX record with its checksum.</summary>

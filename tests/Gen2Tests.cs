@@ -8,7 +8,7 @@ using Control = ValvoVan.ValvoVan;
 
 namespace ValvoVanTests
 {
-    /// <summary>Jobs 20 and 16 (device part) on the Gen 2 USB device.</summary>
+    /// <summary>Gen 2 FPGA slots and Gen 2 DAC tables on the Gen 2 USB device.</summary>
     public class Gen2Tests
     {
         [Fact]

@@ -33,7 +33,7 @@ namespace ValvoVanTests
         }
     }
 
-    /// <summary>Job 3: RS232 devices and the passthrough boards behind the network board.</summary>
+    /// <summary>RS232 devices and the passthrough boards behind the network board.</summary>
     public class Rs232Tests
     {
         [Fact]

@@ -8,7 +8,7 @@ using Control = ValvoVan.ValvoVan;
 
 namespace ValvoVanTests
 {
-    /// <summary>Jobs 13-18: settings, tables and images through files and the network stand-in.</summary>
+    /// <summary>Settings, tables and images through files and the network stand-in.</summary>
     public class TableTests
     {
         private static string TempFile(string text = null)

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace ValvoVanTests
 {
-    /// <summary>Job 1 and the Gen 1 / Gen 2 command path over the LibUsbDotNet stand-in.</summary>
+    /// <summary>USB device listing and the Gen 1 / Gen 2 command path over the LibUsbDotNet stand-in.</summary>
     public class UsbTests
     {
         public static StandIn StartUsbBus(StandIn device = null)
