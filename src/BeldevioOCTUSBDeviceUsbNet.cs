@@ -7,7 +7,6 @@ namespace ValvoVan
     using LibUsbDotNet.Main;
     using LibUsbDotNet.DeviceNotify;
     using System.Collections.Concurrent;
-    using System.Diagnostics;
     using System.IO;
     using System.Linq;
 
